@@ -1,0 +1,13 @@
+using BLL;
+using DAO.Data;
+using Oracle.ManagedDataAccess.Client;
+
+namespace beneficiarytoclient
+{
+  public partial class bentoclient:BllDisposable
+  {
+    public bentoclient()
+    {
+    }
+  }
+}

@@ -1,0 +1,585 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Text.RegularExpressions;
+using System.Globalization;
+using System.Reflection;
+using Oracle.ManagedDataAccess.Client;
+using BLL;
+using Ldcommon;
+using initconnect;
+
+namespace beneficiarytoclient
+{
+    public class bentoclient : BllDisposable
+    {
+        public string SavePledgetoclient(string tcPledgeXmlFileName, string tcRePledgeXmlFilename, ldclasslibrary loLdcommon, DateTime tdExecutiondate, string tcMachineIP, string tcReqXmlfile, string tcMtfPledgeXmlFilename)
+        {
+            // 07-11-2018 Code added for validating connection string
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
+            {
+                loLdcommon.gcErrormessage = "Unable to access connection string.Please contact administrator..";
+                return null;
+            }
+            if (Environment.Is64BitOperatingSystem)
+            {
+                if (!Environment.Is64BitProcess)
+                {
+                    loLdcommon.gcErrormessage = "Please contact administrator fro Resolution...";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
+                    {
+                        loLdcommon.gcConn.Close();
+                    }
+                    return null;
+                }
+            }
+            OracleCommand loCommand = loLdcommon.gcConn.CreateCommand();
+            loCommand.CommandType = CommandType.Text;
+            OracleTransaction loOtransaction = null;
+            string lcSql = string.Empty;
+            try
+            {
+                DataTable loPledgeDataTable = new DataTable();
+                XmlReadMode loXmlReadMode = loPledgeDataTable.ReadXml(tcPledgeXmlFileName);
+                DataTable loMTFPledgeDataTable = new DataTable();
+                loMTFPledgeDataTable.ReadXml(tcMtfPledgeXmlFilename);
+
+                DataTable loRePledgeDataTable = new DataTable();
+                XmlReadMode lxRepledgeReadMode = loRePledgeDataTable.ReadXml(tcRePledgeXmlFilename);
+
+                List<string> lcSettlementNo = new List<string>();
+                List<string> lcApcoboid = new List<string>();
+                List<string> lconlboid = new List<string>();
+
+                List<DateTime> lcsettdate = new List<DateTime>();
+                List<double> lcsettqty = new List<double>();
+                List<int> lcsettflag = new List<int>();
+                List<double> lnContracteddtotal = new List<double>();
+                List<double> lnContractedbtotal = new List<double>();
+                List<long> llnClientful = new List<long>();
+                List<long> llnclientrefno = new List<long>();
+                List<long> llnMKtrepleglocboid = new List<long>();
+                List<long> llnCltdpValue = new List<long>();
+                List<long> lcGlobalScripRefno = new List<long>();
+                List<long> llnLineRefNo = new List<long>();
+
+                List<string> lcSettNoList = new List<string>();
+                List<string> lcCltAcNo = new List<string>();
+                List<string> lcAcType = new List<string>();
+                List<string> lcAcpAccSecBOID = new List<string>();
+
+                List<long> llnCltdpid = new List<long>();
+                List<long> llnOnlcredno = new List<long>();
+                List<short> loInttext = new List<short>();
+                List<int> lnDeCltDpid = new List<int>();
+                List<long> LongAcccDpSubScripCMBoid = new List<long>();
+                List<string> lcOnlAccSecBOID = new List<string>();
+
+                OracleParameter loClientDpIdParam = new OracleParameter("LC_PI_CLIENTDPID", OracleDbType.Char);
+                OracleParameter loApcoBoidParam = new OracleParameter("LC_PI_ACPAPCOUNTBOID", OracleDbType.Char);
+                OracleParameter loScripCodeParam = new OracleParameter("LC_PI_SCRIPCODE", OracleDbType.Char);
+                OracleParameter loSettQtyParam = new OracleParameter("LC_PI_SETT_QTY", OracleDbType.Double);
+                OracleParameter loOnlGroupParam = new OracleParameter("LC_PI_ONLGROUP", OracleDbType.Double);
+                OracleParameter loExecutionDateParam = new OracleParameter("LC_PI_ExecutionDate", OracleDbType.Date);
+                OracleParameter loSettDateParam = new OracleParameter("loobject_coll", OracleDbType.Date);
+                OracleParameter loClientDpValueParam = new OracleParameter("LC_PI_CLIENTDPVALUE", OracleDbType.NChar);
+                OracleParameter loLocBoidParam = new OracleParameter("LC_PI_CLIENTONLACCCD", OracleDbType.NChar);
+                OracleParameter loScripCodeRefNoParam = new OracleParameter("LC_PI_SCRIPCODEREFNO", OracleDbType.NChar);
+                OracleParameter loRunNoParam = new OracleParameter("LC_PI_RUNNO", OracleDbType.NChar);
+                OracleParameter loCreditNoParam = new OracleParameter("LC_PI_CREDITNO", OracleDbType.NChar);
+                OracleParameter loOnlOplCdParam = new OracleParameter("LC_PI_ONLOPLCD", OracleDbType.NChar);
+                OracleParameter loSettlementNoParam = new OracleParameter("LC_PI_SETTLEMENTNO", OracleDbType.Char);
+                OracleParameter loCmaCodeParam = new OracleParameter("LC_PI_CMACODE", OracleDbType.Char);
+                OracleParameter loCliCdParam = new OracleParameter("LC_PI_CLICD", OracleDbType.Char);
+                OracleParameter loApcoCdParam = new OracleParameter("LC_PI_APCOCD", OracleDbType.Char);
+                OracleParameter loRecordSeqNoParam = new OracleParameter("LC_PI_RECORDSEQNO", OracleDbType.Int16);
+                OracleParameter loBrokerDpIdParam = new OracleParameter("LC_PI_BrokerDpId", OracleDbType.Int32);
+                OracleParameter loCmBoidParam = new OracleParameter("LC_PI_CMBOID", OracleDbType.NChar);
+                OracleParameter loOnlCdParam = new OracleParameter("LC_PI_ONLCD", OracleDbType.Char);
+
+                int lnSettledRecCount = 0;
+                DateTime loasondate;
+                for (int lnRowNumber = 0; lnRowNumber <= loPledgeDataTable.Rows.Count - 1; lnRowNumber++)
+                {
+                    if (Convert.ToDouble(loPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]) != 0)
+                    {
+                        lnSettledRecCount++;
+                        string lcSettlementno = Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]);
+                        lcSettlementNo.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
+                        lcApcoboid.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
+                        lconlboid.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
+                        lcsettdate.Add(Convert.ToDateTime(tdExecutiondate.ToString("yyyy-MM-dd")));
+                        lcsettqty.Add(Convert.ToDouble(loPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]));
+
+                        lcSettNoList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]));
+                        lcCltAcNo.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
+                        lcAcType.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["CLICD"]));
+                        lcAcpAccSecBOID.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
+                        lcGlobalScripRefno.Add(Convert.ToInt64((loPledgeDataTable.Rows[lnRowNumber]["SCRIPCODEREFNO"])));
+                        llnMKtrepleglocboid.Add(Convert.ToInt64(loPledgeDataTable.Rows[lnRowNumber]["CLOBOID"]));
+                        loInttext.Add(Convert.ToInt16((loPledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
+                        lnDeCltDpid.Add((Convert.ToInt32((loPledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
+                        LongAcccDpSubScripCMBoid.Add(Convert.ToInt64(loPledgeDataTable.Rows[lnRowNumber]["CMBOID"]));
+                        lcOnlAccSecBOID.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ONLCD"]));
+                    }
+                }
+                loOtransaction = loLdcommon.gcConn.BeginTransaction();
+                loasondate = DateTime.ParseExact(tdExecutiondate.ToString("yyyy-MM-dd"), "yyyy-MM-dd", new CultureInfo("en-US"));
+                if (lcSettlementNo.Count() > 0)
+                {
+                    lcSql = " DECLARE ";
+                    lcSql += "loobject_coll Execution_Date_T;";
+                    lcSql += "loobject_coll1 LC_PI_FIRMNUMBER_T;";
+                    lcSql += "loobject_coll11 LC_PI_ONLGROUP_T;loobject_coll12 LC_PI_APCOCD_T;loobject_coll13 LC_PI_ONLOPLCD_T;loobject_coll20 LC_PI_USERID_T;loobject_coll21 LC_PI_MACHINEIP_T;";
+                    lcSql += "BEGIN";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' BULK COLLECT INTO loobject_coll1 FROM dual;";
+                    lcSql += " SELECT '06' BULK COLLECT INTO loobject_coll11 FROM dual;";
+                    lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
+                    lcSql += " SELECT '1' BULK COLLECT INTO loobject_coll13 FROM dual;";
+                    lcSql = lcSql + " SELECT '" + loasondate.ToString().Substring(0, 10) + "' BULK COLLECT INTO loobject_coll FROM dual;";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;END;";
+                    loCommand.CommandType = CommandType.Text;
+                    loCommand.CommandText = lcSql;
+                    loCommand.BindByName = true;
+                    loCommand.ArrayBindCount = lcSettlementNo.Count();
+                    loCommand.Parameters.Clear();
+
+                    loScripCodeRefNoParam.Value = lcGlobalScripRefno.ToArray();
+                    loExecutionDateParam.Value = lcsettdate.ToArray();
+                    loApcoBoidParam.Value = lcSettlementNo.ToArray();
+                    loClientDpIdParam.Value = lcApcoboid.ToArray();
+                    loScripCodeParam.Value = lconlboid.ToArray();
+                    loCliCdParam.Value = lcAcType.ToArray();
+                    loApcoCdParam.Value = lcAcpAccSecBOID.ToArray();
+                    loSettlementNoParam.Value = lcSettNoList.ToArray();
+                    loCmaCodeParam.Value = lcCltAcNo.ToArray();
+                    loSettDateParam.Value = lcsettdate.ToArray();
+                    loSettQtyParam.Value = lcsettqty.ToArray();
+                    loLocBoidParam.Value = llnMKtrepleglocboid.ToArray();
+                    loRecordSeqNoParam.Value = loInttext.ToArray();
+                    loBrokerDpIdParam.Value = lnDeCltDpid.ToArray();
+                    loCmBoidParam.Value = LongAcccDpSubScripCMBoid.ToArray();
+                    loOnlCdParam.Value = lcOnlAccSecBOID.ToArray();
+
+                    loCommand.Parameters.Add(loScripCodeRefNoParam);
+                    loCommand.Parameters.Add(loExecutionDateParam);
+                    loCommand.Parameters.Add(loApcoBoidParam);
+                    loCommand.Parameters.Add(loClientDpIdParam);
+                    loCommand.Parameters.Add(loScripCodeParam);
+                    loCommand.Parameters.Add(loApcoCdParam);
+                    loCommand.Parameters.Add(loCliCdParam);
+                    loCommand.Parameters.Add(loCmaCodeParam);
+                    loCommand.Parameters.Add(loSettlementNoParam);
+                    loCommand.Parameters.Add(loSettDateParam);
+                    loCommand.Parameters.Add(loSettQtyParam);
+                    loCommand.Parameters.Add(loRecordSeqNoParam);
+                    loCommand.Parameters.Add(loLocBoidParam);
+                    loCommand.Parameters.Add(loBrokerDpIdParam);
+                    loCommand.Parameters.Add(loCmBoidParam);
+                    loCommand.Parameters.Add(loOnlCdParam);
+                    int lnPrecommitAde = loCommand.ExecuteNonQuery();
+                }
+
+                lcSettlementNo = new List<string>();
+                lcApcoboid = new List<string>();
+                lconlboid = new List<string>();
+                lcsettdate = new List<DateTime>();
+                lcsettqty = new List<double>();
+                lcsettflag = new List<int>();
+                lnContracteddtotal = new List<double>();
+                lnContractedbtotal = new List<double>();
+                llnClientful = new List<long>();
+                llnclientrefno = new List<long>();
+                llnMKtrepleglocboid = new List<long>();
+                llnCltdpValue = new List<long>();
+                lcGlobalScripRefno = new List<long>();
+                llnLineRefNo = new List<long>();
+
+                lcSettNoList = new List<string>();
+                lcCltAcNo = new List<string>();
+                lcAcType = new List<string>();
+                lcAcpAccSecBOID = new List<string>();
+
+                llnCltdpid = new List<long>();
+                llnOnlcredno = new List<long>();
+                loInttext = new List<short>();
+                lnDeCltDpid = new List<int>();
+
+                for (int lnRowNumber = 0; lnRowNumber <= loMTFPledgeDataTable.Rows.Count - 1; lnRowNumber++)
+                {
+                    if (Convert.ToDouble(loMTFPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]) != 0)
+                    {
+                        string lcSettlementno = Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]);
+                        lcSettlementNo.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
+                        lcApcoboid.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
+                        lconlboid.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
+                        lcsettdate.Add(Convert.ToDateTime(tdExecutiondate.ToString("yyyy-MM-dd")));
+                        lcsettqty.Add(Convert.ToDouble(loMTFPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]));
+
+                        lcSettNoList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]));
+                        lcCltAcNo.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
+                        lcAcType.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["CLICD"]));
+                        lcAcpAccSecBOID.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
+                        lcGlobalScripRefno.Add(Convert.ToInt64((loMTFPledgeDataTable.Rows[lnRowNumber]["SCRIPCODEREFNO"])));
+                        llnMKtrepleglocboid.Add(Convert.ToInt64(loMTFPledgeDataTable.Rows[lnRowNumber]["CLOBOID"]));
+                        loInttext.Add(Convert.ToInt16((loMTFPledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
+                        lnDeCltDpid.Add((Convert.ToInt32((loMTFPledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
+                    }
+                }
+                if (lcSettlementNo.Count() > 0)
+                {
+                    lcSql = " DECLARE ";
+                    lcSql += "loobject_coll Execution_Date_T;";
+                    lcSql += "loobject_coll1 LC_PI_FIRMNUMBER_T;";
+                    lcSql += "loobject_coll11 LC_PI_ONLGROUP_T;loobject_coll12 LC_PI_APCOCD_T;loobject_coll13 LC_PI_ONLOPLCD_T;loobject_coll20 LC_PI_USERID_T;loobject_coll21 LC_PI_MACHINEIP_T;";
+                    lcSql += "BEGIN";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' BULK COLLECT INTO loobject_coll1 FROM dual;";
+                    lcSql += " SELECT '06' BULK COLLECT INTO loobject_coll11 FROM dual;";
+                    lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
+                    lcSql += " SELECT '1' BULK COLLECT INTO loobject_coll13 FROM dual;";
+                    lcSql = lcSql + " SELECT '" + loasondate.ToString().Substring(0, 10) + "' BULK COLLECT INTO loobject_coll FROM dual;";
+                    lcSql = lcSql + "SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;END;";
+                    loCommand.CommandType = CommandType.Text;
+                    loCommand.CommandText = lcSql;
+                    loCommand.BindByName = true;
+                    loCommand.ArrayBindCount = lcSettlementNo.Count();
+                    loCommand.Parameters.Clear();
+
+                    loScripCodeRefNoParam.Value = lcGlobalScripRefno.ToArray();
+                    loExecutionDateParam.Value = lcsettdate.ToArray();
+                    loApcoBoidParam.Value = lcSettlementNo.ToArray();
+                    loClientDpIdParam.Value = lcApcoboid.ToArray();
+                    loScripCodeParam.Value = lconlboid.ToArray();
+                    loCliCdParam.Value = lcAcType.ToArray();
+                    loApcoCdParam.Value = lcAcpAccSecBOID.ToArray();
+                    loSettlementNoParam.Value = lcSettNoList.ToArray();
+                    loCmaCodeParam.Value = lcCltAcNo.ToArray();
+                    loSettDateParam.Value = lcsettdate.ToArray();
+                    loSettQtyParam.Value = lcsettqty.ToArray();
+                    loLocBoidParam.Value = llnMKtrepleglocboid.ToArray();
+                    loRecordSeqNoParam.Value = loInttext.ToArray();
+                    loBrokerDpIdParam.Value = lnDeCltDpid.ToArray();
+
+                    loCommand.Parameters.Add(loScripCodeRefNoParam);
+                    loCommand.Parameters.Add(loExecutionDateParam);
+                    loCommand.Parameters.Add(loApcoBoidParam);
+                    loCommand.Parameters.Add(loClientDpIdParam);
+                    loCommand.Parameters.Add(loScripCodeParam);
+                    loCommand.Parameters.Add(loApcoCdParam);
+                    loCommand.Parameters.Add(loCliCdParam);
+                    loCommand.Parameters.Add(loCmaCodeParam);
+                    loCommand.Parameters.Add(loSettlementNoParam);
+                    loCommand.Parameters.Add(loSettDateParam);
+                    loCommand.Parameters.Add(loSettQtyParam);
+                    loCommand.Parameters.Add(loRecordSeqNoParam);
+                    loCommand.Parameters.Add(loLocBoidParam);
+                    loCommand.Parameters.Add(loBrokerDpIdParam);
+                    int lnPrecommitAde = loCommand.ExecuteNonQuery();
+                }
+
+                lcSettlementNo = new List<string>();
+                lcApcoboid = new List<string>();
+                lconlboid = new List<string>();
+                lcsettdate = new List<DateTime>();
+                lcsettqty = new List<double>();
+                lcsettflag = new List<int>();
+                lnContracteddtotal = new List<double>();
+                lnContractedbtotal = new List<double>();
+                llnClientful = new List<long>();
+                llnclientrefno = new List<long>();
+                llnMKtrepleglocboid = new List<long>();
+                llnCltdpValue = new List<long>();
+                lcGlobalScripRefno = new List<long>();
+                llnLineRefNo = new List<long>();
+
+                lcSettNoList = new List<string>();
+                lcCltAcNo = new List<string>();
+                lcAcType = new List<string>();
+                lcAcpAccSecBOID = new List<string>();
+
+                llnCltdpid = new List<long>();
+                llnOnlcredno = new List<long>();
+                loInttext = new List<short>();
+                lnDeCltDpid = new List<int>();
+
+                lnSettledRecCount = 0;
+                for (int lnRowNumber = 0; lnRowNumber <= loRePledgeDataTable.Rows.Count - 1; lnRowNumber++)
+                {
+                    if (Convert.ToDouble((loRePledgeDataTable.Rows[lnRowNumber]["SETT_QTY"])) != 0)
+                    {
+                        lnSettledRecCount++;
+                        string lcSettlementno = Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]);
+                        lcSettlementNo.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
+                        lcApcoboid.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
+                        lconlboid.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
+                        lcsettdate.Add(Convert.ToDateTime(tdExecutiondate.ToString("yyyy-MM-dd")));
+                        lcsettqty.Add(Convert.ToDouble(loRePledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]));
+
+                        lcSettNoList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]));
+                        lcCltAcNo.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
+                        lcAcType.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["CLICD"]));
+                        lcAcpAccSecBOID.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
+                        lcGlobalScripRefno.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["SCRIPCODEREFNO"])));
+                        llnCltdpid.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["RUNNO"])));
+                        llnOnlcredno.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["CREDITNO"])));
+                        llnCltdpValue.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["CLRDPVALUE"])));
+                        llnMKtrepleglocboid.Add(Convert.ToInt64(loRePledgeDataTable.Rows[lnRowNumber]["CLOBOID"]));
+                        loInttext.Add(Convert.ToInt16((loRePledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
+                        lnDeCltDpid.Add((Convert.ToInt32((loRePledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
+                    }
+                }
+                if (lcSettlementNo.Count() > 0)
+                {
+                    lcSql = " DECLARE ";
+                    lcSql += "loobject_coll Execution_Date_T;";
+                    lcSql += "loobject_coll1 LC_PI_FIRMNUMBER_T;";
+                    lcSql += "loobject_coll11 LC_PI_ONLGROUP_T;loobject_coll12 LC_PI_APCOCD_T;loobject_coll13 LC_PI_ONLOPLCD_T;loobject_coll20 LC_PI_USERID_T;loobject_coll21 LC_PI_MACHINEIP_T;";
+                    lcSql += "loobject_coll23 LC_PI_SCRIPCODEREFNO_T;";
+                    lcSql += "BEGIN";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcFirmnumber) + "' BULK COLLECT INTO loobject_coll1 FROM dual;";
+                    lcSql += " SELECT '06' BULK COLLECT INTO loobject_coll11 FROM dual;";
+                    lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
+                    lcSql += " SELECT '1' BULK COLLECT INTO loobject_coll13 FROM dual;";
+                    lcSql = lcSql + " SELECT '" + loasondate.ToString().Substring(0, 10) + "' BULK COLLECT INTO loobject_coll FROM dual;";
+                    lcSql += " SELECT 'CR' BULK COLLECT INTO LC_PI_APCOCD_T FROM dual;";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual; END;";
+                    loCommand.CommandType = CommandType.Text;
+                    loCommand.CommandText = lcSql;
+                    loCommand.BindByName = true;
+                    loCommand.ArrayBindCount = lcSettlementNo.Count();
+                    loCommand.Parameters.Clear();
+
+                    loScripCodeRefNoParam.Value = lcGlobalScripRefno.ToArray();
+                    loExecutionDateParam.Value = lcsettdate.ToArray();
+                    loApcoBoidParam.Value = lcSettlementNo.ToArray();
+                    loClientDpIdParam.Value = lcApcoboid.ToArray();
+                    loScripCodeParam.Value = lconlboid.ToArray();
+                    loCliCdParam.Value = lcAcType.ToArray();
+                    loApcoCdParam.Value = lcAcpAccSecBOID.ToArray();
+                    loSettlementNoParam.Value = lcSettNoList.ToArray();
+                    loCmaCodeParam.Value = lcCltAcNo.ToArray();
+                    loSettDateParam.Value = lcsettdate.ToArray();
+                    loSettQtyParam.Value = lcsettqty.ToArray();
+                    loRecordSeqNoParam.Value = loInttext.ToArray();
+                    loRunNoParam.Value = llnCltdpid.ToArray();
+                    loCreditNoParam.Value = llnOnlcredno.ToArray();
+                    loLocBoidParam.Value = llnMKtrepleglocboid.ToArray();
+                    loClientDpValueParam.Value = llnCltdpValue.ToArray();
+                    loBrokerDpIdParam.Value = lnDeCltDpid.ToArray();
+
+                    loCommand.Parameters.Add(loScripCodeRefNoParam);
+                    loCommand.Parameters.Add(loExecutionDateParam);
+                    loCommand.Parameters.Add(loApcoBoidParam);
+                    loCommand.Parameters.Add(loClientDpIdParam);
+                    loCommand.Parameters.Add(loScripCodeParam);
+                    loCommand.Parameters.Add(loApcoCdParam);
+                    loCommand.Parameters.Add(loCliCdParam);
+                    loCommand.Parameters.Add(loCmaCodeParam);
+                    loCommand.Parameters.Add(loSettlementNoParam);
+                    loCommand.Parameters.Add(loSettDateParam);
+                    loCommand.Parameters.Add(loSettQtyParam);
+                    loCommand.Parameters.Add(loRunNoParam);
+                    loCommand.Parameters.Add(loCreditNoParam);
+                    loCommand.Parameters.Add(loLocBoidParam);
+                    loCommand.Parameters.Add(loRecordSeqNoParam);
+                    loCommand.Parameters.Add(loClientDpValueParam);
+                    loCommand.Parameters.Add(loBrokerDpIdParam);
+                    int lnPrecommitAde1 = loCommand.ExecuteNonQuery();
+                }
+                if (!string.IsNullOrEmpty(tcReqXmlfile))
+                {
+                    DataTable loReqDataTable = new DataTable();
+                    loReqDataTable.ReadXml(tcReqXmlfile);
+                    for (int lnRowNumber = 0; lnRowNumber <= loReqDataTable.Rows.Count - 1; lnRowNumber++)
+                    {
+                        loCommand.CommandText = "INSERT INTO lvcorprepplgcount ";
+                        loCommand.CommandText += "(CPCLQTY, ";
+                        loCommand.CommandText += "CPOPBALTYPE, ";
+                        loCommand.CommandText += "CPCLBALTYPE, ";
+                        loCommand.CommandText += "CPOLACNO, CPACNO, ";
+                        loCommand.CommandText += "CPINSCODE, CPBENOBAL, ";
+                        loCommand.CommandText += "CPFIRMNO, DHANCLTYPE, DRELEASETYPE) ";
+                        loCommand.CommandText += "VALUES ";
+                        loCommand.CommandText += "(:CPCLQTY, :CPOPBALTYPE, :CPCLBALTYPE, ";
+                        loCommand.CommandText += ":CPOLACNO, :CPACNO, :CPINSCODE, ";
+                        loCommand.CommandText += ":CPBENOBAL, :CPFIRMNO, ";
+                        loCommand.CommandText += ":DHANCLTYPE, :DRELEASETYPE)";
+                        loCommand.Parameters.Clear();
+                        loCommand.ArrayBindCount = 0;
+                        loCommand.Parameters.Add("CPCLQTY", loReqDataTable.Rows[lnRowNumber]["CPCLQTY"]);
+                        if (Convert.ToDouble(loReqDataTable.Rows[lnRowNumber]["CPCLQTY"]) == 0)
+                        {
+                            loCommand.Parameters.Add("CPOPBALTYPE", (object)"CR");
+                            loCommand.Parameters.Add("CPCLBALTYPE", (object)"CR");
+                        }
+                        else if (Convert.ToDouble(loReqDataTable.Rows[lnRowNumber]["CPCLQTY"]) < Convert.ToDouble(loReqDataTable.Rows[lnRowNumber]["CPOPQTY"]))
+                        {
+                            loCommand.Parameters.Add("CPOPBALTYPE", (object)"CR");
+                            loCommand.Parameters.Add("CPCLBALTYPE", (object)"CRRP");
+                        }
+                        else
+                        {
+                            loCommand.Parameters.Add("CPOPBALTYPE", (object)"CRRP");
+                            loCommand.Parameters.Add("CPCLBALTYPE", (object)"CR");
+                        }
+                        loCommand.Parameters.Add("CPOLACNO", loReqDataTable.Rows[lnRowNumber]["CPOLACNO"]);
+                        loCommand.Parameters.Add("CPACNO", loReqDataTable.Rows[lnRowNumber]["CPACNO"]);
+                        loCommand.Parameters.Add("CPINSCODE", loReqDataTable.Rows[lnRowNumber]["CPINSCODE"]);
+                        loCommand.Parameters.Add("CPBENOBAL", (object)loLdcommon.gcFirmnumber);
+                        loCommand.Parameters.Add("CPFIRMNO", loReqDataTable.Rows[lnRowNumber]["CPFIRMNO"]);
+                        loCommand.Parameters.Add("DHANCLTYPE", (object)Convert.ToString(loReqDataTable.Rows[lnRowNumber]["APCOBOID"]).PadRight(10, ' '));
+                        loCommand.Parameters.Add("DRELEASETYPE", (object)Convert.ToString(loReqDataTable.Rows[lnRowNumber]["ONLBOID"]).PadRight(10, ' '));
+                        int lnPrecommit = loCommand.ExecuteNonQuery();
+                    }
+                    loReqDataTable?.Dispose();
+                    loReqDataTable = null;
+                }
+                if (loOtransaction != null)
+                {
+                    loOtransaction.Commit();
+                }
+                loOtransaction?.Dispose();
+                loOtransaction = null;
+                loCommand?.Parameters.Clear();
+                loCommand?.Dispose();
+                loCommand = null;
+                lcSql = null;
+                loPledgeDataTable?.Dispose();
+                loPledgeDataTable = null;
+                loRePledgeDataTable?.Dispose();
+                loRePledgeDataTable = null;
+
+                lcSettlementNo?.Clear();
+                lcApcoboid?.Clear();
+                lconlboid?.Clear();
+                lcsettdate?.Clear();
+                lcsettqty?.Clear();
+                lcsettflag?.Clear();
+                lnContracteddtotal?.Clear();
+                lnContractedbtotal?.Clear();
+                llnClientful?.Clear();
+                llnclientrefno?.Clear();
+                llnMKtrepleglocboid?.Clear();
+                llnCltdpValue?.Clear();
+                lcGlobalScripRefno?.Clear();
+                llnLineRefNo?.Clear();
+                lcSettNoList?.Clear();
+                lcCltAcNo?.Clear();
+                lcAcType?.Clear();
+                lcAcpAccSecBOID?.Clear();
+                llnCltdpid?.Clear();
+                llnOnlcredno?.Clear();
+                loInttext?.Clear();
+                lnDeCltDpid?.Clear();
+                lcOnlAccSecBOID?.Clear();
+
+                lcSettlementNo = null;
+                lcApcoboid = null;
+                lconlboid = null;
+                lcsettdate = null;
+                lcsettqty = null;
+                lcsettflag = null;
+                lnContracteddtotal = null;
+                lnContractedbtotal = null;
+                llnClientful = null;
+                llnclientrefno = null;
+                llnMKtrepleglocboid = null;
+                llnCltdpValue = null;
+                lcGlobalScripRefno = null;
+                llnLineRefNo = null;
+                lcSettNoList = null;
+                lcCltAcNo = null;
+                lcAcType = null;
+                lcAcpAccSecBOID = null;
+                llnCltdpid = null;
+                llnOnlcredno = null;
+                loInttext = null;
+                lnDeCltDpid = null;
+                lcOnlAccSecBOID = null;
+
+                loClientDpIdParam?.Dispose();
+                loApcoBoidParam?.Dispose();
+                loScripCodeParam?.Dispose();
+                loSettQtyParam?.Dispose();
+                loOnlGroupParam?.Dispose();
+                loExecutionDateParam?.Dispose();
+                loSettDateParam?.Dispose();
+                loClientDpValueParam?.Dispose();
+                loLocBoidParam?.Dispose();
+                loScripCodeRefNoParam?.Dispose();
+                loRunNoParam?.Dispose();
+                loCreditNoParam?.Dispose();
+                loOnlOplCdParam?.Dispose();
+                loSettlementNoParam?.Dispose();
+                loCmaCodeParam?.Dispose();
+                loCliCdParam?.Dispose();
+                loApcoCdParam?.Dispose();
+                loRecordSeqNoParam?.Dispose();
+                loBrokerDpIdParam?.Dispose();
+                loOnlCdParam?.Dispose();
+                loClientDpIdParam = null;
+                loApcoBoidParam = null;
+                loScripCodeParam = null;
+                loSettQtyParam = null;
+                loOnlGroupParam = null;
+                loExecutionDateParam = null;
+                loSettDateParam = null;
+                loClientDpValueParam = null;
+                loLocBoidParam = null;
+                loScripCodeRefNoParam = null;
+                loRunNoParam = null;
+                loCreditNoParam = null;
+                loOnlOplCdParam = null;
+                loSettlementNoParam = null;
+                loCmaCodeParam = null;
+                loCliCdParam = null;
+                loApcoCdParam = null;
+                loRecordSeqNoParam = null;
+                loBrokerDpIdParam = null;
+
+                loLdcommon.gcErrormessage = "Uploaded Successfully";
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return "False";
+            }
+            catch (Exception ex)
+            {
+                int xx = 0;
+                if (Regex.IsMatch(ex.StackTrace, @"(?<=\.cs:line )\d+"))
+                {
+                    if (Regex.Match(ex.StackTrace, @"(?<=\.cs:line )\d+").Index > 0)
+                    {
+                        xx = Convert.ToInt32(Regex.Match(ex.StackTrace, @"(?<=\.cs:line )\d+").Value);
+                    }
+                }
+                loLdcommon.gcErrormessage = ". Master(cs) Error From: " + ex.Message + Environment.NewLine + "Exception Line No: " + MethodInfo.GetCurrentMethod().Name + ":: " + xx.ToString();
+                loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
+
+                if (loOtransaction != null)
+                {
+                    loOtransaction.Rollback();
+                }
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
+                {
+                    loLdcommon.gcConn.Close();
+                }
+                return null;
+            }
+            finally
+            {
+                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
+            }
+        }
+
+        private static string EscapeSqlLiteral(object toValue)
+        {
+            return Convert.ToString(toValue).Replace("'", "''");
+        }
+    }
+}
