@@ -12,7 +12,7 @@ using initconnect;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BllDisposable
+    public partial class bentoclient : BllDisposable
     {
         public string SavePledgetoclient(string tcPledgeXmlFileName, string tcRePledgeXmlFilename, ldclasslibrary loLdcommon, DateTime tdExecutiondate, string tcMachineIP, string tcReqXmlfile, string tcMtfPledgeXmlFilename)
         {

@@ -10,7 +10,7 @@ using BLL;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BllDisposable
+    public partial class bentoclient : BllDisposable
     {
         public DataSet bentocliformula(DateTime tdFinupto, Int16 tnIncludefobal, DateTime tdEffectivedate, int tnIgnorefirmnumber,
             int tnProductselection, int tnProductcode, int tnClearbalance, DateTime tdHoldingupto, double tnHaircut, DateTime tdPoadate,

@@ -6,7 +6,7 @@ using System.Linq;
 using Oracle.ManagedDataAccess.Client;
 namespace beneficiarytoclient
 {
-public class bentoclient : BLL.BllDisposable
+public partial class bentoclient : BLL.BllDisposable
 {
 public DataSet Pledgetoclientbreakup(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFile, int tnAscendingorder, int tnIgnorePartialdelivery, int tnOnlyCuspaaccount, int tnReleasevirtualentries, int tnUseAgreementnumber)
 

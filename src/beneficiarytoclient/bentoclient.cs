@@ -1,5 +1,4 @@
 using BLL;
-using DAO.Data;
 using Oracle.ManagedDataAccess.Client;
 
 namespace beneficiarytoclient

@@ -8,7 +8,7 @@ using BLL;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient: BLL.BllDisposable
+    public partial class bentoclient: BLL.BllDisposable
     {
 
         public System.Data.DataSet Stockrelease(System.DateTime tdTransactiondate, string tcClientcode, Ldcommon.ldclasslibrary loLdcommon,   int tnDatasessionid, int tnEntirerefno, string tcReferencenumber)

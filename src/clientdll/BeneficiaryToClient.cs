@@ -13,7 +13,7 @@ using System.Reflection;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BLL.BllDisposable
+    public partial class bentoclient : BLL.BllDisposable
     {
        
 

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BllDisposable
+    public partial class bentoclient : BllDisposable
     {
         public DataTable BentoBentransfer(int tnAngleselection, int tnDatasessionid, string tcBackend,
         string tcMainstring, string tcSubstring, string tcNodelfilter, string tcPhysicalfilter,

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BLL.BllDisposable
+    public partial class bentoclient : BLL.BllDisposable
     {
         private static string lfSqltext(string tcValue)
         {

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BLL.BllDisposable
+    public partial class bentoclient : BLL.BllDisposable
     {
         public DataTable Bentobensebimtfmovementformula(string tcBentobenxmlfile, ldclasslibrary loLdcommon, DateTime tdTransactiondate, double tnAdditionalpercentage, Int32 tnReverseTransfer)
         {

@@ -12,7 +12,7 @@ using riskdetails;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BllDisposable
+    public partial class bentoclient : BllDisposable
     {
         public DataSet bentoclimarginformula(string tcBackend, int tnDatasessionid, string tcDbfalias, double tnHaircut, DateTime tdStartdate,
            double tnlosspercentage, double tnProfitpercentage, int tnExcludevb, int tnAngleselection, DateTime tdCashpayindate, DateTime tdFopayindate,

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BLL.BllDisposable
+    public partial class bentoclient : BLL.BllDisposable
     {
         
         public bool BentoBenAddition(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFilename, DateTime tdTransactiondate , DateTime tdExecutiondate,string tcReasonfortransfer,string tcExchangecode, string tcBooktypecode, int tnSettlement, bool tlProductwiseentry) 

@@ -10,7 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace beneficiarytoclient
 {
-    public class bentoclient : BLL.BllDisposable
+    public partial class bentoclient : BLL.BllDisposable
     {
         public DataSet bentobenexchangeunpledgeformula(DateTime tdTransactiondate,
                                                     DateTime tdTranplus2date,

@@ -15,7 +15,7 @@ using System.Collections.Generic;
 
 namespace beneficiarytoclient
 {
-	public class bentoclient : BLL.BllDisposable
+	public partial class bentoclient : BLL.BllDisposable
 	{
 		public DataSet Pledgetoclient(int tnDatasessionid, int tnAngleselection, DateTime tdEffectivedate, DateTime tdFinupto, int tnIgnoreamount, int tnHaircut, DateTime tdTransferdate, DateTime tdPayoutdate, DateTime tdTodaydate, DateTime tdHoldingupto, DateTime tdExecutiondate, string tcBackend, short tnDisplayledgerbalances, short tnClearbalance, short tnIgnorefirmnumber, short tnIncludefobal, string tcBranchFilter, short tnProcessrequest, Ldcommon.ldclasslibrary loLdcommon, string tcDpid, string tcBencolldetails, string tcGrossdetails, int tnIncludemargin, string tcFirmfilter, int tnMarformula, LdAddon.ldclasslibrary loLdAddon, Ldmasters.ldclasslibrary loLdmasters, DateTime tdPledgedate, int tnTransfermodeclearance, string tcBenidxmlfile, int tnDonotSquareoff, int tnShortageacrossproduct, int tnOnlyCuspaaccount, int tnReleasevirtualentries, int tnUseAgreementnumber)
 		{

@@ -15,7 +15,7 @@ using initconnect;
 
 namespace beneficiarytoclient
 	{
-	public class bentoclient : BllDisposable
+	public partial class bentoclient : BllDisposable
 		{
 		public bool CopyFiletoServer(string tcStkfilename, Ldcommon.ldclasslibrary loLdcommon, string tcReqXmlfile)
 			{

@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
 namespace beneficiarytoclient
 {
-    public class bentoclient : BLL.BllDisposable
+    public partial class bentoclient : BLL.BllDisposable
     {
         public DataSet beneficiarytoclient(int tnDatasessionid, string tcExchangecode, string tcBooktypecode, int tnSettlement, int tnAngleselection, DateTime tdEffectivedate, DateTime tdFinupto, int tnIgnoreamount, int tnHaircut, DateTime tdTransferdate, DateTime tdPayoutdate, DateTime tdTodaydate, DateTime tdHoldingupto, DateTime tdExecutiondate, string tcBendetails, string tcBackend, short tnDisplayledgerbalances, short tnClearbalance, short tnIgnorefirmnumber, short tnIncludefobal, string tcBranchFilter, string tcStatus, short tnProcessrequest, Ldcommon.ldclasslibrary loLdcommon, string tcDematdetails, string tcDpid, string tcBencolldetails, string tcGrossdetails, int tnIncludemargin, string tcFirmfilter, int tnMarformula, LdAddon.ldclasslibrary loLdAddon, Ldmasters.ldclasslibrary loLdmasters, int tnIsincheck, DateTime tdPledgedate, int tnTransfermodeclearance, string tcBenidxmlfile, int tnDonotSquareoff, int tnShortageacrossproduct)
         {
@@ -284,7 +284,7 @@ namespace beneficiarytoclient
                 string mBranchFilter = string.Empty;
                 if (!string.IsNullOrEmpty(tcBranchFilter))
                 {
-                    mBranchFilter = " AND (" + tcBranchFilter.Replace("|", "OR") + ")";
+                    mBranchFilter = " AND (" + tcBranchFilter.Replace("|", " OR ") + ")";
                 }
 
                 string mBranchCode1 = string.Empty;
@@ -409,7 +409,7 @@ namespace beneficiarytoclient
                 string mBranchFilter1 = string.Empty;
                 if (!string.IsNullOrEmpty(tcBranchFilter))
                 {
-                    mBranchFilter1 = " and (" + tcBranchFilter.Replace("|", "or") + ")";
+                    mBranchFilter1 = " and (" + tcBranchFilter.Replace("|", " or ") + ")";
                 }
                 if (tnDisplayledgerbalances == 1)
                 {
@@ -652,7 +652,7 @@ namespace beneficiarytoclient
                 lcSQLStatement += ", tr.settno";
                 lcSQLStatement += ", tr.qty payoutqty, 0 payinqty, tr.sqoffqty";
                 lcSQLStatement += " FROM trade_obligation tr, account acctable";
-                lcSQLStatement += " WHERE tr.code = acctable.acccode";
+                lcSQLStatement += " WHERE tr.code = acctable.acccode AND tr.acc_type = acctable.acc_type";
                 lcSQLStatement += " AND tr.buysell = 'B'";
                 lcSQLStatement += " AND tr.acc_type = '" + loLdcommon.gcFirmnumber + "' AND ";
                 lcSQLStatement += " tr.qty > 0";
@@ -677,7 +677,7 @@ namespace beneficiarytoclient
                     lcSQLStatement += ", au.sqoffqty";
                     lcSQLStatement += " FROM auction_obligation au, account acctable";
                 }
-                lcSQLStatement += " WHERE au.code = acctable.acccode";
+                lcSQLStatement += " WHERE au.code = acctable.acccode AND au.acc_type = acctable.acc_type";
                 lcSQLStatement += " AND au.acc_type = '" + loLdcommon.gcFirmnumber + "' AND ";
                 lcSQLStatement += " au.qty > 0";
                 lcSQLStatement += " AND au.payoutdate >= TO_DATE('" + mPayoutfrom.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY') ";
@@ -694,7 +694,7 @@ namespace beneficiarytoclient
                 }
                 lcSQLStatement += ", 0 payoutqty, -1 * sh.qty payinqty, 0 sqoffqty";
                 lcSQLStatement += " FROM shortage_obligation sh, account acctable";
-                lcSQLStatement += " WHERE sh.code = acctable.acccode";
+                lcSQLStatement += " WHERE sh.code = acctable.acccode AND sh.acc_type = acctable.acc_type";
                 lcSQLStatement += " AND sh.acc_type = '" + loLdcommon.gcFirmnumber + "' AND ";
                 lcSQLStatement += " sh.qty > 0";
                 lcSQLStatement += " AND sh.payoutdate >= TO_DATE('" + mPayoutfrom.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY') ";
@@ -1022,7 +1022,7 @@ namespace beneficiarytoclient
                 {
                     for (int lnI = foResult.Rows.Count - 1; lnI >= 0; lnI += -1)
                     {
-                        DataRow[] dr = foResult1.Select("Acccode='" + foResult.Rows[lnI]["bencode"]?.ToString() + "' AND code='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND scripcode='" + foResult.Rows[lnI]["scripcode"]?.ToString() + "' AND procflag='" + foResult.Rows[lnI]["procflag"]?.ToString() + "'");
+                        DataRow[] dr = foResult1.Select("Acccode='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND code='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND scripcode='" + foResult.Rows[lnI]["scripcode"]?.ToString() + "' AND procflag='" + foResult.Rows[lnI]["procflag"]?.ToString() + "'");
                         if (dr.Length == 0)
                         {
                             foResult.Rows[lnI].Delete();
@@ -1061,7 +1061,7 @@ namespace beneficiarytoclient
                 {
                     if (Regex.Match(loException.StackTrace, "line [0-9]+").Index > 0)
                     {
-                        lnRow = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("line", 0) + 6));
+                        lnRow = Convert.ToInt32(Regex.Match(loException.StackTrace, "line ([0-9]+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error => " + loException.Message + Environment.NewLine + "Source => " + MethodBase.GetCurrentMethod().Name + "; Row => " + lnRow.ToString();
