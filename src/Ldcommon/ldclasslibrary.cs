@@ -17,6 +17,12 @@ namespace Ldcommon
         public string gcBranchid = string.Empty;
         public string gcBranchcode = string.Empty;
         public int gnFinancialyear;
+        public string gcFinancialyear = string.Empty;
+        public string gcLoginipaddress = string.Empty;
+        public string gcOracledmpdir = string.Empty;
+        // the date formats the SQL is written with: to_date('<date>', 'dd/mm/yyyy') and Oracle's DD-MON-YYYY
+        public string pcSQLDateFormat = "dd/MM/yyyy";
+        public string gcDateFormat = "dd-MMM-yyyy";
         public int gnSubho;
         public string[] gaSubbranchho = new string[0];
         public string[] gaSubbranchcode = new string[0];
@@ -27,6 +33,8 @@ namespace Ldcommon
         public int gnIntroducerfilter;
         public int gnRelationshipfilter;
         public int gnCurDealerfilter;
+        public int gnCrossdealerfilter;
+        public int gnIndividuallogin;
 
         // The firm's setup parameters for the financial year: its dates (frdt_s, todt_s) and the allowed
         // date range (lodt_s, hidt_s).
