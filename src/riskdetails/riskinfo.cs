@@ -1,0 +1,10 @@
+namespace riskdetails
+{
+    // The maker's risk engine: how much margin each client has.
+    public class riskinfo
+    {
+        public riskinfo()
+        {
+        }
+    }
+}
