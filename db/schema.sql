@@ -40,3 +40,31 @@ CREATE TABLE dp_freeze (acc_type varchar(10), bencode varchar(20), scripcode var
 CREATE TABLE client_block (acc_type varchar(10), acccode varchar(20));
 CREATE TABLE obligation (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, code varchar(20), scripcode varchar(20), buysell varchar(1), qty numeric, status varchar(1));
 CREATE TABLE margin_obligation (acc_type varchar(10), code varchar(20), scripcode varchar(20), marginqty numeric, holdqty numeric);
+
+-- Stockrelease
+CREATE TABLE irdt_feedtypemaster (tcfirmnumber varchar(10), tnfeedsrno numeric, tnlogicused numeric, tcfeedsrno varchar(10), tcdescription varchar(100));
+CREATE TABLE irm_clientmaster (tcfirmnumber varchar(10), tcclientcode varchar(20), tcbranchcode varchar(20), tcclienttypecode varchar(10), tnisblocked numeric, tcdealercode varchar(20), tccurdealercode varchar(20), tcsubbranchcode varchar(20));
+CREATE TABLE irt_clienttransactions (tcfirmnumber varchar(10), tcclientcode varchar(20), tcisinnumber varchar(12), tcdpid varchar(16), tcquantity varchar(20), tcissuenumber varchar(20), tcannouncement varchar(100), tdbenefdate date, nconstantfactor numeric, nbalanceqty numeric, nbenefdays numeric, nfeedtypeid numeric, tldateofcalc date, tdentrydate date, tcreferenceno varchar(20), tdtransactiondate date, tnmoduleid numeric, tcfeedsrno varchar(10), tctransactioncode varchar(10), tcbranchcode varchar(20), tcfamilycode varchar(20), tcsubfamilycode varchar(20), tcteamleadercode varchar(20), tcintroducercode varchar(20), tcbackofficecode varchar(20));
+CREATE TABLE irm_branchmaster (tcfirmnumber varchar(10), tcbranchcode varchar(20), tcbranchname varchar(60), tdstartdate date);
+CREATE TABLE irdt_transactionmaster (tcfirmnumber varchar(10), tctransactioncode varchar(10), tcdescription varchar(100));
+CREATE TABLE irm_clienttypemaster (tcfirmnumber varchar(10), tcclienttypecode varchar(10));
+
+-- Bentobensebimtfmovementformula
+CREATE TABLE tfplist_benclient (cfirmid varchar(10), cambeneficiaryaccountno varchar(20), ctaxstatus varchar(1), cbenownership varchar(10), cclass varchar(10), cbaltotlldist varchar(10), ntfnbal numeric, nlsttfnbal numeric, dentrytfndate date, nnewpct2 numeric, dacctfndate date, cmodificationtype varchar(1));
+
+-- Pledgetoclientbreakup
+CREATE TABLE itemp_benmode_to_client1all (dptype varchar(2), instrumentid varchar(12), scripcd varchar(10), dpid varchar(16), clientid varchar(16), relationshipid varchar(10), dpqty numeric, dpqtyf numeric, virtual_entry_flag integer, relationshipdescription varchar(60));
+CREATE TABLE scrip_bengroup (firmnumber varchar(10), holder_sort numeric, clientid varchar(16), clienttypedesc varchar(30), branchid numeric, scripcd varchar(10), dpid varchar(16), statecode varchar(10), cspartytype varchar(10), cspartycode varchar(20), instrumentid varchar(12), benpos varchar(10));
+CREATE TABLE relationship (cus_smic_code varchar(10), relationshipdesc varchar(60), shortname varchar(30), email varchar(60), tel_res_no varchar(20), cus_mobile_no1 varchar(20), cus_mobile_no2 varchar(20), cus_add1_x varchar(60), cus_add2_x varchar(60), cus_add3_x varchar(60));
+CREATE TABLE scrip1 (scripcd varchar(10), isin varchar(12), downloaddate date, sectorcode varchar(10), industrycode varchar(10));
+CREATE TABLE dpmbworking (firmnumber varchar(10), dpid varchar(16), clientid varchar(16), benpos varchar(10), benname varchar(60));
+CREATE TABLE itemp_branch_detail (branchcode numeric, branchdesc varchar(60), drysegid varchar(1));
+CREATE TABLE cliparty (firmnumber varchar(10), statecode varchar(10), cspartytype varchar(10), cspartycode varchar(20), cus_smic_code varchar(10), shortname varchar(30), sectorcode varchar(10), branchid numeric, cus_mobile_no1 varchar(20), cus_mobile_no2 varchar(20), cus_add1_x varchar(60), cus_add2_x varchar(60), cus_add3_x varchar(60));
+CREATE TABLE industrycodes (industrycode varchar(10), subindustrycode varchar(10), industrydesc varchar(60));
+-- The breakup of the work rows: each row's dpqtyf is the client's full quantity of the instrument over all
+-- its rows, and its relationship description comes from the relationship master.
+CREATE PROCEDURE pdtran_pro_ben_to_clientall() LANGUAGE sql AS $$
+UPDATE itemp_benmode_to_client1all a
+   SET dpqtyf = (SELECT sum(x.dpqty) FROM itemp_benmode_to_client1all x WHERE x.instrumentid = a.instrumentid AND x.scripcd = a.scripcd AND x.dpid = a.dpid AND x.clientid = a.clientid),
+       relationshipdescription = coalesce((SELECT max(r.relationshipdesc) FROM relationship r WHERE r.cus_smic_code = a.relationshipid), a.relationshipdescription);
+$$;

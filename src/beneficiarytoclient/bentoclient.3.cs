@@ -107,7 +107,7 @@ lcSqlstatement = lcSqlstatement + " ) values (";
 lcSqlstatement = lcSqlstatement + " 'OD' ,:rpInstrid, ";
 lcSqlstatement = lcSqlstatement + " :rpScripcd ,:rpDpid, ";
 lcSqlstatement = lcSqlstatement + " :rpClientid, ";
-lcSqlstatement = lcSqlstatement + " :rpRelationship, ";
+lcSqlstatement = lcSqlstatement + " :rpRelationshipid, ";
 lcSqlstatement = lcSqlstatement + " :rpQty, ";
 lcSqlstatement = lcSqlstatement + " :rpVirtual_entry, ";
 lcSqlstatement = lcSqlstatement + " :rpRelationshipid)";
@@ -126,10 +126,10 @@ cmd.ArrayBindCount = Convert.ToInt32(lcInstrumentidvalues.Count());
 pInstrid.Value = lcInstrumentidvalues.ToArray();
 pScripcd.Value = lcScripcdvalues.ToArray();
 pRelationshipid.Value = lcRelationshipidvalues.ToArray();
-pDpid.Value = lcClientidvalues.ToArray();
+pDpid.Value = lcDpidvalues.ToArray();
 pQty.Value = lcQtyarray.ToArray();
 pVirtualentry.Value = lnVirtualentryarray.ToArray();
-pClientid.Value = lcDpidvalues.ToArray();
+pClientid.Value = lcClientidvalues.ToArray();
 
 
 cmd.Parameters.Clear();
@@ -205,7 +205,7 @@ lcSqlstatement = lcSqlstatement + " ) values (";
 lcSqlstatement = lcSqlstatement + " 'OD' ,:rpInstrid, ";
 lcSqlstatement = lcSqlstatement + " :rpScripcd ,:rpDpid, ";
 lcSqlstatement = lcSqlstatement + " :rpClientid, ";
-lcSqlstatement = lcSqlstatement + " :rpRelationship, ";
+lcSqlstatement = lcSqlstatement + " :rpRelationshipid, ";
 lcSqlstatement = lcSqlstatement + " :rpQty, ";
 lcSqlstatement = lcSqlstatement + " :rpVirtual_entry, ";
 lcSqlstatement = lcSqlstatement + " :rpRelationshipid)";
@@ -224,10 +224,10 @@ cmd.ArrayBindCount = Convert.ToInt32(lcInstrumentidvalues.Count());
 pInstrid.Value = lcInstrumentidvalues.ToArray();
 pScripcd.Value = lcScripcdvalues.ToArray();
 pRelationshipid.Value = lcRelationshipidvalues.ToArray();
-pDpid.Value = lcClientidvalues.ToArray();
+pDpid.Value = lcDpidvalues.ToArray();
 pQty.Value = lcQtyarray.ToArray();
 pVirtualentry.Value = lnVirtualentryarray.ToArray();
-pClientid.Value = lcDpidvalues.ToArray();
+pClientid.Value = lcClientidvalues.ToArray();
 cmd.Parameters.Clear();
 // Add the command parameters
 cmd.Parameters.Add(pInstrid);
@@ -372,12 +372,12 @@ lcSqlstatement = lcSqlstatement + " and b.branchid = h.branchcode ";
 
 
 string lcGrpstring = string.Empty;
-lcGrpstring = lcGrpstring + " group by instrumentid, ";
-lcGrpstring = lcGrpstring + " scripcd,dpid, ";
-lcGrpstring = lcGrpstring + " clientid, ";
-lcGrpstring = lcGrpstring + " relationshipid, ";
-lcGrpstring = lcGrpstring + " virtual_entry_flag, ";
-lcGrpstring = lcGrpstring + " RELATIONSHIPDESCRIPTION";
+lcGrpstring = lcGrpstring + " group by a.instrumentid, b.holder_sort, bb.benname, d.isin, b.clientid, b.clienttypedesc, c.relationshipdesc, ";
+lcGrpstring = lcGrpstring + " a.scripcd,a.dpid, a.dpqty, a.dpqtyf, b.branchid, h.branchdesc, h.drysegid, d.downloaddate, ";
+lcGrpstring = lcGrpstring + " a.clientid, c.cus_smic_code, c.shortname, c.email, c.tel_res_no, c.cus_mobile_no1, c.cus_mobile_no2, ";
+lcGrpstring = lcGrpstring + " a.relationshipid, c.cus_add1_x, c.cus_add2_x, c.cus_add3_x, ";
+lcGrpstring = lcGrpstring + " a.virtual_entry_flag, ";
+lcGrpstring = lcGrpstring + " a.RELATIONSHIPDESCRIPTION";
 
 
 loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement, loLdcommon.gcConn, loLdcommon.gcFirmnumber);
@@ -435,7 +435,7 @@ string lcSqlstatement1 = string.Empty;
 lcSqlstatement1 = lcSqlstatement1 + " select b.holder_sort,bb.benname,  a.instrumentid,";
 lcSqlstatement1 = lcSqlstatement1 + " d.isin, ";
 lcSqlstatement1 = lcSqlstatement1 + " a.scripcd,b.clientid, ";
-lcSqlstatement1 = lcSqlstatement1 + " b.clienttypedesc, a.dpid,c.cus_smic_code,c.shortname,c.sectorcode,g.industrydesc,";
+lcSqlstatement1 = lcSqlstatement1 + " b.clienttypedesc, a.dpid,e.cus_smic_code,e.shortname,e.sectorcode,g.industrydesc,";
 lcSqlstatement1 = lcSqlstatement1 + " '' as relationshipid,'' as relationshipdescription, ";
 lcSqlstatement1 = lcSqlstatement1 + " to_char(b.branchid) as relationshipcode, to_char(b.branchid) as relationshipdesc, ";
 lcSqlstatement1 = lcSqlstatement1 + " to_char(b.branchid) as branchid, ";
@@ -482,7 +482,7 @@ lcSqlstatement2 = lcSqlstatement2 + " a.virtual_entry_flag,";
 lcSqlstatement2 = lcSqlstatement2 + " 1,'Y',";
 lcSqlstatement2 = lcSqlstatement2 + " '') as virtualentrydesc, ";
 lcSqlstatement2 = lcSqlstatement2 + " c.branchid as branchcode, c.branchid||' '||h.branchdesc as branch, ";
-lcSqlstatement2 = lcSqlstatement2 + " d.isin,d.downloaddate,";
+lcSqlstatement2 = lcSqlstatement2 + " d.isin,d.downloaddate, case when c.cus_mobile_no1 is null then c.cus_mobile_no2 else c.cus_mobile_no1 end as mobileno, case when c.cus_add1_x is null then (case when c.cus_add2_x is null then c.cus_add3_x else c.cus_add2_x end) else c.cus_add1_x end as cus_add1_x,";
 lcSqlstatement2 = lcSqlstatement2 + "  case when h.drysegid='1' then  0 else 1 end as drysegid ";
 lcSqlstatement2 = lcSqlstatement2 + " from itemp_benmode_to_client1all a, ";
 lcSqlstatement2 = lcSqlstatement2 + " cliparty c, ";
@@ -506,7 +506,7 @@ lcSqlstatement2 = lcSqlstatement2 + " and c.sectorcode = g.industrycode and d.in
 lcSqlstatement2 = lcSqlstatement2 + " and c.branchid = h.branchcode ";
 
 lcSqlstatement = lcSqlstatement + lcGrpstring;
-lcSqlstatement2 = lcSqlstatement1 + lcSqlstatement2;
+lcSqlstatement2 = lcSqlstatement1 + " union " + lcSqlstatement2;
 
 loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement, loLdcommon.gcConn, loLdcommon.gcFirmnumber);
 

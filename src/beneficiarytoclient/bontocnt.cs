@@ -81,11 +81,11 @@ namespace beneficiarytoclient
                                         }
                                         else
                                         {
-                                            Query1 = Query1 + " )";
                                             break;
                                         }
                                     }
                                 }
+                                Query1 = Query1 + " ))";
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
@@ -99,7 +99,7 @@ namespace beneficiarytoclient
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            Query = Query + "jar.tcSubfamilycode='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
+                                            Query = Query + "ctz.tcSubfamilycode='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
                                         }
 
                                         else if (loLdcommon.gnDealerfilter == 1)
@@ -140,11 +140,11 @@ namespace beneficiarytoclient
                                             }
                                             else
                                             {
-                                                Query = Query + " )";
                                                 break;
                                             }
                                         }
                                     }
+                                    Query = Query + " ))";
 
                                 }
 
@@ -153,8 +153,8 @@ namespace beneficiarytoclient
                             else
                             {   // super HO's, HO's 
 
-                                Query1 = " and  ((bud.tcbranchcode='A9999')";
-                                Query1 = Query1 + " or (bud.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "' and bud.tcBackofficecode='" + Sqlvalue(loLdcommon.gcUserid) + "'";
+                                Query1 = " and  ((btz.tcbranchcode='A9999')";
+                                Query1 = Query1 + " or (btz.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "' and btz.tcBackofficecode='" + Sqlvalue(loLdcommon.gcUserid) + "'";
                                 Query1 = Query1 + "))";
                             }
 
@@ -317,7 +317,7 @@ namespace beneficiarytoclient
             }//--catch(Exception ex)
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

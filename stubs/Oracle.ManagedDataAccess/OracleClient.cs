@@ -17,7 +17,8 @@ namespace Oracle.ManagedDataAccess.Client
 {
     public enum OracleDbType { Char, NChar, Varchar2, NVarchar2, Double, Decimal, Int16, Int32, Int64, Date }
 
-    public sealed class OracleConnection : IDisposable
+    // A DbConnection, as ODP.NET's is (callers cast it to DbConnection).
+    public sealed class OracleConnection : DbConnection
     {
         internal NpgsqlConnection moConn;
         internal NpgsqlTransaction moTran;
@@ -27,12 +28,37 @@ namespace Oracle.ManagedDataAccess.Client
             moConn = new NpgsqlConnection(tcConnectionstring);
         }
 
-        public ConnectionState State
+        public override string ConnectionString
+        {
+            get { return moConn.ConnectionString; }
+            set { moConn.ConnectionString = value; }
+        }
+
+        public override string Database => moConn.Database;
+        public override string DataSource => moConn.DataSource;
+        public override string ServerVersion => moConn.ServerVersion;
+
+        public override ConnectionState State
         {
             get { return moConn.State == ConnectionState.Open ? ConnectionState.Open : ConnectionState.Closed; }
         }
 
-        public void Open()
+        public override void ChangeDatabase(string tcDatabase)
+        {
+            moConn.ChangeDatabase(tcDatabase);
+        }
+
+        protected override DbTransaction BeginDbTransaction(IsolationLevel tnLevel)
+        {
+            throw new NotSupportedException("BeginTransaction() returns an OracleTransaction");
+        }
+
+        protected override DbCommand CreateDbCommand()
+        {
+            throw new NotSupportedException("CreateCommand() returns an OracleCommand");
+        }
+
+        public override void Open()
         {
             try
             {
@@ -44,7 +70,7 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
-        public void Close()
+        public override void Close()
         {
             if (moTran != null && State == ConnectionState.Open)
             {
@@ -54,18 +80,22 @@ namespace Oracle.ManagedDataAccess.Client
             moConn.Close();
         }
 
-        public void Dispose()
+        protected override void Dispose(bool tlDisposing)
         {
-            Close();
-            moConn.Dispose();
+            if (tlDisposing)
+            {
+                Close();
+                moConn.Dispose();
+            }
+            base.Dispose(tlDisposing);
         }
 
-        public OracleCommand CreateCommand()
+        public new OracleCommand CreateCommand()
         {
             return new OracleCommand(null, this);
         }
 
-        public OracleTransaction BeginTransaction()
+        public new OracleTransaction BeginTransaction()
         {
             moTran = moConn.BeginTransaction();
             return new OracleTransaction(this);

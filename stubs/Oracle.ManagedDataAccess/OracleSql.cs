@@ -14,7 +14,21 @@ namespace Oracle.ManagedDataAccess.Client
         {
             string lcSql = tcSql;
             lcSql = AliasDerivedTables(lcSql);
+            lcSql = RownumLimit(lcSql);
             return lcSql;
+        }
+
+        // A closing "and rownum <= n" (< n, = 1) keeps the first rows: LIMIT n (rownum = n > 1 matches none).
+        private static string RownumLimit(string tcSql)
+        {
+            Match loMatch = Regex.Match(Mask(tcSql), @"\band\s+rownum\s*(<=|<|=)\s*(\d+)\s*;?\s*$", RegexOptions.IgnoreCase);
+            if (!loMatch.Success)
+            {
+                return tcSql;
+            }
+            int lnLimit = int.Parse(loMatch.Groups[2].Value);
+            lnLimit = loMatch.Groups[1].Value == "<" ? lnLimit - 1 : loMatch.Groups[1].Value == "=" ? (lnLimit == 1 ? 1 : 0) : lnLimit;
+            return tcSql.Substring(0, loMatch.Index) + " LIMIT " + lnLimit;
         }
 
         // FROM (SELECT ...) with no alias: Oracle allows it, PostgreSQL 15 wants one.

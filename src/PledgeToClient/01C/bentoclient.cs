@@ -79,7 +79,7 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "DacctfnDate <= " + "TO_DATE('" + tdTransactiondate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')" + " and ";
                     lcClientsql = lcClientsql + "cTaxstatus in('2','3') and ";
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
-                    lcClientsql = lcClientsql + " group by cBeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
+                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
                 }
                 else
                 {
@@ -97,7 +97,7 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "DacctfnDate <= " + "TO_DATE('" + tdTransactiondate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')" + " and ";
                     lcClientsql = lcClientsql + "cTaxstatus in('5','6') and ";
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
-                    lcClientsql = lcClientsql + " group by cBeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
+                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
                 }
                 OracleCommand loClientcmd = new OracleCommand(lcClientsql, loLdcommon.gcConn);
                 loClientcmd.BindByName = true;
