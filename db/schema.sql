@@ -40,3 +40,19 @@ CREATE TABLE dp_freeze (acc_type varchar(10), bencode varchar(20), scripcode var
 CREATE TABLE client_block (acc_type varchar(10), acccode varchar(20));
 CREATE TABLE obligation (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, code varchar(20), scripcode varchar(20), buysell varchar(1), qty numeric, status varchar(1));
 CREATE TABLE margin_obligation (acc_type varchar(10), code varchar(20), scripcode varchar(20), marginqty numeric, holdqty numeric);
+
+-- CopyFiletoServer
+CREATE TABLE perssched (banefaccid numeric, perslmatno varchar(20), perslname varchar(100), perslrela varchar(20), persbday date, persperc varchar(10), contfirmcode varchar(10), schmclmstatus varchar(10), pipcode varchar(20), contpholdname varchar(100), contfrism varchar(20), susrid varchar(10), idnttype varchar(10));
+-- Imports the beneficiaries' dump that CopyFiletoServer uploaded to the transfer folder tcdumpdir (read by the server):
+-- one perssched row a line, its columns but contfirmcode comma-separated in table order, for the firm tcfirm.
+CREATE SCHEMA vafile_funcs;
+CREATE PROCEDURE vafile_funcs.impexp(tcfirm varchar, tcfyear varchar, tcfilename varchar, tcdumpdir varchar) LANGUAGE sql AS $$
+INSERT INTO perssched (contfirmcode, banefaccid, perslmatno, perslname, perslrela, persbday, persperc, schmclmstatus, pipcode, contpholdname, contfrism, susrid, idnttype)
+SELECT tcfirm, f[1]::numeric, f[2], f[3], f[4], f[5]::date, f[6], f[7], f[8], f[9], f[10], f[11], f[12]
+FROM (SELECT string_to_array(lcline, ',', '') AS f FROM regexp_split_to_table(rtrim(pg_read_file(rtrim(tcdumpdir, '/') || '/' || tcfilename), E'\r\n'), E'\r?\n') AS lcline WHERE lcline <> '') AS x
+$$;
+
+-- BentoBenAddition
+CREATE SEQUENCE foobp_seq;
+CREATE SEQUENCE foodt_refno_seq;
+CREATE TABLE sdtlt (trbrcd varchar(10), trdt varchar(20), trexh varchar(10), trbkty varchar(10), trset numeric, trsubref numeric, trrefno varchar(20), trrtref varchar(20), trglob numeric, trtrty numeric, trinpt numeric, trtrdt date, trextref varchar(20), trqty numeric, trfqty numeric, trft varchar(2), trprd varchar(20), trproglvl numeric, trsgn varchar(20), trdelcust varchar(20), trft1 varchar(10), trrefdt date, trorigkey varchar(10), trstatuscd varchar(10), trorigcd varchar(10), trsubbrocd varchar(20), trdealer varchar(100));

@@ -81,6 +81,12 @@ namespace Oracle.ManagedDataAccess.Client
             moConnection = toConnection;
         }
 
+        // As in ODP.NET, null once the transaction is committed or rolled back.
+        public OracleConnection Connection
+        {
+            get { return moConnection.moTran != null ? moConnection : null; }
+        }
+
         public void Commit()
         {
             moConnection.moTran.Commit();
@@ -196,6 +202,11 @@ namespace Oracle.ManagedDataAccess.Client
         public OracleParameter Add(string tcName, OracleDbType tnType)
         {
             return Add(new OracleParameter(tcName, tnType));
+        }
+
+        public OracleParameter Add(string tcName, object toValue)
+        {
+            return Add(new OracleParameter(tcName, toValue));
         }
 
         public void Clear()

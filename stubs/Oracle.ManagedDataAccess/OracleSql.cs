@@ -14,7 +14,42 @@ namespace Oracle.ManagedDataAccess.Client
         {
             string lcSql = tcSql;
             lcSql = AliasDerivedTables(lcSql);
+            lcSql = SequenceNextval(lcSql);
+            lcSql = MergeSetTargets(lcSql);
+            lcSql = BlockStatements(lcSql);
             return lcSql;
+        }
+
+        // seq.NEXTVAL becomes nextval('seq').
+        private static string SequenceNextval(string tcSql)
+        {
+            return Rewrite(tcSql, @"\b([A-Za-z_][\w$#]*(?:\.[A-Za-z_][\w$#]*)?)\.nextval\b", m => "nextval('" + m.Groups[1].Value + "')");
+        }
+
+        // MERGE ... UPDATE SET a.col = ...: PostgreSQL wants the target columns unqualified.
+        private static string MergeSetTargets(string tcSql)
+        {
+            Match loMerge = Regex.Match(Mask(tcSql), @"^\s*merge\s+into\s+[\w.$#]+\s+(?!using\b)(\w+)", RegexOptions.IgnoreCase);
+            return loMerge.Success ? Rewrite(tcSql, @"(?<=(?:\bupdate\s+set|,)\s*)" + loMerge.Groups[1].Value + @"\.(?=\w+\s*=)", m => "") : tcSql;
+        }
+
+        // BEGIN <statements> END; with no declarations (its binds already written in as literals): the statements.
+        private static string BlockStatements(string tcSql)
+        {
+            Match loBlock = Regex.Match(Mask(tcSql), @"^\s*begin\b(.*)\bend\s*;\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return loBlock.Success ? tcSql.Substring(loBlock.Groups[1].Index, loBlock.Groups[1].Length) : tcSql;
+        }
+
+        // Replaces each match of tcPattern found on the masked text with what toReplace gives.
+        private static string Rewrite(string tcSql, string tcPattern, Func<Match, string> toReplace)
+        {
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(Mask(tcSql), tcPattern, RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                loSql.Remove(laMatches[i].Index, laMatches[i].Length).Insert(laMatches[i].Index, toReplace(laMatches[i]));
+            }
+            return loSql.ToString();
         }
 
         // FROM (SELECT ...) with no alias: Oracle allows it, PostgreSQL 15 wants one.

@@ -348,7 +348,7 @@ namespace beneficiarytoclient
                                         lcTrfqty.Add(0);
                                         lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
                                         lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                        lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
+                                        lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
                                         lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
 
                                         //TRDT
@@ -404,8 +404,8 @@ namespace beneficiarytoclient
                                     lcSqlfullstring8.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
                                     lnSqlfullstring3.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                     lcSqlfullstring12.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                    lcSqlfullstring11.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                    lnSqlfullstring6.Add(Convert.ToInt32(loDatatable.Rows[i]["CtrTrtyGroup"]));
+                                    lcSqlfullstring11.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
+                                    lnSqlfullstring6.Add(Convert.ToInt32(Convert.ToString(loDatatable.Rows[i]["CtrTrtyGroup"]) == "" ? loDatatable.Rows[i]["TrtyGroup"] : loDatatable.Rows[i]["CtrTrtyGroup"]));
 
                                     loDatatable1 = new DataTable();
                                     lcSqlStatement = "select FOOBP_SEQ.NEXTVAL as  subref, ";

@@ -10,8 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.FileIO;
-using Riskdetails;
-using initconnect;
+using riskdetails;
 
 namespace beneficiarytoclient
 	{
@@ -51,10 +50,10 @@ namespace beneficiarytoclient
 					for (int i = 0; i <= loDatatable.Rows.Count - 1; i++)
 						{
 						liCommand.CommandText = "merge into perssched a ";
-						liCommand.CommandText += "using (select ? as banefaccid, ? as perslmatno, ? as perslname, ? as perslrela, ";
-						liCommand.CommandText += "? as persbday, ? as persperc, ? as contfirmcode,? as schmclmstatus,? as pipcode,";
-						liCommand.CommandText += "? as contpholdname, ? as contfrism, ? as susrid, ? as idnttype from dual) b ";
-						liCommand.CommandText += "on (a.firmcode = b.contfirmcode and a.schmclmstatus = b.schmclmstatus ";
+						liCommand.CommandText += "using (select ? as banefaccid, ? as contpholdname, ? as contfrism, ? as perslmatno, ";
+						liCommand.CommandText += "? as perslname, ? as persbday, ? as contfirmcode,? as pipcode,? as schmclmstatus,";
+						liCommand.CommandText += "? as susrid, null as perslrela, null as persperc, null as idnttype from dual) b ";
+						liCommand.CommandText += "on (a.contfirmcode = b.contfirmcode and a.schmclmstatus = b.schmclmstatus ";
 						liCommand.CommandText += "and a.contpholdname = b.contpholdname and a.pipcode = b.pipcode) ";
 						liCommand.CommandText += "when matched then update set a.banefaccid = b.banefaccid, ";
 						liCommand.CommandText += "a.perslmatno = b.perslmatno, a.perslname = b.perslname, ";
@@ -125,7 +124,7 @@ namespace beneficiarytoclient
 				if (Regex.IsMatch(e.StackTrace, @":line (?:[a-zA-Z]:)?.*\d+"))
 					{
 					if (Conversion.Val(Regex.Match(e.StackTrace, @":line (?:[a-zA-Z]:)?.*\d+").Index) > 0)
-						tnErrorline = Convert.ToInt32((e.StackTrace.Substring(e.StackTrace.IndexOf(":line", 0) + 6)));
+						tnErrorline = Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value);
 					}
 				loLdcommon.gcErrormessage = "Forms/functions/Procedure: " + e.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + " " + "Error Line: " + tnErrorline.ToString();
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -135,7 +134,7 @@ namespace beneficiarytoclient
 				}
 			finally
 				{
-				loLdcommon.moDataadapter.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				loLdcommon.moDataadapter = null;
 				loLdcommon.gcConn.Dispose();
 				loLdcommon.gcConn = null;
