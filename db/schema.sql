@@ -40,3 +40,7 @@ CREATE TABLE dp_freeze (acc_type varchar(10), bencode varchar(20), scripcode var
 CREATE TABLE client_block (acc_type varchar(10), acccode varchar(20));
 CREATE TABLE obligation (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, code varchar(20), scripcode varchar(20), buysell varchar(1), qty numeric, status varchar(1));
 CREATE TABLE margin_obligation (acc_type varchar(10), code varchar(20), scripcode varchar(20), marginqty numeric, holdqty numeric);
+
+-- bentobenformula
+CREATE SCHEMA kyctmp;
+CREATE TABLE kyctmp.tmp_short_open_debit_1 (firmnumber varchar(10), fdtransactiondate date, ldt_sebitrandatetime timestamp, fcintroducer varchar(20), fcdpid varchar(16), fcclientcode varchar(20), lead_inside_id varchar(20), fcbenacccode varchar(20), fnpledgableqty numeric);

@@ -47,7 +47,6 @@ namespace beneficiarytoclient
 
                 for (int i = 0; i <= dtBenholding.Rows.Count - 1; i++)
                 {
-                    dtBenholding.Rows[i]["fnclosing_balance"]=0;
                 }
 
 
@@ -55,8 +54,8 @@ namespace beneficiarytoclient
 
                 dtBenholding=dtBenholding.DefaultView.ToTable();
 
-                string introtxt = string.Empty;
-                string introtxtnew = string.Empty;
+                string introtxt = " 1=1 ";
+                string introtxtnew = " 1=1 ";
                 string introtxtdisp = string.Empty;
                 string gdealertxt = string.Empty;
                 string gteamleadertxt = string.Empty;
@@ -84,7 +83,7 @@ namespace beneficiarytoclient
                             {
                                 string lcBranchParam = ":branchfilter" + loBranchfilterValues.Count.ToString();
                                 loBranchfilterValues.Add(loLdcommon.gaSubbranchho[i]);
-                                introtxt = introtxt + " or a.fcintroducer=" + lcBranchParam + " ";
+                                introtxt = introtxt + " or fcintroducer=" + lcBranchParam + " ";
                                 introtxtnew = introtxtnew + " or lead_inside_id =" + lcBranchParam + " ";
                                 introtxtdisp = introtxtdisp + " or lead_inside_id =" + lcBranchParam + " ";
                                 gdealertxt = gdealertxt + " or a.fcdealercode=" + lcBranchParam + " ";
@@ -96,8 +95,8 @@ namespace beneficiarytoclient
                                 {
                                     if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        introtxt = introtxt + " or ";
-                                        introtxtnew = introtxtnew + " or ";
+                                        introtxt = introtxt + " ";
+                                        introtxtnew = introtxtnew + " ";
                                         introtxtdisp = introtxtdisp + " or ";
                                         gfamilytxt = gfamilytxt + " or ";
                                         gfamilytxtnew = gfamilytxtnew + " or ";
@@ -175,7 +174,7 @@ namespace beneficiarytoclient
                         {
                             string lcBranchParam = ":branchfilter" + loBranchfilterValues.Count.ToString();
                             loBranchfilterValues.Add(loLdcommon.gcBranchcode);
-                            introtxt = " a.fcintroducer=" + lcBranchParam + " ";
+                            introtxt = " fcintroducer=" + lcBranchParam + " ";
                             introtxtnew = " lead_inside_id=" + lcBranchParam + " ";
                             introtxtdisp = " lead_inside_id=" + lcBranchParam + " ";
                             gdealertxt = " a.fcdealercode=" + lcBranchParam + " ";
@@ -193,23 +192,22 @@ namespace beneficiarytoclient
                 sSql = sSql + "            from ";
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
-                sSql = sSql + " firmnumber<>:firmnumber ";
+                sSql = sSql + " firmnumber=:firmnumber ";
                 sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
                 sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and fcintroducer=:pledgeecode";
 
 
-                sSql = sSql + " union all";
+                sSql = sSql + " union";
 
-                sSql = sSql + " union all";
 
                 sSql = sSql + " select ";
                 sSql = sSql + "*";
                 sSql = sSql + "            from ";
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
-                sSql = sSql + " firmnumber<>:firmnumber ";
+                sSql = sSql + " firmnumber=:firmnumber ";
                 sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
                 sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
@@ -217,27 +215,27 @@ namespace beneficiarytoclient
                 sSql = sSql + "  or";
                 sSql = sSql + "  (fcintroducer=:pledgeecode))";
                 sSql = sSql + " and ("+introtxt + ")";
-                sSql = sSql + " union all ";
+                sSql = sSql + " union ";
 
                 sSql = sSql + " select ";
                 sSql = sSql + "*";
                 sSql = sSql + "            from ";
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
-                sSql = sSql + " firmnumber<>:firmnumber ";
+                sSql = sSql + " firmnumber=:firmnumber ";
                 sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
                 sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and ((fcdpid=:fromdpid and fcclientcode=:fromdpcode)";
                 sSql = sSql + "  or";
                 sSql = sSql + "  (fcintroducer=:pledgeecode))";
-                
+                sSql = sSql + " union ";
                 sSql = sSql + " select ";
                 sSql = sSql + "*";
                 sSql = sSql + "            from ";
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
-                sSql = sSql + " firmnumber<>:firmnumber ";
+                sSql = sSql + " firmnumber=:firmnumber ";
                 sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
                 sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
@@ -247,14 +245,14 @@ namespace beneficiarytoclient
                 
                 sSql = sSql + " and (" + introtxtnew + ")";
 
-                sSql = sSql + " union all ";
+                sSql = sSql + " union ";
                 
                 sSql = sSql + " select ";
                 sSql = sSql + "*";
                 sSql = sSql + "            from ";
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
-                sSql = sSql + " firmnumber<>:firmnumber ";
+                sSql = sSql + " firmnumber=:firmnumber ";
                 sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
                 sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
@@ -275,7 +273,7 @@ namespace beneficiarytoclient
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 loLdcommon.moDataadapter.Fill(dtAvailBalance);
-                dtAvailBalance.PrimaryKey = new DataColumn[] { dtAvailBalance.Columns["fnmemberno"], dtAvailBalance.Columns["fcbenacccode"] };
+                dtAvailBalance.PrimaryKey = new DataColumn[] { dtAvailBalance.Columns["fcbenacccode"], dtAvailBalance.Columns["fcdpid"] };
 
                 DataRow r = null;
 
@@ -315,7 +313,7 @@ namespace beneficiarytoclient
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                     {
-                        newDatasetValues = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+                        newDatasetValues = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line ") + 6));
                     }
                 }
 

@@ -1,0 +1,47 @@
+using System;
+using System.Data;
+using Xunit;
+
+namespace beneficiarytoclient.Tests
+{
+    public class BentobenformulaTests
+    {
+        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFile)
+        {
+            DateTime ldDay = new DateTime(2024, 3, 5);
+            return new bentoclient().bentobenformula(ldDay, ldDay.AddDays(2), 0, 0, ldDay, 0, ldDay, "PLG1", "IN300B", "12345678", 0, loLdcommon, tcXmlFile, ldDay, 0, 0, "N");
+        }
+
+        [Fact]
+        public void CapsTheClosingBalanceAtThePledgeableQuantity()
+        {
+            Db.Exec("INSERT INTO kyctmp.tmp_short_open_debit_1 VALUES ('B1', DATE '2024-03-05', TIMESTAMP '2024-03-06 10:00', 'PLG1', 'IN300B', 'X', 'HO', 'BEN1', 40),"
+                + " ('B1', DATE '2024-03-05', DATE '2024-03-05', 'OTHER', 'IN300B', '12345678', 'BR2', 'BEN2', 70),"
+                + " ('B1', DATE '2024-03-05', TIMESTAMP '2024-03-07 09:00', 'PLG1', 'IN300B', 'X', 'HO', 'BEN3', 5)");
+            DataTable loHolding = new DataTable();
+            foreach (string lcColumn in new[] { "fcpartyname", "ispledgeable", "fnamount", "fcbenacccode", "fcbendpid" })
+            {
+                loHolding.Columns.Add(lcColumn);
+            }
+            loHolding.Columns.Add("fnclosing_balance", typeof(double));
+            loHolding.Columns.Add("fnpledged", typeof(double));
+            loHolding.Rows.Add("ZETA", "Y", "1000", "BEN1", "IN300B", 100, 10);
+            loHolding.Rows.Add("ALPHA", "Y", "500", "BEN2", "IN300B", 50, 0);
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("B1");
+            DataSet loResult = Run(loLdcommon, Db.Xml(loHolding));
+            Assert.NotNull(loResult);
+            Assert.Equal(2, loResult.Tables["benpledgehold"].Rows.Count);
+            DataTable loBenpledge = loResult.Tables["benpledge"];
+            Assert.Equal(("ALPHA", 50d), ((string)loBenpledge.Rows[0]["fcpartyname"], (double)loBenpledge.Rows[0]["fnclosing_balance"]));
+            Assert.Equal(("ZETA", 40d), ((string)loBenpledge.Rows[1]["fcpartyname"], (double)loBenpledge.Rows[1]["fnclosing_balance"]));
+        }
+
+        [Fact]
+        public void AMissingHoldingFileIsRefused()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("B2");
+            Assert.Null(Run(loLdcommon, "nofile.xml"));
+            Assert.StartsWith("Unable to Locate File nofile.xml.", loLdcommon.gcErrormessage);
+        }
+    }
+}
