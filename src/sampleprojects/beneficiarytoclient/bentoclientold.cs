@@ -186,10 +186,10 @@ namespace beneficiarytoclient
                 lcSqlstatement += "isin,vdptype,nvl(trunc(unpledgableunits),0) unpledgableunits,trunc(pledgdunits) pledgdunits,trunc(ubalanceunits) ubalanceunits,trunc(lockedunits) lockedunits,unbalanceunits,uunpblkunits,unpledgableunits, ";
                 lcSqlstatement += "unplguniquecode,parishid,is_serialnum,uc_formula_type,isin,uc_unpledge_formula,trunc(pe_unpledgableunits) as pe_unpledgableunits ";
                 lcSqlstatement += "from  ";
-                lcSqlstatement += "(select id from scrips where isin = '11111' and rowtype='F')  scripscursor,  ";
-                lcSqlstatement += "(select trim(vdpid) as vdpid,trim(vcltidcode) as vcltidcode,trim(vbrancode) as vbrancode,trim(vbenfirmnumber) as vbenfirmnumber, ";
+                lcSqlstatement += "(select * from scrips where isin = '11111' and rowtype='F')  scripscursor,  ";
+                lcSqlstatement += "lateral (select trim(vdpid) as vdpid,trim(vcltidcode) as vcltidcode,trim(vbrancode) as vbrancode,trim(vbenfirmnumber) as vbenfirmnumber, ";
                 lcSqlstatement += "vcltnumber,vbencode,vtrantype,nidrow,nmargincltamt,tempdptype,dpmaindptype,vcdslexempted,vdptype,ngroupcode,vngroupflag,vsurplusflagexcludestype,vcdslvoiregingrp,ngrprato, ";
-                lcSqlstatement += "cdp_family.vsubbrokername as vsubbrokername,cdp_family.vbroname as vbroname,cdp_family.vfamilyname as vfamilyname,cdp_family.vsubfamilyname as vsubfamilyname,cdp_family.tmobtelno,cdp_family.semailid,cdp_family.prcardno,cdp_family.npanno,cdp_family.vflag,twhopened,tclosed";
+                lcSqlstatement += "cdp_family.vsubbrokername as vsubbrokername,cdp_family.vbroname as vbroname,cdp_family.vfamilyname as vfamilyname,cdp_family.vsubfamilyname as vsubfamilyname,cdp_family.tmobtelno,cdp_family.semailid,cdp_family.prcardno,cdp_family.npanno,cdp_family.vflag,twhopened,tclosed,vcltnameminor,vcltmdname,vcltmdpan,esigncardno,vala1,vala2,vala3,vemail,vpan,UID_NO,RNRFI_NO,vnominee_name,NOMINEE_PAN,DEPOSITORY,vbirth_proof,vrelation_type,renewingparticipant";
                 lcSqlstatement += " from cdsl_benfile_family cdp_family  ";
                 lcSqlstatement += " where cdp_family.vcltidcode not in(select vbenbenorpl as vcovalue from cds_scheduleparameter where vconame = 'Dummy down load account the demat name does not start with-') ";
                 lcSqlstatement += "and cdp_family.vcdslexempted <> 'Y' and vbencode not in ('O', 'T') and  upper(trim(vtrantype))='C'";
@@ -209,11 +209,11 @@ namespace beneficiarytoclient
                 lcSqlstatement = lcSqlstatement + " group by vdpid,vcltidcode,vbrancode,vbenfirmnumber,vcltnumber,vbencode,vtrantype,nidrow,nmargincltamt,tempdptype,dpmaindptype,vcdslexempted,vdptype,ngroupcode,vngroupflag,vsurplusflagexcludestype,vcdslvoiregingrp,ngrprato,vsubbrokername,vbroname,vfamilyname,vsubfamilyname,vcltnameminor,vcltmdname ,";
 
                 //adding the attributes while considering client
-                lcSqlstatement += "vcltmdpan,esigncardno,vala1,vala2,vala3,vemail,vpan,UID_NO,RNRFI_NO,vnominee_name,NOMINEE_PAN,DEPOSITORY,vbirth_proof,vrelation_type,renewingparticipant,tmobtelno,semailid,prcardno,trim(npanno),cdp_family.vflag,twhopened,tclosed ";
+                lcSqlstatement += "vcltmdpan,esigncardno,vala1,vala2,vala3,vemail,vpan,UID_NO,RNRFI_NO,vnominee_name,NOMINEE_PAN,DEPOSITORY,vbirth_proof,vrelation_type,renewingparticipant,tmobtelno,semailid,prcardno,npanno,cdp_family.vflag,twhopened,tclosed ";
                 lcSqlstatement = lcSqlstatement + " having vcltidcode in (select vclientcode from cds_clientpledge where vbenfirmnumber = :firmnumber";
                 lcSqlstatement = lcSqlstatement + " and trim(dpid) = :fromdpid";
                 lcSqlstatement = lcSqlstatement + " and trim(vclientcode) = :fromdpcode";
-                lcSqlstatement = lcSqlstatement + " and trunc(dpledgedate) <= ('" + tdPledgedate.ToString(loLdcommon.gcDateFormat) + "')) ";
+                lcSqlstatement = lcSqlstatement + " and trunc(dpledgedate) <= ('" + tdPledgedate.ToString(loLdcommon.gcDateFormat) + "'))) familycursor ";
                 lcSqlstatement += " order by vbenfirmnumber,vdpid, vcltidcode , nidrow ";
 
                 OracleDataAdapter loAdapter = new OracleDataAdapter(lcSqlstatement, loLdcommon.gcConn);
@@ -224,7 +224,7 @@ namespace beneficiarytoclient
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("includesebimtf", (object)tcIncludesebimtf ?? DBNull.Value));
                 loLdcommon.moDataadapter = loAdapter;
                 var recordCount = loLdcommon.moDataadapter.Fill(dtempty);
-                dtempty.PrimaryKey = new DataColumn[] { dtempty.Columns["vbenbenorpl"], dtempty.Columns["vclientcode"] };
+                dtempty.PrimaryKey = new DataColumn[] { dtempty.Columns["vcltidcode"], dtempty.Columns["venbencode"] };
                 DataRow dtrowfind = null;
                 for (int tnBoth = 0; tnBoth <= dtid.Rows.Count - 1; tnBoth++)
                 {
@@ -235,7 +235,7 @@ namespace beneficiarytoclient
                             dtrowfind = dtempty.Rows.Find(new object[] { dtid.Rows[tnBoth]["vclientcode"], dtid.Rows[tnBoth]["vbenbenorpl"] });
                             if (dtrowfind != null)
                             {
-                                dtid.Rows[tnBoth]["nunpledopt"] = dtrowfind["nunpledopt"];
+                                dtid.Rows[tnBoth]["nunpledopt"] = dtrowfind["unpledgableunits"];
                             }
                         }
                     }
@@ -255,7 +255,7 @@ namespace beneficiarytoclient
                 {
                     if (Regex.Match(ex.StackTrace, ":line").Index > 0)
                     {
-                        lnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+                        lnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line ") + 6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Method : " + MethodBase.GetCurrentMethod().Name + " Line : " + lnLine.ToString();

@@ -1,0 +1,47 @@
+using System;
+using System.Data;
+using System.Linq;
+using Xunit;
+
+namespace beneficiarytoclient.Tests
+{
+    public class BentobenexchangeunpledgeformulaTests
+    {
+        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFile)
+        {
+            DateTime ldDay = new DateTime(2024, 3, 5);
+            return new bentoclient().bentobenexchangeunpledgeformula(ldDay, ldDay.AddDays(2), ldDay, "PLG", "12000001", "1000000001", 0, loLdcommon, tcXmlFile, 0, "Y", ldDay);
+        }
+
+        [Fact]
+        public void TakesTheUnpledgeableUnitsOfEachPledgeeAccount()
+        {
+            Db.Exec("INSERT INTO scrips (id, isin, rowtype, venbencode, unpledgableunits) VALUES ('12000001', '11111', 'F', 'PLG1', 25.7), ('12000001', '11111', 'F', 'PLG2', 40)",
+                "INSERT INTO cdsl_benfile_family (vbenfirmnumber, vdpid, vcltidcode, vbencode, vtrantype, nidrow, vcdslexempted, npanno, twhopened) VALUES ('B3', '12000001', '1000000001', 'I', 'c', 1, 'N', 123, DATE '2024-01-01')",
+                "INSERT INTO cds_clientpledge VALUES ('B3', '12000001', '1000000001', 'N', 'Y', DATE '2024-02-01')");
+            DataTable loLines = new DataTable();
+            foreach (string lcColumn in new[] { "vclientcode", "vbenbenorpl", "vunpledgescripcd", "vbenpossess", "vcolistcode", "vunpledgebencode" })
+            {
+                loLines.Columns.Add(lcColumn);
+            }
+            loLines.Columns.Add("nidrow", typeof(int));
+            loLines.Columns.Add("nunpledopt", typeof(double));
+            loLines.Rows.Add("1000000001", "PLG2", "Y", "Y", "L1", "U2", 2, 9);
+            loLines.Rows.Add("1000000001", "PLG1", "Y", "Y", "L1", "U1", 1, 9);
+            loLines.Rows.Add("1000000001", "PLG9", "Y", "Y", "L1", "U9", 3, 9);
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("B3");
+            DataSet loResult = Run(loLdcommon, Db.Xml(loLines));
+            Assert.NotNull(loResult);
+            Assert.Equal(2, loResult.Tables["client"].Rows.Count);
+            Assert.Equal(new[] { 25d, 40d, 0d }, loResult.Tables["pay"].Rows.Cast<DataRow>().Select(r => (double)r["nunpledopt"]));
+        }
+
+        [Fact]
+        public void AMissingLinesFileIsRefused()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("B4");
+            Assert.Null(Run(loLdcommon, "nofile.xml"));
+            Assert.Equal("File nofile.xml does not exist.", loLdcommon.gcErrormessage);
+        }
+    }
+}
