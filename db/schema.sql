@@ -40,3 +40,9 @@ CREATE TABLE dp_freeze (acc_type varchar(10), bencode varchar(20), scripcode var
 CREATE TABLE client_block (acc_type varchar(10), acccode varchar(20));
 CREATE TABLE obligation (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, code varchar(20), scripcode varchar(20), buysell varchar(1), qty numeric, status varchar(1));
 CREATE TABLE margin_obligation (acc_type varchar(10), code varchar(20), scripcode varchar(20), marginqty numeric, holdqty numeric);
+
+-- bentoclimarginformula
+CREATE SCHEMA mgrtrans;
+CREATE TABLE mgrtrans.pon_pedgeto_bentomrgn_code_tmp (bentomrgn_code varchar(20));
+CREATE TABLE finledger (acc_type varchar(10), acccode varchar(20), vdate date, amount numeric);
+CREATE TABLE scriprate (acc_type varchar(10), scripcode varchar(20), ratedate date, closerate numeric, haircut numeric);

@@ -13,8 +13,16 @@ namespace Oracle.ManagedDataAccess.Client
         internal static string ToPostgres(string tcSql)
         {
             string lcSql = tcSql;
+            lcSql = DeleteWithoutFrom(lcSql);
             lcSql = AliasDerivedTables(lcSql);
             return lcSql;
+        }
+
+        // delete <table> without FROM: Oracle allows it, PostgreSQL wants DELETE FROM.
+        private static string DeleteWithoutFrom(string tcSql)
+        {
+            Match loMatch = Regex.Match(Mask(tcSql), @"^\s*delete\s+(?!from\b)", RegexOptions.IgnoreCase);
+            return loMatch.Success ? "DELETE FROM " + tcSql.Substring(loMatch.Length) : tcSql;
         }
 
         // FROM (SELECT ...) with no alias: Oracle allows it, PostgreSQL 15 wants one.

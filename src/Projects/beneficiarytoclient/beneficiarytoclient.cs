@@ -156,7 +156,7 @@ namespace beneficiarytoclient
                     OracleParameter lopar1 = loCmd.Parameters.Add(param1);
 
                     int lnResult = loCmd.ExecuteNonQuery();
-                    loCmd.CommandText = "delete mgrtrans.pon_pdelgeto_bentomrgn_code_tmp";
+                    loCmd.CommandText = "delete mgrtrans.pon_pedgeto_bentomrgn_code_tmp";
                     loCmd.Parameters.Clear();
                     loCmd.ArrayBindCount = 0;
                     loCmd.CommandType = CommandType.Text;
@@ -576,7 +576,7 @@ namespace beneficiarytoclient
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
