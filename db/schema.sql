@@ -46,3 +46,23 @@ CREATE SCHEMA mgrtrans;
 CREATE TABLE mgrtrans.pon_pedgeto_bentomrgn_code_tmp (bentomrgn_code varchar(20));
 CREATE TABLE finledger (acc_type varchar(10), acccode varchar(20), vdate date, amount numeric);
 CREATE TABLE scriprate (acc_type varchar(10), scripcode varchar(20), ratedate date, closerate numeric, haircut numeric);
+
+-- SavePledgetoclient
+CREATE TABLE lvcorprepplgcount (cpclqty numeric, cpopbaltype varchar(4), cpclbaltype varchar(4), cpolacno varchar(20), cpacno varchar(20), cpinscode varchar(12), cpbenobal varchar(10), cpfirmno varchar(10), dhancltype varchar(16), dreleasetype varchar(16));
+CREATE DOMAIN execution_date_t AS date[];
+CREATE DOMAIN lc_pi_firmnumber_t AS varchar[];
+CREATE DOMAIN lc_pi_onlgroup_t AS varchar[];
+CREATE DOMAIN lc_pi_apcocd_t AS varchar[];
+CREATE DOMAIN lc_pi_onloplcd_t AS varchar[];
+CREATE DOMAIN lc_pi_userid_t AS varchar[];
+CREATE DOMAIN lc_pi_machineip_t AS varchar[];
+CREATE DOMAIN lc_pi_scripcoderefno_t AS numeric[];
+-- one pledge, MTF or re-pledge line as the blocks hand it over: the bound row, then the first element of each collection
+CREATE TABLE lc_pledgetoclient (scripcoderefno numeric, executiondate date, acpapcountboid varchar(16), clientdpid varchar(16), scripcode varchar(12), apcocd varchar(10), clicd varchar(20), cmacode varchar(20), settlementno varchar(20), settdate date, sett_qty numeric, recordseqno numeric, clientonlacccd numeric, brokerdpid numeric, cmboid numeric, onlcd varchar(20), runno numeric, creditno numeric, clientdpvalue numeric,
+    asondate date, firmnumber varchar(10), onlgroup varchar(2), apcocdtype varchar(4), onloplcd varchar(1), userid varchar(20), machineip varchar(40));
+CREATE PROCEDURE lc_pledgetoclient_save(lc_pi_scripcoderefno numeric, lc_pi_executiondate timestamp, lc_pi_acpapcountboid varchar, lc_pi_clientdpid varchar, lc_pi_scripcode varchar, lc_pi_apcocd varchar, lc_pi_clicd varchar, lc_pi_cmacode varchar, lc_pi_settlementno varchar, lc_pi_settdate timestamp,
+    lc_pi_sett_qty numeric, lc_pi_recordseqno numeric, lc_pi_clientonlacccd numeric, lc_pi_brokerdpid numeric, lc_pi_cmboid numeric, lc_pi_onlcd varchar, lc_pi_runno numeric, lc_pi_creditno numeric, lc_pi_clientdpvalue numeric,
+    lc_pi_asondate execution_date_t, lc_pi_firmnumber lc_pi_firmnumber_t, lc_pi_onlgroup lc_pi_onlgroup_t, lc_pi_apcocdtype lc_pi_apcocd_t, lc_pi_onloplcd lc_pi_onloplcd_t, lc_pi_userid lc_pi_userid_t, lc_pi_machineip lc_pi_machineip_t)
+LANGUAGE sql AS $$
+INSERT INTO lc_pledgetoclient VALUES ($1, $2, $3, $4, $5, $6, $7, $8, $9, $10, $11, $12, $13, $14, $15, $16, $17, $18, $19, $20[1], $21[1], $22[1], $23[1], $24[1], $25[1], $26[1]);
+$$;

@@ -8,7 +8,6 @@ using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 using BLL;
 using Ldcommon;
-using initconnect;
 
 namespace beneficiarytoclient
 {
@@ -137,8 +136,9 @@ namespace beneficiarytoclient
                     lcSql += " SELECT '06' BULK COLLECT INTO loobject_coll11 FROM dual;";
                     lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
                     lcSql += " SELECT '1' BULK COLLECT INTO loobject_coll13 FROM dual;";
-                    lcSql = lcSql + " SELECT '" + loasondate.ToString().Substring(0, 10) + "' BULK COLLECT INTO loobject_coll FROM dual;";
-                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;END;";
+                    lcSql = lcSql + " SELECT '" + loasondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "' BULK COLLECT INTO loobject_coll FROM dual;";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;";
+                    lcSql += " LC_PLEDGETOCLIENT_SAVE(:LC_PI_SCRIPCODEREFNO, :LC_PI_ExecutionDate, :LC_PI_ACPAPCOUNTBOID, :LC_PI_CLIENTDPID, :LC_PI_SCRIPCODE, :LC_PI_APCOCD, :LC_PI_CLICD, :LC_PI_CMACODE, :LC_PI_SETTLEMENTNO, :loobject_coll, :LC_PI_SETT_QTY, :LC_PI_RECORDSEQNO, :LC_PI_CLIENTONLACCCD, :LC_PI_BrokerDpId, :LC_PI_CMBOID, :LC_PI_ONLCD, NULL, NULL, NULL, loobject_coll, loobject_coll1, loobject_coll11, loobject_coll12, loobject_coll13, loobject_coll20, loobject_coll21);END;";
                     loCommand.CommandType = CommandType.Text;
                     loCommand.CommandText = lcSql;
                     loCommand.BindByName = true;
@@ -238,8 +238,9 @@ namespace beneficiarytoclient
                     lcSql += " SELECT '06' BULK COLLECT INTO loobject_coll11 FROM dual;";
                     lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
                     lcSql += " SELECT '1' BULK COLLECT INTO loobject_coll13 FROM dual;";
-                    lcSql = lcSql + " SELECT '" + loasondate.ToString().Substring(0, 10) + "' BULK COLLECT INTO loobject_coll FROM dual;";
-                    lcSql = lcSql + "SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;END;";
+                    lcSql = lcSql + " SELECT '" + loasondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "' BULK COLLECT INTO loobject_coll FROM dual;";
+                    lcSql = lcSql + "SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;";
+                    lcSql += " LC_PLEDGETOCLIENT_SAVE(:LC_PI_SCRIPCODEREFNO, :LC_PI_ExecutionDate, :LC_PI_ACPAPCOUNTBOID, :LC_PI_CLIENTDPID, :LC_PI_SCRIPCODE, :LC_PI_APCOCD, :LC_PI_CLICD, :LC_PI_CMACODE, :LC_PI_SETTLEMENTNO, :loobject_coll, :LC_PI_SETT_QTY, :LC_PI_RECORDSEQNO, :LC_PI_CLIENTONLACCCD, :LC_PI_BrokerDpId, NULL, NULL, NULL, NULL, NULL, loobject_coll, loobject_coll1, loobject_coll11, loobject_coll12, loobject_coll13, loobject_coll20, loobject_coll21);END;";
                     loCommand.CommandType = CommandType.Text;
                     loCommand.CommandText = lcSql;
                     loCommand.BindByName = true;
@@ -341,9 +342,10 @@ namespace beneficiarytoclient
                     lcSql += " SELECT '06' BULK COLLECT INTO loobject_coll11 FROM dual;";
                     lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
                     lcSql += " SELECT '1' BULK COLLECT INTO loobject_coll13 FROM dual;";
-                    lcSql = lcSql + " SELECT '" + loasondate.ToString().Substring(0, 10) + "' BULK COLLECT INTO loobject_coll FROM dual;";
-                    lcSql += " SELECT 'CR' BULK COLLECT INTO LC_PI_APCOCD_T FROM dual;";
-                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual; END;";
+                    lcSql = lcSql + " SELECT '" + loasondate.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) + "' BULK COLLECT INTO loobject_coll FROM dual;";
+                    lcSql += " SELECT 'CR' BULK COLLECT INTO loobject_coll12 FROM dual;";
+                    lcSql = lcSql + " SELECT '" + EscapeSqlLiteral(loLdcommon.gcUserid) + "' BULK COLLECT INTO loobject_coll20 FROM dual; SELECT '" + EscapeSqlLiteral(tcMachineIP) + "' BULK COLLECT INTO loobject_coll21 FROM dual;";
+                    lcSql += " LC_PLEDGETOCLIENT_SAVE(:LC_PI_SCRIPCODEREFNO, :LC_PI_ExecutionDate, :LC_PI_ACPAPCOUNTBOID, :LC_PI_CLIENTDPID, :LC_PI_SCRIPCODE, :LC_PI_APCOCD, :LC_PI_CLICD, :LC_PI_CMACODE, :LC_PI_SETTLEMENTNO, :loobject_coll, :LC_PI_SETT_QTY, :LC_PI_RECORDSEQNO, :LC_PI_CLIENTONLACCCD, :LC_PI_BrokerDpId, NULL, NULL, :LC_PI_RUNNO, :LC_PI_CREDITNO, :LC_PI_CLIENTDPVALUE, loobject_coll, loobject_coll1, loobject_coll11, loobject_coll12, loobject_coll13, loobject_coll20, loobject_coll21); END;";
                     loCommand.CommandType = CommandType.Text;
                     loCommand.CommandText = lcSql;
                     loCommand.BindByName = true;
@@ -570,7 +572,7 @@ namespace beneficiarytoclient
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

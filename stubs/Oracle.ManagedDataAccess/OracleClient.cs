@@ -198,6 +198,11 @@ namespace Oracle.ManagedDataAccess.Client
             return Add(new OracleParameter(tcName, tnType));
         }
 
+        public OracleParameter Add(string tcName, object toValue)
+        {
+            return Add(new OracleParameter(tcName, toValue));
+        }
+
         public void Clear()
         {
             maItems.Clear();

@@ -14,8 +14,50 @@ namespace Oracle.ManagedDataAccess.Client
         {
             string lcSql = tcSql;
             lcSql = DeleteWithoutFrom(lcSql);
+            lcSql = BulkCollect(lcSql);
+            lcSql = ProcedureCalls(lcSql);
+            lcSql = AnonymousBlock(lcSql);
             lcSql = AliasDerivedTables(lcSql);
             return lcSql;
+        }
+
+        // In a block, SELECT <column> BULK COLLECT INTO <collection> FROM ...; becomes <collection> := ARRAY(SELECT <column> FROM ...);
+        private static string BulkCollect(string tcSql)
+        {
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(Mask(tcSql), @"\bselect\b([^;]*?)\bbulk\s+collect\s+into\s+([\w$#]+)\s+(from\b[^;]*)", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                Match loMatch = laMatches[i];
+                string lcColumn = tcSql.Substring(loMatch.Groups[1].Index, loMatch.Groups[1].Length);
+                string lcFrom = tcSql.Substring(loMatch.Groups[3].Index, loMatch.Groups[3].Length);
+                loSql.Remove(loMatch.Index, loMatch.Length).Insert(loMatch.Index, loMatch.Groups[2].Value + " := ARRAY(SELECT" + lcColumn + lcFrom + ")");
+            }
+            return loSql.ToString();
+        }
+
+        // In a block's body, a statement that is a bare procedure call (name(...);) gets PostgreSQL's CALL.
+        private static string ProcedureCalls(string tcSql)
+        {
+            if (!IsBlock(tcSql))
+            {
+                return tcSql;
+            }
+            string lcMask = Mask(tcSql);
+            Match loBegin = Regex.Match(lcMask, @"\bbegin\b", RegexOptions.IgnoreCase);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = new Regex(@"(?<=(\bbegin\b|;)\s*)(?!(select|insert|update|delete|if|while|return|call)\b)[A-Za-z_][\w$#.]*\s*\(", RegexOptions.IgnoreCase).Matches(lcMask, loBegin.Index);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                loSql.Insert(laMatches[i].Index, "CALL ");
+            }
+            return loSql.ToString();
+        }
+
+        // An anonymous PL/SQL block (DECLARE/BEGIN ... END;) runs as PostgreSQL's DO block.
+        private static string AnonymousBlock(string tcSql)
+        {
+            return IsBlock(tcSql) ? "DO $oracle$ " + tcSql + " $oracle$" : tcSql;
         }
 
         // delete <table> without FROM: Oracle allows it, PostgreSQL wants DELETE FROM.
