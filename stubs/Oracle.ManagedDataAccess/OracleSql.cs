@@ -13,11 +13,14 @@ namespace Oracle.ManagedDataAccess.Client
         internal static string ToPostgres(string tcSql)
         {
             string lcSql = tcSql;
+            lcSql = DeleteWithoutFrom(lcSql);
+            lcSql = BulkCollect(lcSql);
+            lcSql = ProcedureCalls(lcSql);
+            lcSql = AnonymousBlock(lcSql);
             lcSql = AliasDerivedTables(lcSql);
             lcSql = RownumLimit(lcSql);
             lcSql = SequenceNextval(lcSql);
             lcSql = MergeSetTargets(lcSql);
-            lcSql = BlockStatements(lcSql);
             return lcSql;
         }
 
@@ -47,13 +50,6 @@ namespace Oracle.ManagedDataAccess.Client
             return loMerge.Success ? Rewrite(tcSql, @"(?<=(?:\bupdate\s+set|,)\s*)" + loMerge.Groups[1].Value + @"\.(?=\w+\s*=)", m => "") : tcSql;
         }
 
-        // BEGIN <statements> END; with no declarations (its binds already written in as literals): the statements.
-        private static string BlockStatements(string tcSql)
-        {
-            Match loBlock = Regex.Match(Mask(tcSql), @"^\s*begin\b(.*)\bend\s*;\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            return loBlock.Success ? tcSql.Substring(loBlock.Groups[1].Index, loBlock.Groups[1].Length) : tcSql;
-        }
-
         // Replaces each match of tcPattern found on the masked text with what toReplace gives.
         private static string Rewrite(string tcSql, string tcPattern, Func<Match, string> toReplace)
         {
@@ -64,6 +60,52 @@ namespace Oracle.ManagedDataAccess.Client
                 loSql.Remove(laMatches[i].Index, laMatches[i].Length).Insert(laMatches[i].Index, toReplace(laMatches[i]));
             }
             return loSql.ToString();
+        }
+
+        // In a block, SELECT <column> BULK COLLECT INTO <collection> FROM ...; becomes <collection> := ARRAY(SELECT <column> FROM ...);
+        private static string BulkCollect(string tcSql)
+        {
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(Mask(tcSql), @"\bselect\b([^;]*?)\bbulk\s+collect\s+into\s+([\w$#]+)\s+(from\b[^;]*)", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                Match loMatch = laMatches[i];
+                string lcColumn = tcSql.Substring(loMatch.Groups[1].Index, loMatch.Groups[1].Length);
+                string lcFrom = tcSql.Substring(loMatch.Groups[3].Index, loMatch.Groups[3].Length);
+                loSql.Remove(loMatch.Index, loMatch.Length).Insert(loMatch.Index, loMatch.Groups[2].Value + " := ARRAY(SELECT" + lcColumn + lcFrom + ")");
+            }
+            return loSql.ToString();
+        }
+
+        // In a block's body, a statement that is a bare procedure call (name(...);) gets PostgreSQL's CALL.
+        private static string ProcedureCalls(string tcSql)
+        {
+            if (!IsBlock(tcSql))
+            {
+                return tcSql;
+            }
+            string lcMask = Mask(tcSql);
+            Match loBegin = Regex.Match(lcMask, @"\bbegin\b", RegexOptions.IgnoreCase);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = new Regex(@"(?<=(\bbegin\b|;)\s*)(?!(select|insert|update|delete|if|while|return|call)\b)[A-Za-z_][\w$#.]*\s*\(", RegexOptions.IgnoreCase).Matches(lcMask, loBegin.Index);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                loSql.Insert(laMatches[i].Index, "CALL ");
+            }
+            return loSql.ToString();
+        }
+
+        // An anonymous PL/SQL block (DECLARE/BEGIN ... END;) runs as PostgreSQL's DO block.
+        private static string AnonymousBlock(string tcSql)
+        {
+            return IsBlock(tcSql) ? "DO $oracle$ " + tcSql + " $oracle$" : tcSql;
+        }
+
+        // delete <table> without FROM: Oracle allows it, PostgreSQL wants DELETE FROM.
+        private static string DeleteWithoutFrom(string tcSql)
+        {
+            Match loMatch = Regex.Match(Mask(tcSql), @"^\s*delete\s+(?!from\b)", RegexOptions.IgnoreCase);
+            return loMatch.Success ? "DELETE FROM " + tcSql.Substring(loMatch.Length) : tcSql;
         }
 
         // FROM (SELECT ...) with no alias: Oracle allows it, PostgreSQL 15 wants one.
