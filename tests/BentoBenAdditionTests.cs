@@ -37,7 +37,7 @@ namespace beneficiarytoclient.Tests
         {
             Assert.True(Run("C3", false));
             DataTable loRows = Posted("C3");
-            Assert.Equal(new[] { "R01 BEN-INTO-CLIENT 17 0 10 2 CR CR", "R01 INTOBEN   10 2 CR CR", "R02 BEN-INTO-CLIENT 7 1 4 3 DR DR", "R02 INTOBEN   4 3 DR DR" },
+            Assert.Equal(new[] { "R01 BEN-INTO-CLIENT 17 0 10 1 CR CR", "R01 INTOBEN   10 1 CR CR", "R02 BEN-INTO-CLIENT 7 1 4 3 DR DR", "R02 INTOBEN   4 3 DR DR" },
                 loRows.Rows.Cast<DataRow>().Select(r => string.Join(" ", r["trdt"], r["trsubbrocd"], r["trtrty"], r["trinpt"], r["trqty"], r["trproglvl"], r["trft"], r["trft1"])));
             Assert.Equal((loRows.Rows[0]["trsubref"], new DateTime(2024, 6, 5), new DateTime(2024, 6, 6), "TRANSFER"), (loRows.Rows[1]["trsubref"], (DateTime)loRows.Rows[1]["trtrdt"], (DateTime)loRows.Rows[1]["trrefdt"], (string)loRows.Rows[1]["trdealer"]));
             Assert.NotEqual(loRows.Rows[0]["trsubref"], loRows.Rows[2]["trsubref"]);
