@@ -2,6 +2,7 @@
 // small rule per construct that a job's SQL really uses. Every rule sees the text with its string literals
 // and comments masked, so nothing inside a literal is ever changed.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -14,7 +15,146 @@ namespace Oracle.ManagedDataAccess.Client
         {
             string lcSql = tcSql;
             lcSql = AliasDerivedTables(lcSql);
+            lcSql = DbLinks(lcSql);
+            lcSql = SequenceNextval(lcSql);
+            lcSql = RownumOne(lcSql);
+            lcSql = ListaggWithinGroup(lcSql);
+            if (IsBlock(lcSql))
+            {
+                lcSql = Edit(lcSql, @"(?<!')''(?!')", m => "NULL");
+                lcSql = GroupByConstants(lcSql);
+                lcSql = PlsqlBlock(lcSql);
+            }
             return lcSql;
+        }
+
+        // Replaces each match of tcPattern in the masked text (so never inside a literal) with what toNew gives.
+        private static string Edit(string tcSql, string tcPattern, Func<Match, string> toNew)
+        {
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, tcPattern, RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                loSql.Remove(laMatches[i].Index, laMatches[i].Length).Insert(laMatches[i].Index, toNew(laMatches[i]));
+            }
+            return loSql.ToString();
+        }
+
+        // table@dblink: every link leads to this one database.
+        private static string DbLinks(string tcSql)
+        {
+            return Edit(tcSql, @"(?<=\w)@[a-z_]\w*", m => "");
+        }
+
+        // seq.nextval
+        private static string SequenceNextval(string tcSql)
+        {
+            return Edit(tcSql, @"\b([a-z_]\w*)\.nextval\b", m => "nextval('" + m.Groups[1].Value + "')");
+        }
+
+        // (SELECT ... AND rownum = 1): the first row, as LIMIT 1 at the end of that sub-query.
+        private static string RownumOne(string tcSql)
+        {
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, @"\s+and\s+rownum\s*=\s*1\b", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                int lnOpen = Opening(lcMask, laMatches[i].Index);
+                int lnClose = lnOpen < 0 ? -1 : Closing(lcMask, lnOpen);
+                if (lnClose >= 0)
+                {
+                    loSql.Insert(lnClose, " LIMIT 1");
+                    loSql.Remove(laMatches[i].Index, laMatches[i].Length);
+                }
+            }
+            return loSql.ToString();
+        }
+
+        // LISTAGG(x, sep) WITHIN GROUP (ORDER BY ...): orafce's listagg with the ORDER BY among its arguments.
+        private static string ListaggWithinGroup(string tcSql)
+        {
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, @"\blistagg\s*\(", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                int lnClose = Closing(lcMask, laMatches[i].Index + laMatches[i].Length - 1);
+                Match loWithin = Regex.Match(lcMask.Substring(lnClose + 1), @"^\s*within\s+group\s*\(\s*(order\s+by\b)", RegexOptions.IgnoreCase);
+                if (loWithin.Success)
+                {
+                    int lnOrder = lnClose + 1 + loWithin.Groups[1].Index;
+                    int lnEnd = Closing(lcMask, lcMask.LastIndexOf('(', lnOrder));
+                    string lcOrder = tcSql.Substring(lnOrder, lnEnd - lnOrder);
+                    loSql.Remove(lnClose, lnEnd + 1 - lnClose).Insert(lnClose, " " + lcOrder + ")");
+                }
+            }
+            return loSql.ToString();
+        }
+
+        // GROUP BY items that are constants: Oracle ignores them, PostgreSQL takes a number for a position.
+        private static string GroupByConstants(string tcSql)
+        {
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, @"\bgroup\s+by\b", RegexOptions.IgnoreCase);
+            Regex loStop = new Regex(@"\G\b(having|order|union|window)\b", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                int lnStart = laMatches[i].Index + laMatches[i].Length, lnDepth = 0, lnEnd = lnStart;
+                List<int> laCommas = new List<int> { lnStart - 1 };
+                for (; lnEnd < lcMask.Length; lnEnd++)
+                {
+                    char lcChar = lcMask[lnEnd];
+                    if (lnDepth == 0 && (lcChar == ')' || lcChar == ';' || loStop.Match(lcMask, lnEnd).Success))
+                    {
+                        break;
+                    }
+                    lnDepth += lcChar == '(' ? 1 : lcChar == ')' ? -1 : 0;
+                    if (lnDepth == 0 && lcChar == ',')
+                    {
+                        laCommas.Add(lnEnd);
+                    }
+                }
+                laCommas.Add(lnEnd);
+                List<string> laItems = new List<string>();
+                for (int j = 0; j + 1 < laCommas.Count; j++)
+                {
+                    string lcItem = lcMask.Substring(laCommas[j] + 1, laCommas[j + 1] - laCommas[j] - 1);
+                    if (!Regex.IsMatch(lcItem, @"^\s*('[^']*'|[\d.]+|null)\s*$", RegexOptions.IgnoreCase))
+                    {
+                        laItems.Add(tcSql.Substring(laCommas[j] + 1, laCommas[j + 1] - laCommas[j] - 1));
+                    }
+                }
+                loSql.Remove(lnStart, lnEnd - lnStart).Insert(lnStart, string.Join(",", laItems) + " ");
+            }
+            return loSql.ToString();
+        }
+
+        // An anonymous PL/SQL block, run as a DO block of PL/pgSQL: cursor declarations, PL/SQL's types,
+        // RAISE_APPLICATION_ERROR, SQLCODE and the backtrace are written PL/pgSQL's way; COMMIT and ROLLBACK
+        // inside go (the block runs as one statement, undone whole when it raises). A SYS_REFCURSOR handed to
+        // DBMS_SQL.RETURN_RESULT is opened as a portal of its own name and fetched after the block, so its rows
+        // come back as the command's result, as ODP.NET returns implicit results.
+        private static string PlsqlBlock(string tcSql)
+        {
+            string lcSql = Edit(tcSql, @"\bcursor\s+(\w+)\s*(\([^()]*\))?\s*is\b", m => m.Groups[1].Value + " CURSOR " + m.Groups[2].Value + " FOR");
+            lcSql = Edit(lcSql, @"\bnumber\b", m => "numeric");
+            lcSql = Edit(lcSql, @"\bvarchar2\b", m => "varchar");
+            lcSql = Edit(lcSql, @"\b(\w+)\s+sys_refcursor\b", m => m.Groups[1].Value + " refcursor := '" + m.Groups[1].Value.ToLowerInvariant() + "'");
+            lcSql = Edit(lcSql, @"\b(commit|rollback)\s*;", m => "NULL;");
+            lcSql = Edit(lcSql, @"\bsqlcode\b", m => "SQLSTATE");
+            lcSql = Edit(lcSql, @"\bdbms_utility\.format_error_backtrace\b", m => "dbms_utility.format_call_stack()");
+            lcSql = Edit(lcSql, @"\braise_application_error\s*\(\s*(-?\d+)\s*,", m => "RAISE EXCEPTION USING MESSAGE = 'ORA" + m.Groups[1].Value + ": ' || (");
+            StringBuilder loFetch = new StringBuilder();
+            lcSql = Edit(lcSql, @"\bdbms_sql\.return_result\s*\(\s*(\w+)\s*\)", m =>
+            {
+                loFetch.Insert(0, "; FETCH ALL FROM " + m.Groups[1].Value + "; CLOSE " + m.Groups[1].Value);
+                return "NULL";
+            });
+            lcSql = Regex.Replace(lcSql.TrimEnd(), @";\s*/?$", "");
+            return "DO $oracle$ " + lcSql + " $oracle$" + loFetch;
         }
 
         // FROM (SELECT ...) with no alias: Oracle allows it, PostgreSQL 15 wants one.
@@ -26,12 +166,30 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = laMatches.Count - 1; i >= 0; i--)
             {
                 int lnClose = Closing(lcMask, lcMask.IndexOf('(', laMatches[i].Index));
-                if (lnClose >= 0 && Regex.IsMatch(lcMask.Substring(lnClose + 1), @"^\s*((where|group|order|union|minus|intersect|except|join|left|right|inner|full|cross|on|having|connect|start)\b|\)|,|;|$)", RegexOptions.IgnoreCase))
+                if (lnClose >= 0 && (laMatches[i].Value[0] != ',' || InFromList(lcMask, laMatches[i].Index)) && Regex.IsMatch(lcMask.Substring(lnClose + 1), @"^\s*((where|group|order|union|minus|intersect|except|join|left|right|inner|full|cross|on|having|connect|start)\b|\)|,|;|$)", RegexOptions.IgnoreCase))
                 {
                     loSql.Insert(lnClose + 1, " oracle_dt" + i);
                 }
             }
             return loSql.ToString();
+        }
+
+        // Whether position tnAt lies in a FROM list (not in a select or VALUES list): the nearest clause word
+        // before it at its own depth is FROM.
+        private static bool InFromList(string tcMask, int tnAt)
+        {
+            Regex loWord = new Regex(@"\G\b(from|select|where|values|set|by|on|having|into)\b", RegexOptions.IgnoreCase);
+            int lnDepth = 0;
+            for (int i = tnAt - 1; i >= 0 && lnDepth >= 0; i--)
+            {
+                lnDepth += tcMask[i] == ')' ? 1 : tcMask[i] == '(' ? -1 : 0;
+                Match loMatch = lnDepth == 0 ? loWord.Match(tcMask, i) : Match.Empty;
+                if (loMatch.Success)
+                {
+                    return loMatch.Groups[1].Value.Equals("from", StringComparison.OrdinalIgnoreCase);
+                }
+            }
+            return false;
         }
 
         internal static bool IsBlock(string tcSql)
@@ -117,6 +275,24 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
             return new string(laChars);
+        }
+
+        // The position of the parenthesis that encloses position tnAt, or -1.
+        private static int Opening(string tcMask, int tnAt)
+        {
+            int lnDepth = 0;
+            for (int i = tnAt - 1; i >= 0; i--)
+            {
+                if (tcMask[i] == ')')
+                {
+                    lnDepth++;
+                }
+                else if (tcMask[i] == '(' && lnDepth-- == 0)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         // The position of the parenthesis that closes the one at tnOpen, or -1.
