@@ -52,5 +52,5 @@ CREATE TABLE tmpsdcdetail (id numeric, firmnumber varchar, sourcedpid varchar, c
 CREATE TABLE cdslusermast (short_name varchar, firmnumber varchar, dmatcode varchar, clientid varchar);
 CREATE TABLE dptransactions (dprecorddate date, companycode varchar, dpid varchar, pacctnum varchar, transtyperef varchar, takeinregn varchar, dppurpose varchar, credit numeric);
 CREATE SEQUENCE ptoc_seq;
--- The date a DP transaction counts on (tnType 3: the transaction's own date, whatever the DP).
+-- The date a DP transaction counts on: the transaction's own date.
 CREATE FUNCTION dp_transaction_getdate(tnType integer, tcDpid varchar, tdDate date) RETURNS date LANGUAGE sql AS 'SELECT tdDate';

@@ -1,0 +1,62 @@
+using System;
+using System.Data;
+using System.Linq;
+using Xunit;
+
+namespace beneficiarytoclient.Tests
+{
+    public class BentobenexchangepledgeformulaTests
+    {
+        private static readonly DateTime mdDay = new DateTime(2024, 6, 3);
+
+        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFile)
+        {
+            return new bentoclient().bentobenexchangepledgeformula(mdDay, mdDay.AddDays(2), mdDay.AddDays(2), "PLG01", "12345678", "1234567800000001", 1500.5,
+                loLdcommon, tcXmlFile, 1, "1", mdDay.AddDays(1));
+        }
+
+        // Two pending trades of the client (one moving nothing) and a taxable instruction refill the working
+        // table with the pledge row; each grid row takes the validation of the refilled row of its serial and day.
+        [Fact]
+        public void RefillsTheWorkingTableAndMarksTheGridRowsToExport()
+        {
+            string lcPending = "INSERT INTO xyjdgg (cdsl_seq, companycode, username, tradedate, pledgerdpid, pledgerdpacno, pledgeename, pledgeepan, transmode, growthmargin, isin, securityname, exebranch, settno, entrytype, pledgetype, executiondate) VALUES ";
+            Db.Exec(lcPending + "(9001, 'F1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 100, 'INE001A01011', 'ALPHA LTD', 'B1', 'N', 'TRADE', '01', DATE '2024-06-03')",
+                lcPending + "(9002, 'F1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 0, 'INE002A01012', 'BETA LTD', 'B2', 'N', 'TRADE', '01', DATE '2024-06-03')",
+                "INSERT INTO cdsltaxabledetails VALUES ('F1', 'S', 'EQ', DATE '2024-06-05', '12345678', '1234567800000001', 20, 'INE004A01014', 'DELTA LTD', 'CM', 'P1', 1, 'CM', 0, 'EQ', 'RGH')");
+            DataTable loGrid = new DataTable("pledgetoclient");
+            foreach (string lcColumn in new[] { "companycode", "branchcode", "username", "sourcedpid" })
+            {
+                loGrid.Columns.Add(lcColumn);
+            }
+            foreach (string lcColumn in new[] { "ptoc_seq", "ptoc_sr", "growthmargin", "alowexport" })
+            {
+                loGrid.Columns.Add(lcColumn, typeof(decimal));
+            }
+            loGrid.Columns.Add("tradedate", typeof(DateTime));
+            loGrid.Rows.Add("F1", "HO", "A", "12345678", 1, 1, 100, 1, mdDay);
+            loGrid.Rows.Add("F1", "HO", "B", "12345678", 2, 2, 0, 1, mdDay);
+            loGrid.Rows.Add("F1", "HO", "C", "12345678", 3, 1, 20, 1, mdDay.AddDays(2));
+            loGrid.Rows.Add("F1", "HO", "D", "12345678", 4, 9, 5, 1, mdDay);
+
+            DataSet loResult = Run(Db.Login("F1"), Db.Xml(loGrid));
+
+            DataTable loRefilled = Db.Query("SELECT entryno, tradedate, growthmargin, settno, entrytype FROM xyjdgg WHERE attribute47 = 'F1' ORDER BY cdsl_seq");
+            Assert.Equal(new[] { "PND1", "PND2", "TXBLES", "PLDBLE" }, loRefilled.Rows.Cast<DataRow>().Select(r => (string)r["entryno"]));
+            Assert.Equal((1500.5m, "D", "PLEDGE"), ((decimal)loRefilled.Rows[3]["growthmargin"], (string)loRefilled.Rows[3]["settno"], (string)loRefilled.Rows[3]["entrytype"]));
+            Assert.Equal(6, loResult.Tables["sqlinert"].Rows.Count);
+            DataTable loPledgetoclient = loResult.Tables["pledetocl"];
+            Assert.Equal(new[] { "A", "B", "D", "C" }, loPledgetoclient.Rows.Cast<DataRow>().Select(r => (string)r["username"]));
+            Assert.Equal(new decimal[] { 1, 0, 0, 1 }, loPledgetoclient.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["alowexport"])));
+        }
+
+        [Fact]
+        public void AMissingGridFileIsRefusedAndTheConnectionClosed()
+        {
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("F2");
+            Assert.Null(Run(loLdcommon, "/nonexistent/pledgetoclient.xml"));
+            Assert.Equal("Xml File Not Found!/nonexistent/pledgetoclient.xml Pledge to Client Export Not Done", loLdcommon.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
+        }
+    }
+}
