@@ -21,7 +21,7 @@ namespace Oracle.ManagedDataAccess.Client
             lcSql = ListaggWithinGroup(lcSql);
             if (IsBlock(lcSql))
             {
-                lcSql = Edit(lcSql, @"(?<!')''(?!')", m => "NULL");
+                lcSql = EmptyStrings(lcSql);
                 lcSql = GroupByConstants(lcSql);
                 lcSql = PlsqlBlock(lcSql);
             }
@@ -39,6 +39,12 @@ namespace Oracle.ManagedDataAccess.Client
                 loSql.Remove(laMatches[i].Index, laMatches[i].Length).Insert(laMatches[i].Index, toNew(laMatches[i]));
             }
             return loSql.ToString();
+        }
+
+        // '' in a PL/SQL block: Oracle takes it for NULL, whatever type its place has.
+        private static string EmptyStrings(string tcSql)
+        {
+            return Edit(tcSql, @"(?<!')''(?!')", m => "NULL");
         }
 
         // table@dblink: every link leads to this one database.
