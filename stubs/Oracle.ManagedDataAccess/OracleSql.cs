@@ -2,6 +2,7 @@
 // small rule per construct that a job's SQL really uses. Every rule sees the text with its string literals
 // and comments masked, so nothing inside a literal is ever changed.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -14,27 +15,46 @@ namespace Oracle.ManagedDataAccess.Client
         {
             string lcSql = tcSql;
             lcSql = DeleteWithoutFrom(lcSql);
-            lcSql = BulkCollect(lcSql);
-            lcSql = ProcedureCalls(lcSql);
-            lcSql = AnonymousBlock(lcSql);
             lcSql = AliasDerivedTables(lcSql);
-            lcSql = RownumLimit(lcSql);
+            lcSql = DbLinks(lcSql);
             lcSql = SequenceNextval(lcSql);
+            lcSql = RownumLimit(lcSql);
+            lcSql = ListaggWithinGroup(lcSql);
             lcSql = MergeSetTargets(lcSql);
+            if (IsBlock(lcSql))
+            {
+                lcSql = EmptyStrings(lcSql);
+                lcSql = GroupByConstants(lcSql);
+                lcSql = BulkCollect(lcSql);
+                lcSql = ProcedureCalls(lcSql);
+                lcSql = PlsqlBlock(lcSql);
+            }
             return lcSql;
         }
 
-        // A closing "and rownum <= n" (< n, = 1) keeps the first rows: LIMIT n (rownum = n > 1 matches none).
-        private static string RownumLimit(string tcSql)
+        // Replaces each match of tcPattern in the masked text (so never inside a literal) with what toNew gives.
+        private static string Rewrite(string tcSql, string tcPattern, Func<Match, string> toNew)
         {
-            Match loMatch = Regex.Match(Mask(tcSql), @"\band\s+rownum\s*(<=|<|=)\s*(\d+)\s*;?\s*$", RegexOptions.IgnoreCase);
-            if (!loMatch.Success)
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, tcPattern, RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
             {
-                return tcSql;
+                loSql.Remove(laMatches[i].Index, laMatches[i].Length).Insert(laMatches[i].Index, toNew(laMatches[i]));
             }
-            int lnLimit = int.Parse(loMatch.Groups[2].Value);
-            lnLimit = loMatch.Groups[1].Value == "<" ? lnLimit - 1 : loMatch.Groups[1].Value == "=" ? (lnLimit == 1 ? 1 : 0) : lnLimit;
-            return tcSql.Substring(0, loMatch.Index) + " LIMIT " + lnLimit;
+            return loSql.ToString();
+        }
+
+        // '' in a PL/SQL block: Oracle takes it for NULL, whatever type its place has.
+        private static string EmptyStrings(string tcSql)
+        {
+            return Rewrite(tcSql, @"(?<!')''(?!')", m => "NULL");
+        }
+
+        // table@dblink: every link leads to this one database.
+        private static string DbLinks(string tcSql)
+        {
+            return Rewrite(tcSql, @"(?<=\w)@[a-z_]\w*", m => "");
         }
 
         // seq.NEXTVAL becomes nextval('seq').
@@ -43,23 +63,88 @@ namespace Oracle.ManagedDataAccess.Client
             return Rewrite(tcSql, @"\b([A-Za-z_][\w$#]*(?:\.[A-Za-z_][\w$#]*)?)\.nextval\b", m => "nextval('" + m.Groups[1].Value + "')");
         }
 
+        // ... AND rownum <= n (< n, = 1): the first rows, as LIMIT n at the end of that sub-query or statement
+        // (rownum = n > 1 matches none).
+        private static string RownumLimit(string tcSql)
+        {
+            Match loMatch;
+            while ((loMatch = Regex.Match(Mask(tcSql), @"\s+and\s+rownum\s*(<=|<|=)\s*(\d+)\b", RegexOptions.IgnoreCase)).Success)
+            {
+                string lcMask = Mask(tcSql);
+                int lnLimit = int.Parse(loMatch.Groups[2].Value);
+                lnLimit = loMatch.Groups[1].Value == "<" ? lnLimit - 1 : loMatch.Groups[1].Value == "=" ? (lnLimit == 1 ? 1 : 0) : lnLimit;
+                int lnOpen = Opening(lcMask, loMatch.Index);
+                int lnEnd = lnOpen < 0 ? lcMask.TrimEnd().TrimEnd(';').TrimEnd().Length : Closing(lcMask, lnOpen);
+                tcSql = tcSql.Insert(lnEnd, " LIMIT " + lnLimit).Remove(loMatch.Index, loMatch.Length);
+            }
+            return tcSql;
+        }
+
+        // LISTAGG(x, sep) WITHIN GROUP (ORDER BY ...): orafce's listagg with the ORDER BY among its arguments.
+        private static string ListaggWithinGroup(string tcSql)
+        {
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, @"\blistagg\s*\(", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                int lnClose = Closing(lcMask, laMatches[i].Index + laMatches[i].Length - 1);
+                Match loWithin = Regex.Match(lcMask.Substring(lnClose + 1), @"^\s*within\s+group\s*\(\s*(order\s+by\b)", RegexOptions.IgnoreCase);
+                if (loWithin.Success)
+                {
+                    int lnOrder = lnClose + 1 + loWithin.Groups[1].Index;
+                    int lnEnd = Closing(lcMask, lcMask.LastIndexOf('(', lnOrder));
+                    string lcOrder = tcSql.Substring(lnOrder, lnEnd - lnOrder);
+                    loSql.Remove(lnClose, lnEnd + 1 - lnClose).Insert(lnClose, " " + lcOrder + ")");
+                }
+            }
+            return loSql.ToString();
+        }
+
+        // GROUP BY items that are constants: Oracle ignores them, PostgreSQL takes a number for a position.
+        private static string GroupByConstants(string tcSql)
+        {
+            string lcMask = Mask(tcSql);
+            StringBuilder loSql = new StringBuilder(tcSql);
+            MatchCollection laMatches = Regex.Matches(lcMask, @"\bgroup\s+by\b", RegexOptions.IgnoreCase);
+            Regex loStop = new Regex(@"\G\b(having|order|union|window)\b", RegexOptions.IgnoreCase);
+            for (int i = laMatches.Count - 1; i >= 0; i--)
+            {
+                int lnStart = laMatches[i].Index + laMatches[i].Length, lnDepth = 0, lnEnd = lnStart;
+                List<int> laCommas = new List<int> { lnStart - 1 };
+                for (; lnEnd < lcMask.Length; lnEnd++)
+                {
+                    char lcChar = lcMask[lnEnd];
+                    if (lnDepth == 0 && (lcChar == ')' || lcChar == ';' || loStop.Match(lcMask, lnEnd).Success))
+                    {
+                        break;
+                    }
+                    lnDepth += lcChar == '(' ? 1 : lcChar == ')' ? -1 : 0;
+                    if (lnDepth == 0 && lcChar == ',')
+                    {
+                        laCommas.Add(lnEnd);
+                    }
+                }
+                laCommas.Add(lnEnd);
+                List<string> laItems = new List<string>();
+                for (int j = 0; j + 1 < laCommas.Count; j++)
+                {
+                    string lcItem = lcMask.Substring(laCommas[j] + 1, laCommas[j + 1] - laCommas[j] - 1);
+                    if (!Regex.IsMatch(lcItem, @"^\s*('[^']*'|[\d.]+|null)\s*$", RegexOptions.IgnoreCase))
+                    {
+                        laItems.Add(tcSql.Substring(laCommas[j] + 1, laCommas[j + 1] - laCommas[j] - 1));
+                    }
+                }
+                loSql.Remove(lnStart, lnEnd - lnStart).Insert(lnStart, string.Join(",", laItems) + " ");
+            }
+            return loSql.ToString();
+        }
+
         // MERGE ... UPDATE SET a.col = ...: PostgreSQL wants the target columns unqualified.
         private static string MergeSetTargets(string tcSql)
         {
             Match loMerge = Regex.Match(Mask(tcSql), @"^\s*merge\s+into\s+[\w.$#]+\s+(?!using\b)(\w+)", RegexOptions.IgnoreCase);
             return loMerge.Success ? Rewrite(tcSql, @"(?<=(?:\bupdate\s+set|,)\s*)" + loMerge.Groups[1].Value + @"\.(?=\w+\s*=)", m => "") : tcSql;
-        }
-
-        // Replaces each match of tcPattern found on the masked text with what toReplace gives.
-        private static string Rewrite(string tcSql, string tcPattern, Func<Match, string> toReplace)
-        {
-            StringBuilder loSql = new StringBuilder(tcSql);
-            MatchCollection laMatches = Regex.Matches(Mask(tcSql), tcPattern, RegexOptions.IgnoreCase);
-            for (int i = laMatches.Count - 1; i >= 0; i--)
-            {
-                loSql.Remove(laMatches[i].Index, laMatches[i].Length).Insert(laMatches[i].Index, toReplace(laMatches[i]));
-            }
-            return loSql.ToString();
         }
 
         // In a block, SELECT <column> BULK COLLECT INTO <collection> FROM ...; becomes <collection> := ARRAY(SELECT <column> FROM ...);
@@ -80,14 +165,10 @@ namespace Oracle.ManagedDataAccess.Client
         // In a block's body, a statement that is a bare procedure call (name(...);) gets PostgreSQL's CALL.
         private static string ProcedureCalls(string tcSql)
         {
-            if (!IsBlock(tcSql))
-            {
-                return tcSql;
-            }
             string lcMask = Mask(tcSql);
             Match loBegin = Regex.Match(lcMask, @"\bbegin\b", RegexOptions.IgnoreCase);
             StringBuilder loSql = new StringBuilder(tcSql);
-            MatchCollection laMatches = new Regex(@"(?<=(\bbegin\b|;)\s*)(?!(select|insert|update|delete|if|while|return|call)\b)[A-Za-z_][\w$#.]*\s*\(", RegexOptions.IgnoreCase).Matches(lcMask, loBegin.Index);
+            MatchCollection laMatches = new Regex(@"(?<=(\bbegin\b|;)\s*)(?!((select|insert|update|delete|if|while|return|call|raise_application_error)\b|dbms_sql\.))[A-Za-z_][\w$#.]*\s*\(", RegexOptions.IgnoreCase).Matches(lcMask, loBegin.Index);
             for (int i = laMatches.Count - 1; i >= 0; i--)
             {
                 loSql.Insert(laMatches[i].Index, "CALL ");
@@ -95,17 +176,36 @@ namespace Oracle.ManagedDataAccess.Client
             return loSql.ToString();
         }
 
-        // An anonymous PL/SQL block (DECLARE/BEGIN ... END;) runs as PostgreSQL's DO block.
-        private static string AnonymousBlock(string tcSql)
-        {
-            return IsBlock(tcSql) ? "DO $oracle$ " + tcSql + " $oracle$" : tcSql;
-        }
-
         // delete <table> without FROM: Oracle allows it, PostgreSQL wants DELETE FROM.
         private static string DeleteWithoutFrom(string tcSql)
         {
             Match loMatch = Regex.Match(Mask(tcSql), @"^\s*delete\s+(?!from\b)", RegexOptions.IgnoreCase);
             return loMatch.Success ? "DELETE FROM " + tcSql.Substring(loMatch.Length) : tcSql;
+        }
+
+        // An anonymous PL/SQL block, run as a DO block of PL/pgSQL: cursor declarations, PL/SQL's types,
+        // RAISE_APPLICATION_ERROR, SQLCODE and the backtrace are written PL/pgSQL's way; COMMIT and ROLLBACK
+        // inside go (the block runs as one statement, undone whole when it raises). A SYS_REFCURSOR handed to
+        // DBMS_SQL.RETURN_RESULT is opened as a portal of its own name and fetched after the block, so its rows
+        // come back as the command's result, as ODP.NET returns implicit results.
+        private static string PlsqlBlock(string tcSql)
+        {
+            string lcSql = Rewrite(tcSql, @"\bcursor\s+(\w+)\s*(\([^()]*\))?\s*is\b", m => m.Groups[1].Value + " CURSOR " + m.Groups[2].Value + " FOR");
+            lcSql = Rewrite(lcSql, @"\bnumber\b", m => "numeric");
+            lcSql = Rewrite(lcSql, @"\bvarchar2\b", m => "varchar");
+            lcSql = Rewrite(lcSql, @"\b(\w+)\s+sys_refcursor\b", m => m.Groups[1].Value + " refcursor := '" + m.Groups[1].Value.ToLowerInvariant() + "'");
+            lcSql = Rewrite(lcSql, @"\b(commit|rollback)\s*;", m => "NULL;");
+            lcSql = Rewrite(lcSql, @"\bsqlcode\b", m => "SQLSTATE");
+            lcSql = Rewrite(lcSql, @"\bdbms_utility\.format_error_backtrace\b", m => "dbms_utility.format_call_stack()");
+            lcSql = Rewrite(lcSql, @"\braise_application_error\s*\(\s*(-?\d+)\s*,", m => "RAISE EXCEPTION USING MESSAGE = 'ORA" + m.Groups[1].Value + ": ' || (");
+            StringBuilder loFetch = new StringBuilder();
+            lcSql = Rewrite(lcSql, @"\bdbms_sql\.return_result\s*\(\s*(\w+)\s*\)", m =>
+            {
+                loFetch.Insert(0, "; FETCH ALL FROM " + m.Groups[1].Value + "; CLOSE " + m.Groups[1].Value);
+                return "NULL";
+            });
+            lcSql = Regex.Replace(lcSql.TrimEnd(), @";\s*/?$", "");
+            return "DO $oracle$ " + lcSql + " $oracle$" + loFetch;
         }
 
         // FROM (SELECT ...) with no alias: Oracle allows it, PostgreSQL 15 wants one.
@@ -117,12 +217,30 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = laMatches.Count - 1; i >= 0; i--)
             {
                 int lnClose = Closing(lcMask, lcMask.IndexOf('(', laMatches[i].Index));
-                if (lnClose >= 0 && Regex.IsMatch(lcMask.Substring(lnClose + 1), @"^\s*((where|group|order|union|minus|intersect|except|join|left|right|inner|full|cross|on|having|connect|start)\b|\)|,|;|$)", RegexOptions.IgnoreCase))
+                if (lnClose >= 0 && (laMatches[i].Value[0] != ',' || InFromList(lcMask, laMatches[i].Index)) && Regex.IsMatch(lcMask.Substring(lnClose + 1), @"^\s*((where|group|order|union|minus|intersect|except|join|left|right|inner|full|cross|on|having|connect|start)\b|\)|,|;|$)", RegexOptions.IgnoreCase))
                 {
                     loSql.Insert(lnClose + 1, " oracle_dt" + i);
                 }
             }
             return loSql.ToString();
+        }
+
+        // Whether position tnAt lies in a FROM list (not in a select or VALUES list): the nearest clause word
+        // before it at its own depth is FROM.
+        private static bool InFromList(string tcMask, int tnAt)
+        {
+            Regex loWord = new Regex(@"\G\b(from|select|where|values|set|by|on|having|into)\b", RegexOptions.IgnoreCase);
+            int lnDepth = 0;
+            for (int i = tnAt - 1; i >= 0 && lnDepth >= 0; i--)
+            {
+                lnDepth += tcMask[i] == ')' ? 1 : tcMask[i] == '(' ? -1 : 0;
+                Match loMatch = lnDepth == 0 ? loWord.Match(tcMask, i) : Match.Empty;
+                if (loMatch.Success)
+                {
+                    return loMatch.Groups[1].Value.Equals("from", StringComparison.OrdinalIgnoreCase);
+                }
+            }
+            return false;
         }
 
         internal static bool IsBlock(string tcSql)
@@ -208,6 +326,24 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
             return new string(laChars);
+        }
+
+        // The position of the parenthesis that encloses position tnAt, or -1.
+        private static int Opening(string tcMask, int tnAt)
+        {
+            int lnDepth = 0;
+            for (int i = tnAt - 1; i >= 0; i--)
+            {
+                if (tcMask[i] == ')')
+                {
+                    lnDepth++;
+                }
+                else if (tcMask[i] == '(' && lnDepth-- == 0)
+                {
+                    return i;
+                }
+            }
+            return -1;
         }
 
         // The position of the parenthesis that closes the one at tnOpen, or -1.
