@@ -40,3 +40,22 @@ CREATE TABLE dp_freeze (acc_type varchar(10), bencode varchar(20), scripcode var
 CREATE TABLE client_block (acc_type varchar(10), acccode varchar(20));
 CREATE TABLE obligation (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, code varchar(20), scripcode varchar(20), buysell varchar(1), qty numeric, status varchar(1));
 CREATE TABLE margin_obligation (acc_type varchar(10), code varchar(20), scripcode varchar(20), marginqty numeric, holdqty numeric);
+
+-- Pledgetoclient
+ALTER TABLE dpmaster ADD COLUMN depositoryid numeric;
+CREATE TABLE finclient (firmnumber varchar(10), finid numeric, clientcode varchar(20), clientname varchar(100), status varchar(1), sqoffflag varchar(1));
+CREATE TABLE clientdemat (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), branchcode varchar(20), status varchar(1), opendate date, payoutaccount varchar(1), frozen varchar(1));
+CREATE TABLE finbalance (firmnumber varchar(10), finid numeric, branchcode varchar(20), fin_year numeric, transactiondate date, vouchertype varchar(10), amount numeric, clrefid numeric, approved numeric, clstatusflag varchar(2), holdingstatus varchar(1), cancelled varchar(1));
+CREATE TABLE transfermodes (firmnumber varchar(10), finid numeric, clearing varchar(1), noclearance varchar(1));
+CREATE TABLE securitymaster (securityisin varchar(12), securityname varchar(100), closingrate numeric, approved varchar(1), suspended varchar(1));
+CREATE TABLE securityrate (firmnumber varchar(10), securityisin varchar(12), ratedate date, closingrate numeric, haircut numeric);
+CREATE TABLE payoutobligation (firmnumber varchar(10), finid numeric, securityisin varchar(12), productcode varchar(10), settno varchar(20), obligationtype varchar(1), payoutdate date, qty numeric, sqoffqty numeric, status varchar(1), branchcode varchar(20));
+CREATE TABLE auctionsettlement (firmnumber varchar(10), settno varchar(20), productcode varchar(10), status varchar(1), auctiondate date);
+CREATE TABLE bentransfer (firmnumber varchar(10), finid numeric, securityisin varchar(12), productcode varchar(10), settno varchar(20), transfertype varchar(1), bendpid varchar(16), qty numeric, transferredqty numeric, approvedqty numeric, transferdate date, status varchar(1));
+CREATE TABLE virtualentry (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), productcode varchar(10), settno varchar(20), agreementnumber varchar(20), entrytype varchar(1), qty numeric, rate numeric, entrydate date, releasedate date, status varchar(1));
+CREATE TABLE dematholding (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), holdingdate date, freeqty numeric, pledgeqty numeric, lockinqty numeric);
+CREATE TABLE cuspaentry (firmnumber varchar(10), finid numeric, securityisin varchar(12), entrydate date, qty numeric, status varchar(1));
+CREATE TABLE pledgeagreement (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), agreementnumber varchar(20), qty numeric, validupto date, status varchar(1));
+CREATE TABLE pledgerequest (cllid numeric, depositoryid numeric, actno varchar(16), securityisin varchar(12), benpledgebal numeric, itemrowno numeric, agreementnumber varchar(20), instrumenttype varchar(2), closingdate varchar(12));
+CREATE TABLE marginpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, unpledgeqty numeric, pledgedate date, status varchar(1));
+CREATE TABLE benpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, releaseqty numeric, invokeqty numeric, closingrate numeric, haircut numeric, pledgedate date, status varchar(1), branchcode varchar(20));

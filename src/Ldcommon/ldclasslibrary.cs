@@ -37,10 +37,11 @@ namespace Ldcommon
         public int gnIndividuallogin;
 
         // The firm's setup parameters for the financial year: its dates (frdt_s, todt_s) and the allowed
-        // date range (lodt_s, hidt_s).
+        // date range (lodt_s, hidt_s), also under the names other jobs read them by (mfindate, mfoutdate,
+        // mexcdatefrom, mexcdateupto and the closing date mclosingdate).
         public DataTable getsetupparameters(int tnDatasessionid, int tnType)
         {
-            DataTable loSetup = Lookup("SELECT * FROM setupparameters WHERE acc_type = '" + gcFirmnumber + "' AND fin_year = " + gnFinancialyear.ToString());
+            DataTable loSetup = Lookup("SELECT setupparameters.*, frdt_s AS mfindate, todt_s AS mfoutdate, lodt_s AS mexcdatefrom, hidt_s AS mexcdateupto, hidt_s AS mclosingdate FROM setupparameters WHERE acc_type = '" + gcFirmnumber + "' AND fin_year = " + gnFinancialyear.ToString());
             if (loSetup != null && loSetup.Rows.Count == 0)
             {
                 gcErrormessage = "Setup parameters not found for the financial year!";

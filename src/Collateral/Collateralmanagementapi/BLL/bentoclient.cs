@@ -506,11 +506,11 @@ namespace beneficiarytoclient
 				string firmFilter = string.Empty;
 				if (tnClearbalance == 0)
 				{
-					firmFilter = ((tnIgnorefirmnumber == 0) ? (" and a.firmnumber, " + loLdcommon.gcFirmnumber + "'") : " and a.firmnumber " + tcFirmfilter.Replace("@", "a.") + ") ");
+					firmFilter = ((tnIgnorefirmnumber == 0) ? (" and a.firmnumber='" + loLdcommon.gcFirmnumber + "'") : " and (a.firmnumber " + tcFirmfilter.Replace("@", "a.") + ") ");
 				}
 				else
 				{
-					firmFilter = ((tnIgnorefirmnumber == 0) ? (" and a.firmnumber, " + loLdcommon.gcFirmnumber + "'") : " and a.firmnumber " + tcFirmfilter.Replace("@", "a.") + ") ");
+					firmFilter = ((tnIgnorefirmnumber == 0) ? (" and a.firmnumber='" + loLdcommon.gcFirmnumber + "'") : " and (a.firmnumber " + tcFirmfilter.Replace("@", "a.") + ") ");
 					if (tnTransfermodeclearance == 0)
 					{
 						firmFilter += " and a.clrefid>0 and a.approved=2 AND a.clstatusflag='P' ";
@@ -1451,7 +1451,7 @@ namespace beneficiarytoclient
 					}
 					pledgeTable.AcceptChanges();
 				}
-				loLdcommon.gcErrormessage = "4" + pledgeTable.Rows.Count.ToString();
+				loLdcommon.gcErrormessage = "OK " + pledgeTable.Rows.Count.ToString();
 				if (Operators.ConditionalCompareObjectEqual(loLdcommon.gcConn.State, ConnectionState.Open, false))
 				{
 					loLdcommon.gcConn.Close();
@@ -1473,7 +1473,7 @@ namespace beneficiarytoclient
 				{
 					if (Regex.Match(ex.StackTrace, ".cs").Index > 0)
 					{
-						lineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs", 0) + 6));
+						lineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, "line ([0-9]+)").Groups[1].Value);
 					}
 				}
 				loLdcommon.gcErrormessage = "484" + ex.Message + Environment.NewLine + Conversions.ToString(100524) + MethodBase.GetCurrentMethod().Name + "|" + lineNumber.ToString();
@@ -1486,7 +1486,7 @@ namespace beneficiarytoclient
 			}
 			finally
 			{
-				loLdcommon.moDataadapter.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				loLdcommon.moDataadapter = null;
 				loLdcommon.gcConn.Dispose();
 				loLdcommon.gcConn = null;
