@@ -40,3 +40,14 @@ CREATE TABLE dp_freeze (acc_type varchar(10), bencode varchar(20), scripcode var
 CREATE TABLE client_block (acc_type varchar(10), acccode varchar(20));
 CREATE TABLE obligation (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, code varchar(20), scripcode varchar(20), buysell varchar(1), qty numeric, status varchar(1));
 CREATE TABLE margin_obligation (acc_type varchar(10), code varchar(20), scripcode varchar(20), marginqty numeric, holdqty numeric);
+
+-- BentoBentransfer
+ALTER TABLE account ADD COLUMN cho varchar(20);
+ALTER TABLE scrip ADD COLUMN nbfceligible numeric, ADD COLUMN mtfapproved numeric;
+ALTER TABLE obligation ADD COLUMN productcode varchar(10);
+ALTER TABLE trade_obligation ADD COLUMN productcode varchar(10);
+ALTER TABLE margin_obligation ADD COLUMN productcode varchar(10);
+CREATE TABLE poa (acc_type varchar(10), acccode varchar(20), bencode varchar(20), fromdate date, todate date, status varchar(1));
+CREATE TABLE varmargin (acc_type varchar(10), scripcode varchar(20), vardate date, varrate numeric, elmrate numeric);
+CREATE TABLE mtfshortage (acc_type varchar(10), acccode varchar(20), scripcode varchar(20), productcode varchar(10), transdate date, qty numeric);
+CREATE TABLE IF NOT EXISTS scriprate (acc_type varchar(10), scripcode varchar(20), ratedate date, closerate numeric, haircut numeric);

@@ -60,7 +60,7 @@ namespace beneficiarytoclient
                         if (loLdcommon.gnSubho == 1)
                         {
                             int lnLp = 1;
-                            lcHoajoin = "select ";
+                            lcHoajoin = "and ";
                             lcFilterbranchwise = "select ";
                             lcInvestoroffice = "select ";
                             lcSubHoajoin = "select ";
@@ -71,9 +71,9 @@ namespace beneficiarytoclient
                                 lcSubHoajoin = lcSubHoajoin + " cSub_ho='" + loLdcommon.gaSubbranchho[lnLp] + "' or";
                                 lcFilterbranchwise = lcFilterbranchwise + " a.cHo='" + loLdcommon.gaSubbranchho[lnLp] + "' or";
                                 lcInvestoroffice = lcInvestoroffice + " c.cHo='" + loLdcommon.gaSubbranchho[lnLp] + "' or";
-                                if (lnLp + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                if (lnLp + 1 <= loLdcommon.gaSubbranchho.Length)
                                 {
-                                    if (!string.IsNullOrEmpty(loLdcommon.gaSubbranchho[lnLp + 1].Trim()))
+                                    if (lnLp + 1 < loLdcommon.gaSubbranchho.Length && !string.IsNullOrEmpty(loLdcommon.gaSubbranchho[lnLp + 1].Trim()))
                                     {
                                         lcHoajoin += " ";
                                         lcFilterbranchwise += " ";
@@ -148,7 +148,7 @@ namespace beneficiarytoclient
                         }
                         else
                         {
-                            lcHoajoin = "select  cho='" + loLdcommon.gcBranchcode + "' ";
+                            lcHoajoin = "and  cho='" + loLdcommon.gcBranchcode + "' ";
                             lcInvestoroffice = "select  c.cho='" + loLdcommon.gcBranchcode + "' ";
                             lcSubHoajoin = "select  cSub_ho='" + loLdcommon.gcBranchcode + "' ";
                             lcFilterbranchwise = "select  a.cho='" + loLdcommon.gcBranchcode + "' ";
@@ -1414,7 +1414,7 @@ namespace beneficiarytoclient
                 {
                     if (Regex.Match(ex.StackTrace, PattErn).Index > 0)
                     {
-                        lcStackTrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":ln", 0) + 6));
+                        lcStackTrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error during bulk drift bene out and bene to text files:" + ex.Message + Environment.NewLine + "Module Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + lcStackTrace;
