@@ -148,3 +148,13 @@ CREATE TABLE pledgeagreement (firmnumber varchar(10), finid numeric, depositoryi
 CREATE TABLE pledgerequest (cllid numeric, depositoryid numeric, actno varchar(16), securityisin varchar(12), benpledgebal numeric, itemrowno numeric, agreementnumber varchar(20), instrumenttype varchar(2), closingdate varchar(12));
 CREATE TABLE marginpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, unpledgeqty numeric, pledgedate date, status varchar(1));
 CREATE TABLE benpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, releaseqty numeric, invokeqty numeric, closingrate numeric, haircut numeric, pledgedate date, status varchar(1), branchcode varchar(20));
+-- BentoBentransfer
+ALTER TABLE account ADD COLUMN cho varchar(20);
+ALTER TABLE scrip ADD COLUMN nbfceligible numeric, ADD COLUMN mtfapproved numeric;
+ALTER TABLE obligation ADD COLUMN productcode varchar(10);
+ALTER TABLE trade_obligation ADD COLUMN productcode varchar(10);
+ALTER TABLE margin_obligation ADD COLUMN productcode varchar(10);
+CREATE TABLE poa (acc_type varchar(10), acccode varchar(20), bencode varchar(20), fromdate date, todate date, status varchar(1));
+CREATE TABLE varmargin (acc_type varchar(10), scripcode varchar(20), vardate date, varrate numeric, elmrate numeric);
+CREATE TABLE mtfshortage (acc_type varchar(10), acccode varchar(20), scripcode varchar(20), productcode varchar(10), transdate date, qty numeric);
+CREATE TABLE IF NOT EXISTS scriprate (acc_type varchar(10), scripcode varchar(20), ratedate date, closerate numeric, haircut numeric);
