@@ -133,7 +133,7 @@ namespace beneficiarytoclient
                     }
                 }
 
-                loParam = new OracleParameter("lcIsincode", OracleDbType.Char, 10, ParameterDirection.Input);
+                loParam = new OracleParameter("lcIsincode", OracleDbType.Char, 12, ParameterDirection.Input);
                 lcQuery = "begin cln_query_temp_isins(:lcIsincode);end;";
                 loCmd.CommandText = lcQuery;
                 loCmd.CommandType = CommandType.Text;
@@ -1554,10 +1554,10 @@ namespace beneficiarytoclient
                                                 }
                                                 if (lndbadj > 0 && (Convert.ToDouble(loTblsecurities.Rows[i]["blsqty_rem"]) - Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(174481)]) - lndbadj) > 0)
                                                     loTblsecurities.Rows[i]["remvalpledg"] = Convert.ToDouble(loTblsecurities.Rows[i]["blsqty_rem"]) - Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(174481)]) - lndbadj;
-                                                else if (lnCalculated > 0 && (Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(100371)]) - Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(174481)])) > lnCalculated)
+                                                else if (lnCalculated > 0 && (Convert.ToDouble(loTblsecurities.Rows[i]["blsqty_rem"]) - Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(174481)])) > lnCalculated)
                                                 {
                                                     loTblsecurities.Rows[i]["remvalpledg"] = lnCalculated;
-                                                    if (Convert.ToDouble(loTblsecurities.Rows[i]["remvalpledg"]) > lncradj)
+                                                    if (lncradj > 0 && Convert.ToDouble(loTblsecurities.Rows[i]["remvalpledg"]) > lncradj)
                                                         loTblsecurities.Rows[i]["remvalpledg"] = lncradj;
                                                 }
                                                 else
@@ -1662,7 +1662,7 @@ namespace beneficiarytoclient
                                             else if (lnCalculated > 0 && (Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(100371)]) - Convert.ToDouble(loTblsecurities.Rows[i][CommonLogic.Main.GetResource(174481)])) > lnCalculated)
                                             {
                                                 loTblsecurities.Rows[i]["remvalpledg"] = lnCalculated;
-                                                if (Convert.ToDouble(loTblsecurities.Rows[i]["remvalpledg"]) > lncradj)
+                                                if (lncradj > 0 && Convert.ToDouble(loTblsecurities.Rows[i]["remvalpledg"]) > lncradj)
                                                     loTblsecurities.Rows[i]["remvalpledg"] = lncradj;
                                             }
                                             else
@@ -1727,7 +1727,7 @@ namespace beneficiarytoclient
                 if (Regex.IsMatch(ex.StackTrace, CommonLogic.Main.GetResource(100453)))
                 {
                     if (Regex.Match(ex.StackTrace, CommonLogic.Main.GetResource(100453)).Index > 0)
-                        lnLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(CommonLogic.Main.GetResource(100464), 0) + 6));
+                        lnLineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(CommonLogic.Main.GetResource(100464), 0) + 6).Split('\r', '\n')[0]);
                 }
                 loLdcommon.gcErrormessage = CommonLogic.Main.GetResource(100477) + ex.Message + Environment.NewLine + CommonLogic.Main.GetResource(100524) + MethodBase.GetCurrentMethod().Name + CommonLogic.Main.GetResource(100543) + lnLineno;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcQuery);

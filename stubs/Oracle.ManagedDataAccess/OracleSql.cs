@@ -14,6 +14,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             string lcSql = tcSql;
             lcSql = AliasDerivedTables(lcSql);
+            lcSql = CallBlocks(lcSql);
             return lcSql;
         }
 
@@ -32,6 +33,13 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
             return loSql.ToString();
+        }
+
+        // begin proc(args); end; (a block that only calls a procedure): PostgreSQL runs it as CALL proc(args).
+        private static string CallBlocks(string tcSql)
+        {
+            Match loMatch = Regex.Match(Mask(tcSql), @"^\s*begin\s+([\w.$#]+\s*\(.*\))\s*;\s*end\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return loMatch.Success ? "CALL " + tcSql.Substring(loMatch.Groups[1].Index, loMatch.Groups[1].Length) : tcSql;
         }
 
         internal static bool IsBlock(string tcSql)
