@@ -157,7 +157,6 @@ ALTER TABLE margin_obligation ADD COLUMN productcode varchar(10);
 CREATE TABLE poa (acc_type varchar(10), acccode varchar(20), bencode varchar(20), fromdate date, todate date, status varchar(1));
 CREATE TABLE varmargin (acc_type varchar(10), scripcode varchar(20), vardate date, varrate numeric, elmrate numeric);
 CREATE TABLE mtfshortage (acc_type varchar(10), acccode varchar(20), scripcode varchar(20), productcode varchar(10), transdate date, qty numeric);
-CREATE TABLE IF NOT EXISTS scriprate (acc_type varchar(10), scripcode varchar(20), ratedate date, closerate numeric, haircut numeric);
 -- bentocliformula
 CREATE TABLE cln_temp_isins (sessionid integer DEFAULT pg_backend_pid(), isin varchar(12), loaded integer DEFAULT 0, loadeddate date DEFAULT current_date);
 -- cln_query_temp_isins(isin) lists one ISIN for this session; cln_query_temp_isins() makes the new list the one the query reads.
@@ -174,4 +173,3 @@ CREATE TABLE cln_ledger (firmnumber varchar(10), branchcode varchar(20), clientc
 CREATE TABLE cln_transfermode (firmnumber varchar(10), clientcode varchar(20), clearing varchar(1), noclearance varchar(1), effectivedate date);
 CREATE TABLE cln_margin (firmnumber varchar(10), clientcode varchar(20), isin varchar(12), productcode numeric, margintype varchar(10), margindate date, spanmargin numeric, exposuremargin numeric, cashmargin numeric, mtfflag integer);
 CREATE TABLE cln_purchase (firmnumber varchar(10), clientcode varchar(20), isin varchar(12), productcode numeric, tradedate date, settlementdate date, qty numeric, rate numeric, haircut numeric, paidamount numeric, status varchar(1));
-CREATE TABLE IF NOT EXISTS benpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, releaseqty numeric, invokeqty numeric, closingrate numeric, haircut numeric, pledgedate date, status varchar(1), branchcode varchar(20));
