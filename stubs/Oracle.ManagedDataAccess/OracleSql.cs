@@ -68,9 +68,9 @@ namespace Oracle.ManagedDataAccess.Client
         private static string RownumLimit(string tcSql)
         {
             Match loMatch;
-            while ((loMatch = Regex.Match(Mask(tcSql), @"\s+and\s+rownum\s*(<=|<|=)\s*(\d+)\b", RegexOptions.IgnoreCase)).Success)
+            string lcMask;
+            while ((loMatch = Regex.Match(lcMask = Mask(tcSql), @"\s+and\s+rownum\s*(<=|<|=)\s*(\d+)\b", RegexOptions.IgnoreCase)).Success)
             {
-                string lcMask = Mask(tcSql);
                 int lnLimit = int.Parse(loMatch.Groups[2].Value);
                 lnLimit = loMatch.Groups[1].Value == "<" ? lnLimit - 1 : loMatch.Groups[1].Value == "=" ? (lnLimit == 1 ? 1 : 0) : lnLimit;
                 int lnOpen = Opening(lcMask, loMatch.Index);
@@ -150,16 +150,8 @@ namespace Oracle.ManagedDataAccess.Client
         // In a block, SELECT <column> BULK COLLECT INTO <collection> FROM ...; becomes <collection> := ARRAY(SELECT <column> FROM ...);
         private static string BulkCollect(string tcSql)
         {
-            StringBuilder loSql = new StringBuilder(tcSql);
-            MatchCollection laMatches = Regex.Matches(Mask(tcSql), @"\bselect\b([^;]*?)\bbulk\s+collect\s+into\s+([\w$#]+)\s+(from\b[^;]*)", RegexOptions.IgnoreCase);
-            for (int i = laMatches.Count - 1; i >= 0; i--)
-            {
-                Match loMatch = laMatches[i];
-                string lcColumn = tcSql.Substring(loMatch.Groups[1].Index, loMatch.Groups[1].Length);
-                string lcFrom = tcSql.Substring(loMatch.Groups[3].Index, loMatch.Groups[3].Length);
-                loSql.Remove(loMatch.Index, loMatch.Length).Insert(loMatch.Index, loMatch.Groups[2].Value + " := ARRAY(SELECT" + lcColumn + lcFrom + ")");
-            }
-            return loSql.ToString();
+            return Rewrite(tcSql, @"\bselect\b([^;]*?)\bbulk\s+collect\s+into\s+([\w$#]+)\s+(from\b[^;]*)", m =>
+                m.Groups[2].Value + " := ARRAY(SELECT" + tcSql.Substring(m.Groups[1].Index, m.Groups[1].Length) + tcSql.Substring(m.Groups[3].Index, m.Groups[3].Length) + ")");
         }
 
         // In a block's body, a statement that is a bare procedure call (name(...);) gets PostgreSQL's CALL.
