@@ -69,7 +69,10 @@ UPDATE itemp_benmode_to_client1all a
        relationshipdescription = coalesce((SELECT max(r.relationshipdesc) FROM relationship r WHERE r.cus_smic_code = a.relationshipid), a.relationshipdescription);
 $$;
 -- CopyFiletoServer
-CREATE TABLE perssched (banefaccid numeric, perslmatno varchar(20), perslname varchar(100), perslrela varchar(20), persbday date, persperc varchar(10), contfirmcode varchar(10), schmclmstatus varchar(10), pipcode varchar(20), contpholdname varchar(100), contfrism varchar(20), susrid varchar(10), idnttype varchar(10));
+CREATE TABLE perssched (banefaccid numeric, perslmatno varchar(20), perslname varchar(100), perslrela varchar(20), persbday date, persperc varchar(10), contfirmcode varchar(10), schmclmstatus char(10), pipcode varchar(20), contpholdname varchar(100), contfrism varchar(20), susrid varchar(10), idnttype varchar(10));
+-- Oracle compares a CHAR with a VARCHAR2 without blank-padding: the CHAR keeps its trailing blanks.
+CREATE FUNCTION oracle_char_eq(bpchar, text) RETURNS boolean IMMUTABLE LANGUAGE sql AS 'SELECT textin(bpcharout($1)) = $2';
+CREATE OPERATOR = (FUNCTION = oracle_char_eq, LEFTARG = bpchar, RIGHTARG = text);
 -- Imports the beneficiaries' dump that CopyFiletoServer uploaded to the transfer folder tcdumpdir (read by the server):
 -- one perssched row a line, its columns but contfirmcode comma-separated in table order, for the firm tcfirm.
 CREATE SCHEMA vafile_funcs;

@@ -14,10 +14,10 @@ namespace beneficiarytoclient.Tests
         }
 
         [Fact]
-        public void TakesTheUnpledgeableUnitsOfEachPledgeeAccount()
+        public void TakesTheUnpledgeableUnitsOfEachPledgeeAccountOfAClientWithOnlyAnEmail()
         {
             Db.Exec("INSERT INTO scrips (id, isin, rowtype, venbencode, unpledgableunits) VALUES ('12000001', '11111', 'F', 'PLG1', 25.7), ('12000001', '11111', 'F', 'PLG2', 40)",
-                "INSERT INTO cdsl_benfile_family (vbenfirmnumber, vdpid, vcltidcode, vbencode, vtrantype, nidrow, vcdslexempted, npanno, twhopened) VALUES ('B3', '12000001', '1000000001', 'I', 'c', 1, 'N', 123, DATE '2024-01-01')",
+                "INSERT INTO cdsl_benfile_family (vbenfirmnumber, vdpid, vcltidcode, vbencode, vtrantype, nidrow, vcdslexempted, vemail, twhopened) VALUES ('B3', '12000001', '1000000001', 'I', 'c', 1, 'N', 'ONLY@MAIL.IN', DATE '2024-01-01')",
                 "INSERT INTO cds_clientpledge VALUES ('B3', '12000001', '1000000001', 'N', 'Y', DATE '2024-02-01')");
             DataTable loLines = new DataTable();
             foreach (string lcColumn in new[] { "vclientcode", "vbenbenorpl", "vunpledgescripcd", "vbenpossess", "vcolistcode", "vunpledgebencode" })

@@ -21,7 +21,7 @@ namespace beneficiarytoclient.Tests
         public void ImportsTheUploadedDumpThenMergesTheRequestRows()
         {
             string lcDump = Path.GetTempFileName();
-            File.WriteAllText(lcDump, "5,M1,ANA,SON,1980-05-01,50,R1        ,P1,48172417000132,,,\n7,M2,BIA,,1990-01-02,,R2        ,P2,48172417000132,,,\n");
+            File.WriteAllText(lcDump, "5,M1,ANA,SON,1980-05-01,50,R1,P1,48172417000132,,,\n7,M2,BIA,,1990-01-02,,R2        ,P2,48172417000132,,,\n");
             DataTable loRequest = new DataTable();
             loRequest.Columns.Add("banefaccid", typeof(double));
             loRequest.Columns.Add("brothru", typeof(double));

@@ -350,7 +350,7 @@ namespace Oracle.ManagedDataAccess.Client
             string lcSql = OracleSql.ReplaceBinds(CommandText, lcName =>
             {
                 OracleParameter loParameter = null;
-                if (BindByName && lcName != null)
+                if (BindByName)
                 {
                     loParameter = laParameters.Find(p => string.Equals(p.ParameterName.TrimStart(':'), lcName, StringComparison.OrdinalIgnoreCase));
                 }

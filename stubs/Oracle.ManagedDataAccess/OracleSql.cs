@@ -21,9 +21,9 @@ namespace Oracle.ManagedDataAccess.Client
             lcSql = RownumLimit(lcSql);
             lcSql = ListaggWithinGroup(lcSql);
             lcSql = MergeSetTargets(lcSql);
+            lcSql = EmptyStrings(lcSql);
             if (IsBlock(lcSql))
             {
-                lcSql = EmptyStrings(lcSql);
                 lcSql = GroupByConstants(lcSql);
                 lcSql = BulkCollect(lcSql);
                 lcSql = ProcedureCalls(lcSql);
@@ -45,7 +45,7 @@ namespace Oracle.ManagedDataAccess.Client
             return loSql.ToString();
         }
 
-        // '' in a PL/SQL block: Oracle takes it for NULL, whatever type its place has.
+        // '': Oracle takes it for NULL, whatever type its place has.
         private static string EmptyStrings(string tcSql)
         {
             return Rewrite(tcSql, @"(?<!')''(?!')", m => "NULL");
@@ -240,16 +240,16 @@ namespace Oracle.ManagedDataAccess.Client
             return Regex.IsMatch(tcSql ?? "", @"^\s*(begin|declare)\b", RegexOptions.IgnoreCase);
         }
 
-        // Replaces each bind placeholder (:name, or ? by position) outside literals with what toBind gives.
+        // Replaces each bind placeholder (:name or :n) outside literals with what toBind gives.
         internal static string ReplaceBinds(string tcSql, Func<string, string> toBind)
         {
             string lcMask = Mask(tcSql);
             StringBuilder loSql = new StringBuilder();
             int lnLast = 0;
-            foreach (Match loMatch in Regex.Matches(lcMask, @"(?<![:\w]):([A-Za-z_][\w$#]*)|\?"))
+            foreach (Match loMatch in Regex.Matches(lcMask, @"(?<![:\w]):([A-Za-z_][\w$#]*|\d+)"))
             {
                 loSql.Append(tcSql, lnLast, loMatch.Index - lnLast);
-                loSql.Append(toBind(loMatch.Groups[1].Success ? loMatch.Groups[1].Value : null));
+                loSql.Append(toBind(loMatch.Groups[1].Value));
                 lnLast = loMatch.Index + loMatch.Length;
             }
             loSql.Append(tcSql, lnLast, tcSql.Length - lnLast);

@@ -202,7 +202,7 @@ namespace beneficiarytoclient
                 lcSqlstatement = lcSqlstatement + " and trim(trim(vdpid)) = :fromdpid";
                 lcSqlstatement = lcSqlstatement + " and trim(trim(vcltidcode)) = :fromdpcode";
                 lcSqlstatement = lcSqlstatement + " and vcltidcode in (select vclientcode from cds_clientpledge where dpid = scripscursor.id and vunpledgescripcd = 'N' and vcollstatus = 'Y' and vbenfirmnumber = cdp_family.vbenfirmnumber)";
-                lcSqlstatement = lcSqlstatement + " and (nvl(esigncardno,'') <> '' or (nvl(npanno,0))<> 0 or (nvl(prcardno,'') <> '') or (nvl(vemail,'') <> ''))";
+                lcSqlstatement = lcSqlstatement + " and (esigncardno is not null or (nvl(npanno,0))<> 0 or (prcardno is not null) or (vemail is not null))";
                 lcSqlstatement = lcSqlstatement + " and (nvl(vsebimtf,'N') = :includesebimtf";
                 lcSqlstatement = lcSqlstatement + " or :includesebimtf = 'Y')";
 

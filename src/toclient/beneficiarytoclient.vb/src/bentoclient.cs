@@ -50,9 +50,9 @@ namespace beneficiarytoclient
 					for (int i = 0; i <= loDatatable.Rows.Count - 1; i++)
 						{
 						liCommand.CommandText = "merge into perssched a ";
-						liCommand.CommandText += "using (select ? as banefaccid, ? as contpholdname, ? as contfrism, ? as perslmatno, ";
-						liCommand.CommandText += "? as perslname, ? as persbday, ? as contfirmcode,? as pipcode,? as schmclmstatus,";
-						liCommand.CommandText += "? as susrid, null as perslrela, null as persperc, null as idnttype from dual) b ";
+						liCommand.CommandText += "using (select :1 as banefaccid, :2 as contpholdname, :3 as contfrism, :4 as perslmatno, ";
+						liCommand.CommandText += ":5 as perslname, :6 as persbday, :7 as contfirmcode,:8 as pipcode,:9 as schmclmstatus,";
+						liCommand.CommandText += ":10 as susrid, null as perslrela, null as persperc, null as idnttype from dual) b ";
 						liCommand.CommandText += "on (a.contfirmcode = b.contfirmcode and a.schmclmstatus = b.schmclmstatus ";
 						liCommand.CommandText += "and a.contpholdname = b.contpholdname and a.pipcode = b.pipcode) ";
 						liCommand.CommandText += "when matched then update set a.banefaccid = b.banefaccid, ";
