@@ -2,6 +2,26 @@
 -- look-ups use, in PostgreSQL's dialect (orafce supplies Oracle's functions and dual).
 CREATE EXTENSION IF NOT EXISTS orafce;
 
+-- Oracle's session: the stand-in numbers each session (each Open of a connection) in oracle.sessionid,
+-- which userenv('sessionid') returns, as Oracle's USERENV does.
+CREATE SEQUENCE oracle_session_seq;
+CREATE FUNCTION userenv(tcparameter varchar) RETURNS numeric STABLE LANGUAGE sql AS $$
+SELECT CASE upper(tcparameter) WHEN 'SESSIONID' THEN coalesce(nullif(current_setting('oracle.sessionid', true), ''), pg_backend_pid()::text)::numeric END
+$$;
+-- Oracle's global temporary tables (ON COMMIT PRESERVE ROWS): oracle_temporary('t') keeps the rows of t of every
+-- session in t_sessions under the session's number and leaves t a view of this session's own rows, so that each
+-- session sees only its own rows and starts with none.
+CREATE PROCEDURE oracle_temporary(tctable text) LANGUAGE plpgsql AS $$
+DECLARE
+    lcsessions text := tctable || '_sessions';
+    lccolumns text := (SELECT string_agg(quote_ident(attname), ', ' ORDER BY attnum) FROM pg_attribute WHERE attrelid = tctable::regclass AND attnum > 0 AND NOT attisdropped);
+BEGIN
+    EXECUTE format('ALTER TABLE %s RENAME TO %I', tctable, split_part(lcsessions, '.', -1));
+    EXECUTE format('ALTER TABLE %s ADD COLUMN sessionid numeric DEFAULT userenv(''sessionid'')', lcsessions);
+    EXECUTE format('CREATE VIEW %s AS SELECT %s FROM %s WHERE sessionid = userenv(''sessionid'')', tctable, lccolumns, lcsessions);
+END
+$$;
+
 -- look-ups of Ldcommon, LdAddon and Ldmasters
 CREATE TABLE setupparameters (acc_type varchar(10), fin_year numeric, frdt_s date, todt_s date, lodt_s date, hidt_s date);
 CREATE TABLE settlementmaster (acc_type varchar(10), exchangecode varchar(10), booktypecode varchar(10), settlement numeric, pertono_s date, perfono_s date);
@@ -54,6 +74,7 @@ CREATE TABLE tfplist_benclient (cfirmid varchar(10), cambeneficiaryaccountno var
 
 -- Pledgetoclientbreakup
 CREATE TABLE itemp_benmode_to_client1all (dptype varchar(2), instrumentid varchar(12), scripcd varchar(10), dpid varchar(16), clientid varchar(16), relationshipid varchar(10), dpqty numeric, dpqtyf numeric, virtual_entry_flag integer, relationshipdescription varchar(60));
+CALL oracle_temporary('itemp_benmode_to_client1all');
 CREATE TABLE scrip_bengroup (firmnumber varchar(10), holder_sort numeric, clientid varchar(16), clienttypedesc varchar(30), branchid numeric, scripcd varchar(10), dpid varchar(16), statecode varchar(10), cspartytype varchar(10), cspartycode varchar(20), instrumentid varchar(12), benpos varchar(10));
 CREATE TABLE relationship (cus_smic_code varchar(10), relationshipdesc varchar(60), shortname varchar(30), email varchar(60), tel_res_no varchar(20), cus_mobile_no1 varchar(20), cus_mobile_no2 varchar(20), cus_add1_x varchar(60), cus_add2_x varchar(60), cus_add3_x varchar(60));
 CREATE TABLE scrip1 (scripcd varchar(10), isin varchar(12), downloaddate date, sectorcode varchar(10), industrycode varchar(10));
@@ -98,6 +119,7 @@ CREATE TABLE cds_clientpledge (vbenfirmnumber varchar(10), dpid varchar(16), vcl
 -- bentoclimarginformula
 CREATE SCHEMA mgrtrans;
 CREATE TABLE mgrtrans.pon_pedgeto_bentomrgn_code_tmp (bentomrgn_code varchar(20));
+CALL oracle_temporary('mgrtrans.pon_pedgeto_bentomrgn_code_tmp');
 CREATE TABLE finledger (acc_type varchar(10), acccode varchar(20), vdate date, amount numeric);
 CREATE TABLE scriprate (acc_type varchar(10), scripcode varchar(20), ratedate date, closerate numeric, haircut numeric);
 
@@ -149,6 +171,7 @@ CREATE TABLE dematholding (firmnumber varchar(10), finid numeric, depositoryid n
 CREATE TABLE cuspaentry (firmnumber varchar(10), finid numeric, securityisin varchar(12), entrydate date, qty numeric, status varchar(1));
 CREATE TABLE pledgeagreement (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), agreementnumber varchar(20), qty numeric, validupto date, status varchar(1));
 CREATE TABLE pledgerequest (cllid numeric, depositoryid numeric, actno varchar(16), securityisin varchar(12), benpledgebal numeric, itemrowno numeric, agreementnumber varchar(20), instrumenttype varchar(2), closingdate varchar(12));
+CALL oracle_temporary('pledgerequest');
 CREATE TABLE marginpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, unpledgeqty numeric, pledgedate date, status varchar(1));
 CREATE TABLE benpledge (firmnumber varchar(10), finid numeric, depositoryid numeric, dpid numeric, actno varchar(16), securityisin varchar(12), pledgeref varchar(20), pledgeqty numeric, releaseqty numeric, invokeqty numeric, closingrate numeric, haircut numeric, pledgedate date, status varchar(1), branchcode varchar(20));
 -- BentoBentransfer
@@ -161,12 +184,12 @@ CREATE TABLE poa (acc_type varchar(10), acccode varchar(20), bencode varchar(20)
 CREATE TABLE varmargin (acc_type varchar(10), scripcode varchar(20), vardate date, varrate numeric, elmrate numeric);
 CREATE TABLE mtfshortage (acc_type varchar(10), acccode varchar(20), scripcode varchar(20), productcode varchar(10), transdate date, qty numeric);
 -- bentocliformula
-CREATE TABLE cln_temp_isins (sessionid integer DEFAULT pg_backend_pid(), isin varchar(12), loaded integer DEFAULT 0, loadeddate date DEFAULT current_date);
+CREATE TABLE cln_temp_isins (sessionid numeric DEFAULT userenv('sessionid'), isin varchar(12), loaded integer DEFAULT 0, loadeddate date DEFAULT current_date);
 -- cln_query_temp_isins(isin) lists one ISIN for this session; cln_query_temp_isins() makes the new list the one the query reads.
 CREATE PROCEDURE cln_query_temp_isins(tcisin varchar) LANGUAGE sql AS $$ INSERT INTO cln_temp_isins (isin) VALUES (tcisin) $$;
 CREATE PROCEDURE cln_query_temp_isins() LANGUAGE sql AS $$
-    DELETE FROM cln_temp_isins WHERE sessionid = pg_backend_pid() AND (loaded = 1 OR isin IS NULL);
-    UPDATE cln_temp_isins SET loaded = 1, loadeddate = current_date WHERE sessionid = pg_backend_pid() $$;
+    DELETE FROM cln_temp_isins WHERE sessionid = userenv('sessionid') AND (loaded = 1 OR isin IS NULL);
+    UPDATE cln_temp_isins SET loaded = 1, loadeddate = current_date WHERE sessionid = userenv('sessionid') $$;
 CREATE TABLE cln_security (isin varchar(12), scripname varchar(60), iscommodity varchar(1), productcode numeric, closerate numeric, prevcloserate numeric, haircut numeric, valfactor numeric, stockholddr numeric, lotsize numeric, mutualfund varchar(1), status varchar(1), facevalue numeric, series varchar(5), exchangecode varchar(10), sectorcode varchar(10));
 CREATE TABLE cln_client (firmnumber varchar(10), clientcode varchar(20), finid numeric, branchcode varchar(20), familycode varchar(20), subfamilycode varchar(20), dealercode varchar(20), curdealercode varchar(20), teamleadercode varchar(20), introducercode varchar(20), relationshipcode varchar(20), status varchar(1), poaflag varchar(1), poaeffectivedate date);
 CREATE TABLE cln_obligation (firmnumber varchar(10), branchcode varchar(20), clientcode varchar(20), isin varchar(12), productcode numeric, exchangecode varchar(10), segment varchar(5), settno varchar(20), settlementdate date, payoutdate date, buysell varchar(1), obltype varchar(1), qty numeric, deliveredqty numeric, receivedqty numeric, shortqty numeric, rate numeric, closeoutrate numeric, penaltypct numeric, status varchar(1));

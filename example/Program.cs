@@ -8,7 +8,9 @@ using Oracle.ManagedDataAccess.Client;
 string lcFirm = args.Length > 0 ? args[0] : "1";
 string lcDpid = args.Length > 1 ? args[1] : "IN300001";
 string lcSelection = args.Length > 2 ? args[2] : "";
-CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
+// en-GB (dd/MM/yyyy), with the month abbreviations Oracle reads (Sep, where .NET's en-GB writes Sept).
+DateTimeFormatInfo loMonths = CultureInfo.InvariantCulture.DateTimeFormat;
+CultureInfo.CurrentCulture = new CultureInfo("en-GB") { DateTimeFormat = { AbbreviatedMonthNames = loMonths.AbbreviatedMonthNames, AbbreviatedMonthGenitiveNames = loMonths.AbbreviatedMonthGenitiveNames } };
 
 Ldcommon.ldclasslibrary loLdcommon = new Ldcommon.ldclasslibrary();
 loLdcommon.gcFirmnumber = lcFirm;

@@ -8,16 +8,16 @@ namespace beneficiarytoclient.Tests
     {
         private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFile)
         {
-            DateTime ldDay = new DateTime(2024, 3, 5);
+            DateTime ldDay = new DateTime(2024, 9, 10);
             return new bentoclient().bentobenformula(ldDay, ldDay.AddDays(2), 0, 0, ldDay, 0, ldDay, "PLG1", "IN300B", "12345678", 0, loLdcommon, tcXmlFile, ldDay, 0, 0, "N");
         }
 
         [Fact]
-        public void CapsTheClosingBalanceAtThePledgeableQuantity()
+        public void CapsTheClosingBalanceAtThePledgeableQuantityOnASeptemberDay()
         {
-            Db.Exec("INSERT INTO kyctmp.tmp_short_open_debit_1 VALUES ('B1', DATE '2024-03-05', TIMESTAMP '2024-03-06 10:00', 'PLG1', 'IN300B', 'X', 'HO', 'BEN1', 40),"
-                + " ('B1', DATE '2024-03-05', DATE '2024-03-05', 'OTHER', 'IN300B', '12345678', 'BR2', 'BEN2', 70),"
-                + " ('B1', DATE '2024-03-05', TIMESTAMP '2024-03-07 09:00', 'PLG1', 'IN300B', 'X', 'HO', 'BEN3', 5)");
+            Db.Exec("INSERT INTO kyctmp.tmp_short_open_debit_1 VALUES ('B1', DATE '2024-09-10', TIMESTAMP '2024-09-11 10:00', 'PLG1', 'IN300B', 'X', 'HO', 'BEN1', 40),"
+                + " ('B1', DATE '2024-09-10', DATE '2024-09-10', 'OTHER', 'IN300B', '12345678', 'BR2', 'BEN2', 70),"
+                + " ('B1', DATE '2024-09-10', TIMESTAMP '2024-09-12 09:00', 'PLG1', 'IN300B', 'X', 'HO', 'BEN3', 5)");
             DataTable loHolding = new DataTable();
             foreach (string lcColumn in new[] { "fcpartyname", "ispledgeable", "fnamount", "fcbenacccode", "fcbendpid" })
             {

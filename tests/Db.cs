@@ -15,7 +15,9 @@ namespace beneficiarytoclient.Tests
 
         public static Ldcommon.ldclasslibrary Login(string tcFirmnumber)
         {
-            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-GB");
+            // en-GB (dd/MM/yyyy), with the month abbreviations Oracle reads (Sep, where .NET's en-GB writes Sept).
+            DateTimeFormatInfo loMonths = CultureInfo.InvariantCulture.DateTimeFormat;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB") { DateTimeFormat = { AbbreviatedMonthNames = loMonths.AbbreviatedMonthNames, AbbreviatedMonthGenitiveNames = loMonths.AbbreviatedMonthGenitiveNames } };
             Ldcommon.ldclasslibrary loLdcommon = new Ldcommon.ldclasslibrary();
             loLdcommon.gcFirmnumber = tcFirmnumber;
             loLdcommon.gcUserid = "TESTER";

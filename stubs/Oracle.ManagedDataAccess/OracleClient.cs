@@ -58,11 +58,14 @@ namespace Oracle.ManagedDataAccess.Client
             throw new NotSupportedException("CreateCommand() returns an OracleCommand");
         }
 
+        // Each Open starts a new Oracle session: a new number in oracle.sessionid (userenv('sessionid')), under
+        // which the session's rows of the global temporary tables are kept (db/schema.sql, oracle_temporary).
         public override void Open()
         {
             try
             {
                 moConn.Open();
+                new NpgsqlCommand("SELECT set_config('oracle.sessionid', nextval('oracle_session_seq')::text, false)", moConn).ExecuteNonQuery();
             }
             catch (NpgsqlException loException)
             {
