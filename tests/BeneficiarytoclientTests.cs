@@ -83,6 +83,31 @@ namespace beneficiarytoclient.Tests
         }
 
         [Fact]
+        public void AConfiguredTransferModeShowsWithoutASelectionFile()
+        {
+            Seed("181");
+            Db.Exec("INSERT INTO bl_transfer_mode VALUES ('181', 'CM', 'G1', 'C001', 'S001', 'T', 'F', 4)");
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("181");
+            DataTable loTable1 = Run(loLdcommon, 0, "none.xml").Tables["Table1"];
+            Assert.Equal(new[] { ("C001", 4m), ("C002", 0m) }, loTable1.Rows.Cast<DataRow>().Select(r => ((string)r["code"], Convert.ToDecimal(r["transfermode"]))));
+        }
+
+        [Fact]
+        public void BranchAndSubHoLoginsListOnlyTheirBranchesClients()
+        {
+            Seed("182");
+            Db.Exec("UPDATE account SET branchcode = 'BR2' WHERE acc_type = '182' AND acccode = 'C002'", "INSERT INTO account VALUES ('182', 'C003', '2', 'BR1', 'A')",
+                "INSERT INTO benmaster VALUES ('182', 'B003', 'C003', 'IN300001')", "INSERT INTO benholding VALUES ('182', 'B003', 'S001', 'INE000A01011', 30)",
+                "INSERT INTO client_holding VALUES ('182', '182', 'C003', 'S001', 20, 'A', DATE '2024-06-01')", "INSERT INTO demat_holding VALUES ('182', 'B003', 'S001', 30, 'F', DATE '2024-06-01')");
+            Ldcommon.ldclasslibrary loBranch = Db.Login("182");
+            loBranch.gcBranchid = loBranch.gcBranchcode = "BR2";
+            Assert.Equal(new object[] { "C002" }, Run(loBranch, 0, "none.xml").Tables["Table1"].Rows.Cast<DataRow>().Select(r => r["code"]));
+            Ldcommon.ldclasslibrary loSubho = Db.Login("182");
+            (loSubho.gcBranchid, loSubho.gnSubho, loSubho.gaSubbranchho) = ("BSUB", 1, new[] { "BR1", "BR2" });
+            Assert.Equal(new object[] { "C003", "C002" }, Run(loSubho, 0, "none.xml").Tables["Table1"].Rows.Cast<DataRow>().Select(r => r["code"]));
+        }
+
+        [Fact]
         public void AClosedConnectionIsRefused()
         {
             Ldcommon.ldclasslibrary loLdcommon = Db.Login("14");

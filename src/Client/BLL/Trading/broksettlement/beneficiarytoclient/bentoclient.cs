@@ -300,11 +300,11 @@ namespace beneficiarytoclient
                         if (loLdcommon.gnSubho == 1)
                         {
                             int i = 1;
-                            mBranchCode6 = "AND acctable.acccode IN ('NONAME',";
-                            mBranchCode2 = "AND acctable.acccode IN ('NONAME',";
-                            mBranchCode1 = "AND acctable.acccode IN ('NONAME',";
-                            mBranchCode5 = "AND acctable.acccode IN ('NONAME',";
-                            mBranchCode4 = "AND acctable.acccode IN ('NONAME',";
+                            mBranchCode6 = "AND acctable.branchcode IN ('NONAME',";
+                            mBranchCode2 = "AND acctable.branchcode IN ('NONAME',";
+                            mBranchCode1 = "AND acctable.branchcode IN ('NONAME',";
+                            mBranchCode5 = "AND acctable.branchcode IN ('NONAME',";
+                            mBranchCode4 = "AND acctable.branchcode IN ('NONAME',";
                             for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                             {
                                 mBranchCode6 = mBranchCode6 + "'" + loLdcommon.gaSubbranchho[i] + "'";
@@ -324,19 +324,19 @@ namespace beneficiarytoclient
                                     }
                                     else
                                     {
-                                        mBranchCode6 = mBranchCode6 + ")";
-                                        mBranchCode2 = mBranchCode2 + ")";
-                                        mBranchCode1 = mBranchCode1 + ")";
-                                        mBranchCode5 = mBranchCode5 + ")";
-                                        mBranchCode4 = mBranchCode4 + ")";
                                         break;
                                     }
                                 }
                             }
+                            mBranchCode6 = mBranchCode6 + ")";
+                            mBranchCode2 = mBranchCode2 + ")";
+                            mBranchCode1 = mBranchCode1 + ")";
+                            mBranchCode5 = mBranchCode5 + ")";
+                            mBranchCode4 = mBranchCode4 + ")";
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                mBranchCode3 = mBranchCode3 + "AND acctable.acccode IN ('NONAME',";
+                                mBranchCode3 = mBranchCode3 + "AND acctable.branchcode IN ('NONAME',";
                                 for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
@@ -375,20 +375,20 @@ namespace beneficiarytoclient
                                         }
                                         else
                                         {
-                                            mBranchCode3 = mBranchCode3 + ")";
                                             break;
                                         }
                                     }
                                 }
+                                mBranchCode3 = mBranchCode3 + ")";
                             }
                         }
                         else
                         {
-                            mBranchCode6 = "AND acctable.acccode = '" + loLdcommon.gcBranchcode + "'";
-                            mBranchCode2 = "AND acctable.acccode = '" + loLdcommon.gcBranchcode + "'";
-                            mBranchCode1 = "AND acctable.acccode = '" + loLdcommon.gcBranchcode + "'";
-                            mBranchCode5 = "AND acctable.acccode = '" + loLdcommon.gcBranchcode + "'";
-                            mBranchCode4 = "AND acctable.acccode = '" + loLdcommon.gcBranchcode + "'";
+                            mBranchCode6 = "AND acctable.branchcode = '" + loLdcommon.gcBranchcode + "'";
+                            mBranchCode2 = "AND acctable.branchcode = '" + loLdcommon.gcBranchcode + "'";
+                            mBranchCode1 = "AND acctable.branchcode = '" + loLdcommon.gcBranchcode + "'";
+                            mBranchCode5 = "AND acctable.branchcode = '" + loLdcommon.gcBranchcode + "'";
+                            mBranchCode4 = "AND acctable.branchcode = '" + loLdcommon.gcBranchcode + "'";
                         }
                     }
                 }
@@ -764,7 +764,7 @@ namespace beneficiarytoclient
                     lcSQLStatement += ", sm.procflag";
                     lcSQLStatement += ", rq.scripcode";
                     lcSQLStatement += ", SUM(rq.qty) qty";
-                    lcSQLStatement += ", 0 payoutscripwise, ' ' nsecashsymbol, 0 transfermode";
+                    lcSQLStatement += ", 0 payoutscripwise, ' ' nsecashsymbol, TO_NUMBER(NULL) transfermode";
                     lcSQLStatement += " FROM client_request rq, benmaster bm, scripmst sm";
                     lcSQLStatement += " WHERE rq.bencode = bm.bencode";
                     lcSQLStatement += " AND rq.scripcode = sm.scripcode";
@@ -778,7 +778,7 @@ namespace beneficiarytoclient
                     lcSQLStatement += ", sm.procflag";
                     lcSQLStatement += ", bp.scripcode";
                     lcSQLStatement += ", bp.freeqty qty";
-                    lcSQLStatement += ", 0 payoutscripwise, ' ' nsecashsymbol, 0 transfermode";
+                    lcSQLStatement += ", 0 payoutscripwise, ' ' nsecashsymbol, TO_NUMBER(NULL) transfermode";
                     lcSQLStatement += " FROM benpos bp, scripmst sm";
                     lcSQLStatement += " WHERE bp.scripcode = sm.scripcode)";
                 }
