@@ -18,7 +18,7 @@ namespace beneficiarytoclient.Tests
             }
             loLines.Columns.Add("CtrTrtyGroup", typeof(int));
             loLines.Columns.Add("TrtyGroup", typeof(int));
-            loLines.Rows.Add(10, "SR01", "R01", "19999", "CNC", "D1", "05/06/2024", "CR", "N", 2, 1);
+            loLines.Rows.Add(10, "SR01", "R01", "19999", "CNC", "D1", "05/06/2024", "CR", "N", 3, 5);
             loLines.Rows.Add(4, "SR02", "R02", "10", "MIS", "D2", "05/06/2024", "DR", "Y", DBNull.Value, 3);
             Ldcommon.ldclasslibrary loLdcommon = Db.Login(tcFirm);
             bool llDone = new bentoclient().BentoBenAddition(loLdcommon, Db.Xml(loLines), new DateTime(2024, 6, 5), new DateTime(2024, 6, 6), " TRANSFER ", "NSE", "N", 2024101, tlProductwise);
@@ -37,7 +37,7 @@ namespace beneficiarytoclient.Tests
         {
             Assert.True(Run("C3", false));
             DataTable loRows = Posted("C3");
-            Assert.Equal(new[] { "R01 BEN-INTO-CLIENT 17 0 10 1 CR CR", "R01 INTOBEN   10 1 CR CR", "R02 BEN-INTO-CLIENT 7 1 4 3 DR DR", "R02 INTOBEN   4 3 DR DR" },
+            Assert.Equal(new[] { "R01 BEN-INTO-CLIENT 17 0 10 3 CR CR", "R01 INTOBEN   10 3 CR CR", "R02 BEN-INTO-CLIENT 7 1 4 3 DR DR", "R02 INTOBEN   4 3 DR DR" },
                 loRows.Rows.Cast<DataRow>().Select(r => string.Join(" ", r["trdt"], r["trsubbrocd"], r["trtrty"], r["trinpt"], r["trqty"], r["trproglvl"], r["trft"], r["trft1"])));
             Assert.Equal((loRows.Rows[0]["trsubref"], new DateTime(2024, 6, 5), new DateTime(2024, 6, 6), "TRANSFER"), (loRows.Rows[1]["trsubref"], (DateTime)loRows.Rows[1]["trtrdt"], (DateTime)loRows.Rows[1]["trrefdt"], (string)loRows.Rows[1]["trdealer"]));
             Assert.NotEqual(loRows.Rows[0]["trsubref"], loRows.Rows[2]["trsubref"]);
@@ -49,7 +49,7 @@ namespace beneficiarytoclient.Tests
         {
             Assert.True(Run("C4", true));
             DataTable loRows = Posted("C4");
-            Assert.Equal(new[] { "R01 -8 0 10 2 N", "R01 -7 10 0 1 N", "R01 8 0 10 1 N", "R01 17 10 0 2 N", "R02 7 4 0 3 Y", "R02 8 0 4 3 Y" },
+            Assert.Equal(new[] { "R01 -8 0 10 3 N", "R01 -7 10 0 5 N", "R01 8 0 10 5 N", "R01 17 10 0 3 N", "R02 7 4 0 3 Y", "R02 8 0 4 3 Y" },
                 loRows.Rows.Cast<DataRow>().Select(r => string.Join(" ", r["trdt"], r["trtrty"], r["trqty"], r["trfqty"], r["trproglvl"], r["trft1"])));
             Assert.Single(loRows.Rows.Cast<DataRow>().Take(4).Select(r => r["trsubref"]).Distinct());
             Assert.Equal(" TRANSFER ", loRows.Rows[0]["trdealer"]);

@@ -405,7 +405,7 @@ namespace beneficiarytoclient
                                     lnSqlfullstring3.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                     lcSqlfullstring12.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
                                     lcSqlfullstring11.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                    lnSqlfullstring6.Add(Convert.ToInt32(loDatatable.Rows[i]["TrtyGroup"]));
+                                    lnSqlfullstring6.Add(Convert.ToInt32(string.IsNullOrEmpty(Convert.ToString(loDatatable.Rows[i]["CtrTrtyGroup"])) ? loDatatable.Rows[i]["TrtyGroup"] : loDatatable.Rows[i]["CtrTrtyGroup"]));
 
                                     loDatatable1 = new DataTable();
                                     lcSqlStatement = "select FOOBP_SEQ.NEXTVAL as  subref, ";
