@@ -17,7 +17,7 @@ namespace beneficiarytoclient.Tests
         public void TakesTheUnpledgeableUnitsOfEachPledgeeAccountOfAClientWithOnlyAnEmail()
         {
             Db.Exec("INSERT INTO scrips (id, isin, rowtype, venbencode, unpledgableunits) VALUES ('12000001', '11111', 'F', 'PLG1', 25.7), ('12000001', '11111', 'F', 'PLG2', 40)",
-                "INSERT INTO cdsl_benfile_family (vbenfirmnumber, vdpid, vcltidcode, vbencode, vtrantype, nidrow, vcdslexempted, vemail, twhopened) VALUES ('B3', '12000001', '1000000001', 'I', 'c', 1, 'N', 'ONLY@MAIL.IN', DATE '2024-01-01')",
+                "INSERT INTO cdsl_benfile_family (vbenfirmnumber, vdpid, vcltidcode, vbencode, vtrantype, nidrow, vcdslexempted, vemail, vala1, twhopened) VALUES ('B3', '12000001', '1000000001', 'I', 'c', 1, 'N', 'ONLY@MAIL.IN', '2, MG ROAD', DATE '2024-01-01')",
                 "INSERT INTO cds_clientpledge VALUES ('B3', '12000001', '1000000001', 'N', 'Y', DATE '2024-02-01')");
             DataTable loLines = new DataTable();
             foreach (string lcColumn in new[] { "vclientcode", "vbenbenorpl", "vunpledgescripcd", "vbenpossess", "vcolistcode", "vunpledgebencode" })
@@ -33,6 +33,7 @@ namespace beneficiarytoclient.Tests
             DataSet loResult = Run(loLdcommon, Db.Xml(loLines));
             Assert.NotNull(loResult);
             Assert.Equal(2, loResult.Tables["client"].Rows.Count);
+            Assert.Equal("2 MG ROAD", loResult.Tables["client"].Rows[0]["vala1"]);
             Assert.Equal(new[] { 25d, 40d, 0d }, loResult.Tables["pay"].Rows.Cast<DataRow>().Select(r => (double)r["nunpledopt"]));
         }
 
