@@ -15,15 +15,9 @@ namespace beneficiarytoclient.Tests
                 loLdcommon, tcXmlFile, 1, "1", mdDay.AddDays(1));
         }
 
-        // Two pending trades of the client (one moving nothing) and a taxable instruction refill the working
-        // table with the pledge row; each grid row takes the validation of the refilled row of its serial and day.
-        [Fact]
-        public void RefillsTheWorkingTableAndMarksTheGridRowsToExport()
+        // The grid file; each row: companycode, branchcode, username, sourcedpid, ptoc_seq, ptoc_sr, growthmargin, alowexport, tradedate.
+        private static string Grid(params object[][] taRows)
         {
-            string lcPending = "INSERT INTO xyjdgg (cdsl_seq, companycode, username, tradedate, pledgerdpid, pledgerdpacno, pledgeename, pledgeepan, transmode, growthmargin, isin, securityname, exebranch, settno, entrytype, pledgetype, executiondate) VALUES ";
-            Db.Exec(lcPending + "(9001, 'F1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 100, 'INE001A01011', 'ALPHA LTD', 'B1', 'N', 'TRADE', '01', DATE '2024-06-03')",
-                lcPending + "(9002, 'F1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 0, 'INE002A01012', 'BETA LTD', 'B2', 'N', 'TRADE', '01', DATE '2024-06-03')",
-                "INSERT INTO cdsltaxabledetails VALUES ('F1', 'S', 'EQ', DATE '2024-06-05', '12345678', '1234567800000001', 20, 'INE004A01014', 'DELTA LTD', 'CM', 'P1', 1, 'CM', 0, 'EQ', 'RGH')");
             DataTable loGrid = new DataTable("pledgetoclient");
             foreach (string lcColumn in new[] { "companycode", "branchcode", "username", "sourcedpid" })
             {
@@ -34,20 +28,49 @@ namespace beneficiarytoclient.Tests
                 loGrid.Columns.Add(lcColumn, typeof(decimal));
             }
             loGrid.Columns.Add("tradedate", typeof(DateTime));
-            loGrid.Rows.Add("F1", "HO", "A", "12345678", 1, 1, 100, 1, mdDay);
-            loGrid.Rows.Add("F1", "HO", "B", "12345678", 2, 2, 0, 1, mdDay);
-            loGrid.Rows.Add("F1", "HO", "C", "12345678", 3, 1, 20, 1, mdDay.AddDays(2));
-            loGrid.Rows.Add("F1", "HO", "D", "12345678", 4, 9, 5, 1, mdDay);
+            foreach (object[] laRow in taRows)
+            {
+                loGrid.Rows.Add(laRow);
+            }
+            return Db.Xml(loGrid);
+        }
 
-            DataSet loResult = Run(Db.Login("F1"), Db.Xml(loGrid));
+        // Two pending trades of the client (one moving nothing) and a taxable instruction refill the working
+        // table with the pledge row; each grid row takes the validation of the refilled row of its serial and day.
+        [Fact]
+        public void RefillsTheWorkingTableAndMarksTheGridRowsToExport()
+        {
+            string lcPending = "INSERT INTO xyjdgg (cdsl_seq, companycode, username, tradedate, pledgerdpid, pledgerdpacno, pledgeename, pledgeepan, transmode, growthmargin, isin, securityname, exebranch, settno, entrytype, pledgetype, executiondate) VALUES ";
+            Db.Exec(lcPending + "(9001, 'F1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 100, 'INE001A01011', 'ALPHA LTD', 'B1', 'N', 'TRADE', '01', DATE '2024-06-03')",
+                lcPending + "(9002, 'F1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 0, 'INE002A01012', 'BETA LTD', 'B2', 'N', 'TRADE', '01', DATE '2024-06-03')",
+                "INSERT INTO cdsltaxabledetails VALUES ('F1', 'S', 'EQ', DATE '2024-06-05', '12345678', '1234567800000001', 20, 'INE004A01014', 'DELTA LTD', 'CM', 'P1', 1, 'CM', 0, 'EQ', 'RGH')");
+            DataSet loResult = Run(Db.Login("F1"), Grid(new object[] { "F1", "HO", "A", "12345678", 1, 1, 100, 1, mdDay }, new object[] { "F1", "HO", "B", "12345678", 2, 2, 0, 1, mdDay },
+                new object[] { "F1", "HO", "C", "12345678", 3, 1, 20, 1, mdDay.AddDays(2) }, new object[] { "F1", "HO", "D", "12345678", 4, 9, 5, 1, mdDay }));
 
             DataTable loRefilled = Db.Query("SELECT entryno, tradedate, growthmargin, settno, entrytype FROM xyjdgg WHERE attribute47 = 'F1' ORDER BY cdsl_seq");
-            Assert.Equal(new[] { "PND1", "PND2", "TXBLES", "PLDBLE" }, loRefilled.Rows.Cast<DataRow>().Select(r => (string)r["entryno"]));
-            Assert.Equal((1500.5m, "D", "PLEDGE"), ((decimal)loRefilled.Rows[3]["growthmargin"], (string)loRefilled.Rows[3]["settno"], (string)loRefilled.Rows[3]["entrytype"]));
+            Assert.Equal(new[] { "PND1", "PND2", "TXBLES", "TTBLES", "PLDBLE" }, loRefilled.Rows.Cast<DataRow>().Select(r => (string)r["entryno"]));
+            Assert.Equal((1500.5m, "D", "PLEDGE"), ((decimal)loRefilled.Rows[4]["growthmargin"], (string)loRefilled.Rows[4]["settno"], (string)loRefilled.Rows[4]["entrytype"]));
             Assert.Equal(6, loResult.Tables["sqlinert"].Rows.Count);
             DataTable loPledgetoclient = loResult.Tables["pledetocl"];
             Assert.Equal(new[] { "A", "B", "D", "C" }, loPledgetoclient.Rows.Cast<DataRow>().Select(r => (string)r["username"]));
             Assert.Equal(new decimal[] { 1, 0, 0, 1 }, loPledgetoclient.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["alowexport"])));
+        }
+
+        // The same call run twice leaves what one run leaves: the rows it generated replaced, not doubled, the
+        // pending trade it reads kept though it carries the firm in firmnumber, the same grid marks.
+        [Fact]
+        public void ARerunReplacesTheRowsThePreviousRunGenerated()
+        {
+            Db.Exec("INSERT INTO xyjdgg (cdsl_seq, companycode, firmnumber, entryno, username, tradedate, pledgerdpid, pledgerdpacno, pledgeename, pledgeepan, transmode, growthmargin, isin, securityname, exebranch, settno, entrytype, pledgetype, executiondate) " +
+                "VALUES (9101, 'F3', 'F3', 'SRC1', 'USER ONE', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PANA', 'COMPLETE', 100, 'INE001A01011', 'ALPHA LTD', 'B1', 'N', 'TRADE', '01', DATE '2024-06-03')");
+            string lcGrid = Grid(new object[] { "F3", "HO", "A", "12345678", 1, 2, 5, 1, mdDay.AddDays(1) });
+
+            DataSet[] laResults = { Run(Db.Login("F3"), lcGrid), Run(Db.Login("F3"), lcGrid) };
+
+            DataTable loRows = Db.Query("SELECT entryno FROM xyjdgg WHERE attribute47 = 'F3' OR firmnumber = 'F3' ORDER BY cdsl_seq");
+            Assert.Equal(new[] { "PND1", "PLDBLE", "SRC1" }, loRows.Rows.Cast<DataRow>().Select(r => (string)r["entryno"]));
+            Assert.Equal(new[] { 3, 3 }, laResults.Select(r => r.Tables["sqlinert"].Rows.Count));
+            Assert.Equal(new[] { 0m, 0m }, laResults.Select(r => Convert.ToDecimal(r.Tables["pledetocl"].Rows[0]["alowexport"])));
         }
 
         [Fact]
