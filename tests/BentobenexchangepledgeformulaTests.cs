@@ -73,6 +73,21 @@ namespace beneficiarytoclient.Tests
             Assert.Equal(new[] { 0m, 0m }, laResults.Select(r => Convert.ToDecimal(r.Tables["pledetocl"].Rows[0]["alowexport"])));
         }
 
+        // A depository row flagged H (its response not Y) comes in as its SETBL row and as its HYPTH row,
+        // the latter with the pledge confirmation's record date as pledge date and the DP id as pledgee client.
+        [Fact]
+        public void ADepositoryRowFlaggedHGivesItsSetblAndHypthRows()
+        {
+            Db.Exec("INSERT INTO tmpsdcdetail (id, firmnumber, sourcedpid, clientid, depositoty, short_name, security_segment, trans_date, quantity, isin, scrip_name, transaction_date, received_date, seqno, instrument_type, dep_reject_reason1, dep_reject_reason3, depository_resp_status, flag) " +
+                "VALUES (1, 'F4', '12345678', '1234567800000001', 'CDSL', 'SHORT S1', 'SLBS', DATE '2024-06-04', 11, 'INE021A01011', 'SCRIP S1', DATE '2024-06-04', DATE '2024-06-04', 'S1', 'EQUITIES', 'ACCEPTED', 'ACCEPTED', 'N', 'H')",
+                "INSERT INTO dptransactions VALUES (DATE '2024-05-31', 'F4', '12345678', '1234567800000001', 'ADDLPLD', 'PLEDGE_CONFIRM', 'ADD', 5)");
+
+            Run(Db.Login("F4"), Grid());
+
+            DataTable loRows = Db.Query("SELECT entrytype, packnumber, growthmargin, pledgedate, pledgeeclientid FROM xyjdgg WHERE attribute47 = 'F4' AND entrytype <> 'PLEDGE' ORDER BY cdsl_seq");
+            Assert.Equal(new[] { "SD selection|S1|11||", "HYPTHC|NA|0|31/05/2024 00:00:00|12345678" }, loRows.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+        }
+
         [Fact]
         public void AMissingGridFileIsRefusedAndTheConnectionClosed()
         {
