@@ -8,6 +8,9 @@ CREATE SEQUENCE oracle_session_seq;
 CREATE FUNCTION userenv(tcparameter varchar) RETURNS numeric STABLE LANGUAGE sql AS $$
 SELECT CASE upper(tcparameter) WHEN 'SESSIONID' THEN coalesce(nullif(current_setting('oracle.sessionid', true), ''), pg_backend_pid()::text)::numeric END
 $$;
+-- Oracle's ||, which takes NULL for '' (db/setup.sh puts pg_catalog after public, so this one is found first).
+CREATE FUNCTION oracle_concat(text, text) RETURNS text IMMUTABLE LANGUAGE sql AS $$ SELECT nullif(pg_catalog.concat($1, $2), '') $$;
+CREATE OPERATOR || (FUNCTION = oracle_concat, LEFTARG = text, RIGHTARG = text);
 -- Oracle's global temporary tables (ON COMMIT PRESERVE ROWS): oracle_temporary('t') keeps the rows of t of every
 -- session in t_sessions under the session's number and leaves t a view of this session's own rows, so that each
 -- session sees only its own rows and starts with none.

@@ -24,6 +24,6 @@ fi
 export PGOPTIONS="-c client_min_messages=warning"
 PSQL="psql -q -h 127.0.0.1 -p $PORT -U postgres -v ON_ERROR_STOP=1"
 $PSQL -d postgres -c "DROP DATABASE IF EXISTS $DB WITH (FORCE)" -c "CREATE DATABASE $DB"
-$PSQL -d postgres -c "ALTER DATABASE $DB SET search_path = public, oracle"
+$PSQL -d postgres -c "ALTER DATABASE $DB SET search_path = public, oracle, pg_catalog"
 $PSQL -d $DB -f "$HERE/schema.sql" >/dev/null
 echo "database $DB ready on 127.0.0.1:$PORT"

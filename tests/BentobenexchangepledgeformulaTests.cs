@@ -74,7 +74,7 @@ namespace beneficiarytoclient.Tests
         }
 
         // A depository row flagged H (its response not Y) comes in as its SETBL row and as its HYPTH row,
-        // the latter with the pledge confirmation's record date as pledge date and the DP id as pledgee client.
+        // the latter with its entry number HYHTH (|| takes the null branch for ''), the pledge confirmation's record date as pledge date and the DP id as pledgee client.
         [Fact]
         public void ADepositoryRowFlaggedHGivesItsSetblAndHypthRows()
         {
@@ -84,8 +84,8 @@ namespace beneficiarytoclient.Tests
 
             Run(Db.Login("F4"), Grid());
 
-            DataTable loRows = Db.Query("SELECT entrytype, packnumber, growthmargin, pledgedate, pledgeeclientid FROM xyjdgg WHERE attribute47 = 'F4' AND entrytype <> 'PLEDGE' ORDER BY cdsl_seq");
-            Assert.Equal(new[] { "SD selection|S1|11||", "HYPTHC|NA|0|31/05/2024 00:00:00|12345678" }, loRows.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+            DataTable loRows = Db.Query("SELECT entrytype, entryno, packnumber, growthmargin, pledgedate, pledgeeclientid FROM xyjdgg WHERE attribute47 = 'F4' AND entrytype <> 'PLEDGE' ORDER BY cdsl_seq");
+            Assert.Equal(new[] { "SD selection|F4|S1|11||", "HYPTHC|HYHTH|NA|0|31/05/2024 00:00:00|12345678" }, loRows.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
 
         [Fact]
