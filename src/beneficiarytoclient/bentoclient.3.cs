@@ -498,6 +498,7 @@ lcSqlstatement2 = lcSqlstatement2 + "bb.benpos=b.benpos and ";
 lcSqlstatement2 = lcSqlstatement2 + " bb.clientid=b.clientid";
 lcSqlstatement2 = lcSqlstatement2 + " and bb.dpid=b.dpid";
 lcSqlstatement2 = lcSqlstatement2 + " and bb.firmnumber=b.firmnumber";
+lcSqlstatement2 = lcSqlstatement2 + " and b.firmnumber = :rpFirmnumber";
 lcSqlstatement2 = lcSqlstatement2 + " and c.firmnumber = :rpFirmnumber";
 lcSqlstatement2 = lcSqlstatement2 + " and c.cspartytype='CUS' ";
 lcSqlstatement2 = lcSqlstatement2 + " and a.relationshipid = c.cus_smic_code";
