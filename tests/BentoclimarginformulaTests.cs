@@ -18,8 +18,10 @@ namespace beneficiarytoclient.Tests
                 "INSERT INTO scriprate VALUES ('" + tcFirm + "', 'S1', DATE '2024-06-04', 100, 30)");
         }
 
-        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, int tnProductgroup, int tnIgnoremaxlogic, int tnMembernetMargin)
+        // The holdings XML has three lines, of taBencodes (C002, C001, C001 unless given).
+        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, int tnProductgroup, int tnIgnoremaxlogic, int tnMembernetMargin, params string[] taBencodes)
         {
+            taBencodes = taBencodes.Length == 0 ? new[] { "C002", "C001", "C001" } : taBencodes;
             DataTable loHoldings = new DataTable("holding");
             foreach (string lcColumn in new[] { "BENCODE", "SCRIP_CD", "ENCUMBERID", "ENCUMBERDESC" })
             {
@@ -29,9 +31,9 @@ namespace beneficiarytoclient.Tests
             {
                 loHoldings.Columns.Add(lcColumn, typeof(double));
             }
-            loHoldings.Rows.Add("C002", "S1", "E3", "PLEDGE", 0, 7, 50, 7, 0, 0);
-            loHoldings.Rows.Add("C001", "S1", "E1", "PLEDGE", 0, 10, 50, 10, 0, 1000);
-            loHoldings.Rows.Add("C001", "S2", "E2", "PLEDGE", 0, 20, 40, 20, 0, 1000);
+            loHoldings.Rows.Add(taBencodes[0], "S1", "E3", "PLEDGE", 0, 7, 50, 7, 0, 0);
+            loHoldings.Rows.Add(taBencodes[1], "S1", "E1", "PLEDGE", 0, 10, 50, 10, 0, 1000);
+            loHoldings.Rows.Add(taBencodes[2], "S2", "E2", "PLEDGE", 0, 20, 40, 20, 0, 1000);
             DataTable loRequested = new DataTable("requested");
             foreach (string lcColumn in new[] { "BENCODE", "SCRIP_CD", "CHKSTATUS", "CLAUSENO", "COMMENTS" })
             {
@@ -75,6 +77,22 @@ namespace beneficiarytoclient.Tests
             DataRow loC001 = loResult.Tables["dt_HaircutMargin"].Rows[0];
             Assert.Equal((-300m, 1000m), ((decimal)loC001["BENMARGIN"], (decimal)loC001["CURMARGIN"]));
             Assert.Equal(new double[] { 10, 5, 7 }, Allotted(loResult));
+        }
+
+        // MG4: K10 and K20 in the holdings, K30 with a ledger credit but not in them, K50 in them without an account.
+        [Fact]
+        public void TheMarginsCoverTheClientsOfTheHoldingsOnEveryRun()
+        {
+            Db.Exec(
+                "INSERT INTO account VALUES ('MG4', 'K10', '2', 'HO', 'A'), ('MG4', 'K20', '2', 'HO', 'A'), ('MG4', 'K30', '2', 'HO', 'A')",
+                "INSERT INTO finledger VALUES ('MG4', 'K10', DATE '2024-06-01', -1500), ('MG4', 'K30', DATE '2024-06-01', 800)");
+            for (int lnRun = 1; lnRun <= 2; lnRun++)
+            {
+                Ldcommon.ldclasslibrary loLdcommon = Db.Login("MG4");
+                DataSet loResult = Run(loLdcommon, 0, 0, 0, "K20", "K10", "K50");
+                Assert.Equal("OK2", loLdcommon.gcErrormessage);
+                Assert.Equal(new[] { ("K10", 1500m), ("K20", 0m) }, loResult.Tables["dt_HaircutMargin"].Rows.Cast<DataRow>().Select(r => ((string)r["BENCODE"], (decimal)r["REMMARGIN"])));
+            }
         }
 
         [Fact]

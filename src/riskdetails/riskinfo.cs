@@ -36,8 +36,9 @@ namespace riskdetails
             return Margins(loLdcommon, tcFirmnumber, tnHaircut, tdStartdate, tdMarketdate);
         }
 
-        // One row per active client (BENCODE) of the firm: its ledger balance up to tdLedgerdate (credit positive) and its
-        // holdings valued at each scrip's last rate up to tdRatedate less the scrip's haircut (tnHaircut where it has none).
+        // One row per active client (BENCODE) of the firm whose code the caller listed in mgrtrans.pon_pedgeto_bentomrgn_code_tmp:
+        // its ledger balance up to tdLedgerdate (credit positive) and its holdings valued at each scrip's last rate up to
+        // tdRatedate less the scrip's haircut (tnHaircut where it has none).
         // BENMARGIN = balance + holdings value (negative: the shortfall), CURMARGIN = the debit funded,
         // REMMARGIN = the debit the holdings do not cover. gcErrormessage is "OK" on success.
         private DataTable Margins(Ldcommon.ldclasslibrary loLdcommon, string tcFirmnumber, double tnHaircut, DateTime tdLedgerdate, DateTime tdRatedate)
@@ -53,7 +54,8 @@ namespace riskdetails
             lcSql += " AND sr.acc_type = ch.acc_type AND sr.scripcode = ch.scripcode";
             lcSql += " AND sr.ratedate = (SELECT MAX(r.ratedate) FROM scriprate r WHERE r.acc_type = sr.acc_type AND r.scripcode = sr.scripcode AND r.ratedate <= " + lcRatedate + ")";
             lcSql += " GROUP BY ch.acccode) hl ON hl.acccode = ac.acccode";
-            lcSql += " WHERE ac.acc_type = '" + tcFirmnumber + "' AND ac.ac_type = '2' AND ac.status != 'C' ORDER BY ac.acccode";
+            lcSql += " WHERE ac.acc_type = '" + tcFirmnumber + "' AND ac.ac_type = '2' AND ac.status != 'C'";
+            lcSql += " AND ac.acccode IN (SELECT bentomrgn_code FROM mgrtrans.pon_pedgeto_bentomrgn_code_tmp) ORDER BY ac.acccode";
             return loLdcommon.Lookup(lcSql);
         }
     }

@@ -156,11 +156,6 @@ namespace beneficiarytoclient
                     OracleParameter lopar1 = loCmd.Parameters.Add(param1);
 
                     int lnResult = loCmd.ExecuteNonQuery();
-                    loCmd.CommandText = "delete mgrtrans.pon_pedgeto_bentomrgn_code_tmp";
-                    loCmd.Parameters.Clear();
-                    loCmd.ArrayBindCount = 0;
-                    loCmd.CommandType = CommandType.Text;
-                    int pqqr = loCmd.ExecuteNonQuery();
                     param1.Dispose();
                     param1 = null;
                 }
@@ -186,6 +181,11 @@ namespace beneficiarytoclient
                         tnInpercentage, tnBothside, tnPerscriponlyonce, tcDematfilter, tnExcludepoa, 0, tnLoginfirm, true, tnSpanchargecode, tnFuturereceipt, tdSpandate, "", tnIgnorecusaaccount,
                         tnIgnorePoabenefitflag, tnAboveage, tnDeducttodayqty, tdPoadate, tnIgnoreFundedstocks, tnExcludeSebimtfledgerbalance, tnFastmethod, tnIntradaymargin);
                 }
+                loCmd.CommandText = "delete mgrtrans.pon_pedgeto_bentomrgn_code_tmp";
+                loCmd.Parameters.Clear();
+                loCmd.ArrayBindCount = 0;
+                loCmd.CommandType = CommandType.Text;
+                int pqqr = loCmd.ExecuteNonQuery();
 
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
