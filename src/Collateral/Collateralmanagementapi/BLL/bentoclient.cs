@@ -406,10 +406,10 @@ namespace beneficiarytoclient
 					if (loLdcommon.gnSubho == 1)
 					{
 						int index = 1;
-						benBranchFilter = "(-1";
-						bdpidFilter = "(-1";
-						bdpcodeFilter = "(-1";
-						finBranchFilter = "(-1";
+						benBranchFilter = " and d.branchcode in ('-1'";
+						bdpidFilter = " and a.branchcode in ('-1'";
+						bdpcodeFilter = " and a.branchcode in ('-1'";
+						finBranchFilter = " and a.branchcode in ('-1'";
 						index = 0;
 						while (index <= loLdcommon.gaSubbranchho.Length - 1)
 						{
@@ -491,10 +491,10 @@ namespace beneficiarytoclient
 					}
 					else
 					{
-						benBranchFilter = "='" + loLdcommon.gcBranchcode + "'";
-						bdpidFilter = "='" + loLdcommon.gcBranchcode + "'";
-						bdpcodeFilter = "='" + loLdcommon.gcBranchcode + "'";
-						finBranchFilter = "='" + loLdcommon.gcBranchcode + "'";
+						benBranchFilter = " and d.branchcode='" + loLdcommon.gcBranchcode + "'";
+						bdpidFilter = " and a.branchcode='" + loLdcommon.gcBranchcode + "'";
+						bdpcodeFilter = " and a.branchcode='" + loLdcommon.gcBranchcode + "'";
+						finBranchFilter = " and a.branchcode='" + loLdcommon.gcBranchcode + "'";
 					}
 				}
 				sqlstmt = string.Empty;
