@@ -86,7 +86,7 @@ namespace beneficiarytoclient.Tests
             DataSet loResult = Run(loLdcommon, "2", 0, "none.xml", 0);
             Assert.Equal(("OK 1", "501 INE000C01013 CLIENT 100 65; ", 1000m), (loLdcommon.gcErrormessage, Rows(loResult), (decimal)loResult.Tables["Table1"].Rows[0]["ledgerbal"]));
             Assert.Equal(501m, ((DataRow)Assert.Single(loResult.Tables["Table2"].Rows))["finid"]);
-            loLdcommon = Login("E1", "#SH1", "BR1", "BR2", "");
+            loLdcommon = Login("E1", "#SH1", "BR1", "BR2");
             loResult = Run(loLdcommon, "2", 0, "none.xml", 0);
             Assert.Equal(("OK 4", 2), (loLdcommon.gcErrormessage, loResult.Tables["Table2"].Rows.Count));
         }

@@ -428,15 +428,15 @@ namespace beneficiarytoclient
 								}
 								else
 								{
-									benBranchFilter += ") ";
-									bdpidFilter += ") ";
-									bdpcodeFilter += ") ";
-									finBranchFilter += ") ";
 									break;
 								}
 							}
 							index++;
 						}
+						benBranchFilter += ") ";
+						bdpidFilter += ") ";
+						bdpcodeFilter += ") ";
+						finBranchFilter += ") ";
 						if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1)
 						{
 							index = 0;
