@@ -14,19 +14,19 @@ namespace beneficiarytoclient.Tests
                 tcXmlFile, tcReqXmlfile, tcDematdetails, 0, 0, 0, "", false, 0, 0, 0, ldDay, tnIncludemargin, 0, 0, 0, 0, 0, 0, 0, ldDay, false, 0, 0);
         }
 
-        // Firm f: client fC1 owes 25000 (and has an F&O credit of 5000), holds GAMMA (60 + 40, 10 of them under a POA line)
-        // and DELTA (60, and 40 credited after the holding-up-to date); fC2 is in credit by 8000 and holds GAMMA and OMEGA;
-        // fC9 is closed; fC1 is also a client of firm g. Returns fC1's securities file and request file.
-        private static string[] Seed(string f, string g)
+        // Firm tcFirm: client C1 owes 25000 (and has an F&O credit of 5000), holds GAMMA (60 + 40, 10 of them under a POA line)
+        // and DELTA (60, and 40 credited after the holding-up-to date); C2 is in credit by 8000 and holds GAMMA and OMEGA;
+        // C9 is closed; C1 is also a client of tcOtherfirm. Returns C1's securities file and request file.
+        private static string[] Seed(string tcFirm, string tcOtherfirm)
         {
-            string lcGamma = "INE" + f + "GAMMA1", lcDelta = "INE" + f + "DELTA1", lcOmega = "INE" + f + "OMEGA1";
+            string lcGamma = "INE" + tcFirm + "GAMMA1", lcDelta = "INE" + tcFirm + "DELTA1", lcOmega = "INE" + tcFirm + "OMEGA1";
             Db.Exec(
                 $"INSERT INTO cln_security VALUES ('{lcGamma}', 'GAMMA', '0', 1, 500, 500, 20, 1, 0, 1, 'N', 'A', 10, 'EQ', 'NSE', 'IT'), ('{lcDelta}', 'DELTA', '0', 1, 200, 200, 10, 1, 0, 1, 'N', 'A', 10, 'EQ', 'NSE', 'IT'), ('{lcOmega}', 'OMEGA', '0', 1, 20, 20, 10, 1, 0, 1, 'N', 'A', 10, 'EQ', 'NSE', 'IT')",
-                $"INSERT INTO cln_client (firmnumber, clientcode, finid, branchcode, status) VALUES ('{f}', '{f}C1', 1, 'HO', 'A'), ('{f}', '{f}C2', 2, 'HO', 'A'), ('{f}', '{f}C9', 9, 'HO', 'C'), ('{g}', '{f}C1', 1, 'HO', 'A')",
-                $"INSERT INTO cln_holding (firmnumber, clientcode, bencode, isin, holdingdate, freeqty, pledgeqty, mtfflag, approved) VALUES ('{f}', '{f}C1', 'D1', '{lcGamma}', DATE '2024-06-01', 60, 0, 0, 2), ('{f}', '{f}C1', 'D2', '{lcGamma}', DATE '2024-06-01', 40, 0, 0, 2), ('{f}', '{f}C1', 'D1', '{lcDelta}', DATE '2024-06-01', 60, 0, 0, 2), ('{f}', '{f}C1', 'D2', '{lcDelta}', DATE '2024-06-29', 40, 0, 0, 2), "
-                    + $"('{f}', '{f}C2', 'D3', '{lcGamma}', DATE '2024-06-01', 200, 0, 0, 2), ('{f}', '{f}C2', 'D3', '{lcOmega}', DATE '2024-06-01', 500, 0, 0, 2), ('{f}', '{f}C9', 'D9', '{lcGamma}', DATE '2024-06-01', 50, 0, 0, 2), ('{g}', '{f}C1', 'D4', '{lcGamma}', DATE '2024-06-01', 300, 0, 0, 2)",
-                $"INSERT INTO cln_ledger (firmnumber, clientcode, ledgertype, datepart, fin_year, dramt, cramt, status) VALUES ('{f}', '{f}C1', 'N', DATE '2024-06-10', 2024, 25000, 0, 'A'), ('{f}', '{f}C2', 'N', DATE '2024-06-10', 2024, 0, 8000, 'A'), ('{f}', '{f}C1', 'FOBAL', DATE '2024-06-12', 2024, 0, 5000, 'A'), ('{g}', '{f}C1', 'N', DATE '2024-06-10', 2024, 90000, 0, 'A')",
-                $"INSERT INTO cln_poa (firmnumber, clientcode, isin, poadate, qty, status, pledgetype, mtfflag) VALUES ('{f}', '{f}C1', '{lcGamma}', DATE '2024-06-01', 10, 'A', 'POA', 0)");
+                $"INSERT INTO cln_client (firmnumber, clientcode, finid, branchcode, status) VALUES ('{tcFirm}', '{tcFirm}C1', 1, 'HO', 'A'), ('{tcFirm}', '{tcFirm}C2', 2, 'HO', 'A'), ('{tcFirm}', '{tcFirm}C9', 9, 'HO', 'C'), ('{tcOtherfirm}', '{tcFirm}C1', 1, 'HO', 'A')",
+                $"INSERT INTO cln_holding (firmnumber, clientcode, bencode, isin, holdingdate, freeqty, pledgeqty, mtfflag, approved) VALUES ('{tcFirm}', '{tcFirm}C1', 'D1', '{lcGamma}', DATE '2024-06-01', 60, 0, 0, 2), ('{tcFirm}', '{tcFirm}C1', 'D2', '{lcGamma}', DATE '2024-06-01', 40, 0, 0, 2), ('{tcFirm}', '{tcFirm}C1', 'D1', '{lcDelta}', DATE '2024-06-01', 60, 0, 0, 2), ('{tcFirm}', '{tcFirm}C1', 'D2', '{lcDelta}', DATE '2024-06-29', 40, 0, 0, 2), "
+                    + $"('{tcFirm}', '{tcFirm}C2', 'D3', '{lcGamma}', DATE '2024-06-01', 200, 0, 0, 2), ('{tcFirm}', '{tcFirm}C2', 'D3', '{lcOmega}', DATE '2024-06-01', 500, 0, 0, 2), ('{tcFirm}', '{tcFirm}C9', 'D9', '{lcGamma}', DATE '2024-06-01', 50, 0, 0, 2), ('{tcOtherfirm}', '{tcFirm}C1', 'D4', '{lcGamma}', DATE '2024-06-01', 300, 0, 0, 2)",
+                $"INSERT INTO cln_ledger (firmnumber, clientcode, ledgertype, datepart, fin_year, dramt, cramt, status) VALUES ('{tcFirm}', '{tcFirm}C1', 'N', DATE '2024-06-10', 2024, 25000, 0, 'A'), ('{tcFirm}', '{tcFirm}C2', 'N', DATE '2024-06-10', 2024, 0, 8000, 'A'), ('{tcFirm}', '{tcFirm}C1', 'FOBAL', DATE '2024-06-12', 2024, 0, 5000, 'A'), ('{tcOtherfirm}', '{tcFirm}C1', 'N', DATE '2024-06-10', 2024, 90000, 0, 'A')",
+                $"INSERT INTO cln_poa (firmnumber, clientcode, isin, poadate, qty, status, pledgetype, mtfflag) VALUES ('{tcFirm}', '{tcFirm}C1', '{lcGamma}', DATE '2024-06-01', 10, 'A', 'POA', 0)");
             DataTable loSecurities = new DataTable(), loRequest = new DataTable();
             foreach (string lcColumn in new[] { "isincode", "calc_isin", "clientcode", "akshara", "commodity_prodtype", "dpaccount" })
             {
@@ -38,7 +38,7 @@ namespace beneficiarytoclient.Tests
             }
             foreach (object[] laRow in new[] { new object[] { lcGamma, "D1", 60, 500 }, new object[] { lcGamma, "D2", 40, 500 }, new object[] { lcDelta, "D1", 60, 200 }, new object[] { lcDelta, "D2", 40, 200 }, new object[] { lcOmega, "D1", 0, 20 } })
             {
-                loSecurities.Rows.Add(laRow[0], "", f + "C1", "A", "E", laRow[1], 0, 0, 0, 0, 1, laRow[2], 0, laRow[3], 0);
+                loSecurities.Rows.Add(laRow[0], "", tcFirm + "C1", "A", "E", laRow[1], 0, 0, 0, 0, 1, laRow[2], 0, laRow[3], 0);
             }
             foreach (string lcColumn in new[] { "isin", "skey", "omtf_regular" })
             {
@@ -53,15 +53,15 @@ namespace beneficiarytoclient.Tests
             return new[] { Db.Xml(loSecurities), Db.Xml(loRequest) };
         }
 
-        // fC1's run, as the caller makes it: its demat details name the client. The figures of GAMMA, DELTA and OMEGA, in that order.
-        private static decimal[][] RunForTheFirstClient(string f, string[] taFiles, short tnIncludefobal, int tnIncludemargin, params string[] taColumns)
+        // C1's run, as the caller makes it: its demat details name the client. The figures of GAMMA, DELTA and OMEGA, in that order.
+        private static decimal[][] RunForTheFirstClient(string tcFirm, string[] taFiles, short tnIncludefobal, int tnIncludemargin, params string[] taColumns)
         {
-            DataTable loValues = Run(Db.Login(f), taFiles[0], taFiles[1], $" and hd.clientcode = '{f}C1'", tnIncludefobal, tnIncludemargin).Tables["securities"];
-            return new[] { "GAMMA1", "DELTA1", "OMEGA1" }.Select(c => taColumns.Select(lcColumn => Convert.ToDecimal(loValues.Rows.Find("INE" + f + c)[lcColumn])).ToArray()).ToArray();
+            DataTable loValues = Run(Db.Login(tcFirm), taFiles[0], taFiles[1], $" and hd.clientcode = '{tcFirm}C1'", tnIncludefobal, tnIncludemargin).Tables["securities"];
+            return new[] { "GAMMA1", "DELTA1", "OMEGA1" }.Select(c => taColumns.Select(lcColumn => Convert.ToDecimal(loValues.Rows.Find("INE" + tcFirm + c)[lcColumn])).ToArray()).ToArray();
         }
 
-        // fC1's own figures: its debit of 25000 (not netted with fC2's credit, nor with its debit in firm H4), its 100 GAMMA with
-        // one POA line of 10, its 60 DELTA held by the holding-up-to date. fC2's further credit and holdings, and closing fC2, change nothing.
+        // C1's own figures: its debit of 25000 (not netted with C2's credit, nor with its debit in firm H4), its 100 GAMMA with
+        // one POA line of 10, its 60 DELTA held by the holding-up-to date. C2's further credit and holdings, and closing C2, change nothing.
         [Fact]
         public void EachClientsFiguresComeFromItsOwnRows()
         {
@@ -74,7 +74,7 @@ namespace beneficiarytoclient.Tests
             Assert.Equal(laFigures, RunForTheFirstClient("H3", laFiles, 0, 0, laColumns));
         }
 
-        // With the F&O balance included, fC1's F&O credit of 5000 counts once, in net_fobal, negative (a debit there is what
+        // With the F&O balance included, C1's F&O credit of 5000 counts once, in net_fobal, negative (a debit there is what
         // must be covered); the ledger debit stays 25000 and GAMMA's pledgeable value 25000.
         [Fact]
         public void TheFoBalanceCountsOnceWithTheSignTheCalculationExpects()
