@@ -25,12 +25,12 @@ namespace beneficiarytoclient.Tests
                 "INSERT INTO pledgedetail VALUES ('" + tcFirm + "', 'B001', 'S001', 10, 'P', DATE '2024-06-01')");
         }
 
-        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, short tnProcessrequest, string tcBenidxmlfile)
+        private static DataSet Run(Ldcommon.ldclasslibrary loLdcommon, short tnProcessrequest, string tcBenidxmlfile, string tcStatus = "ALL", int tnMarformula = 0, string tcGrossdetails = "")
         {
             DateTime ldDay = new DateTime(2024, 6, 5);
             return new bentoclient().beneficiarytoclient(1, "NSE", "N", 2024101, 1, new DateTime(2024, 4, 1), ldDay, 0, 0, ldDay, ldDay, ldDay, ldDay, ldDay,
-                "AND bencode='B001'", "BACK", 0, 0, 0, 0, "", "ALL", tnProcessrequest, loLdcommon, "AND 1=1", "IN300001", "X",
-                " GROUP BY acctable.acccode, ob.code, ob.scripcode, scrip.cd_demat", 0, "", 0, new LdAddon.ldclasslibrary(), new Ldmasters.ldclasslibrary(),
+                "AND bencode='B001'", "BACK", 0, 0, 0, 0, "", tcStatus, tnProcessrequest, loLdcommon, "AND 1=1", "IN300001", "X",
+                tcGrossdetails + " GROUP BY acctable.acccode, ob.code, ob.scripcode, scrip.cd_demat", 0, "", tnMarformula, new LdAddon.ldclasslibrary(), new Ldmasters.ldclasslibrary(),
                 0, ldDay, 0, tcBenidxmlfile, 0, 1);
         }
 
@@ -105,6 +105,28 @@ namespace beneficiarytoclient.Tests
             Ldcommon.ldclasslibrary loSubho = Db.Login("182");
             (loSubho.gcBranchid, loSubho.gnSubho, loSubho.gaSubbranchho) = ("BSUB", 1, new[] { "BR1", "BR2" });
             Assert.Equal(new object[] { "C003", "C002" }, Run(loSubho, 0, "none.xml").Tables["Table1"].Rows.Cast<DataRow>().Select(r => r["code"]));
+        }
+
+        [Fact]
+        public void TheStatusListKeepsTheClientsOfThoseStatuses()
+        {
+            Seed("1831");
+            Db.Exec("UPDATE account SET status = 'I' WHERE acc_type = '1831' AND acccode = 'C002'");
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("1831");
+            Assert.Equal(new object[] { "C002" }, Run(loLdcommon, 0, "none.xml", "'I'|'D'").Tables["Table1"].Rows.Cast<DataRow>().Select(r => r["code"]));
+        }
+
+        [Fact]
+        public void TheMarginFormulaTakesTheGrossFilterOnLedgerAndTheBranchAsTheObligationFormulaDoes()
+        {
+            Seed("1832");
+            Db.Exec("UPDATE account SET branchcode = 'BR2' WHERE acc_type = '1832' AND acccode = 'C002'",
+                "INSERT INTO margin_obligation VALUES ('1832', 'C001', 'S001', 8, 6), ('1832', 'C002', 'S002', 8, 6), ('1832', 'C002', 'S001', 3, 9)");
+            Ldcommon.ldclasslibrary loBranch = Db.Login("1832");
+            loBranch.gcBranchid = loBranch.gcBranchcode = "BR2";
+            DataTable loTable2 = Run(loBranch, 0, "none.xml", "ALL", 1, " AND ledger.scripcode = 'S002'").Tables["Table2"];
+            Assert.Equal(("C002", "S002", 6m), ((string)loTable2.Rows[0]["code"], (string)loTable2.Rows[0]["scripcode"], (decimal)loTable2.Rows[0]["qty"]));
+            Assert.Single(loTable2.Rows);
         }
 
         [Fact]

@@ -191,9 +191,9 @@ namespace beneficiarytoclient
                     {
                         if (tnAngleselection == 50)
                         {
-                            if (ldeleteprimarykey.IndexOf(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]) + Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]).ToString() + Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"])) < 0)
+                            if (ldeleteprimarykey.IndexOf(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]) + "|" + Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]).ToString() + "|" + Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"])) < 0)
                             {
-                                ldeleteprimarykey.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]) + Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]).ToString() + Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"]));
+                                ldeleteprimarykey.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]) + "|" + Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]).ToString() + "|" + Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"]));
 
                                 mcode.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]));
                                 mbencode.Add(Convert.ToString(dt.Rows[lnXmlrow]["bencode"]));
@@ -207,9 +207,9 @@ namespace beneficiarytoclient
                         }
                         else
                         {
-                            if (ldeleteprimarykey.IndexOf(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"])) < 0)
+                            if (ldeleteprimarykey.IndexOf(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"])) < 0)
                             {
-                                ldeleteprimarykey.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]));
+                                ldeleteprimarykey.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]));
 
                                 mcode.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]));
                                 mbencode.Add(Convert.ToString(dt.Rows[lnXmlrow]["bencode"]));
@@ -929,15 +929,22 @@ namespace beneficiarytoclient
                 lcSQLStatement += " AND cbk.acc_type = '" + loLdcommon.gcFirmnumber + "'";
                 lcSQLStatement += ")";
                 lcSQLStatement += " AND cm.acccode IS NOT NULL";
+                string[] laStatus = new string[0];
                 if (tcStatus != "ALL")
                 {
-                    lcSQLStatement = lcSQLStatement + " AND (cm.status = " + tcStatus.Replace("|", " OR cm.status = ") + ")";
+                    laStatus = tcStatus.Split('|');
+                    lcSQLStatement = lcSQLStatement + " AND (cm.status = :status" + string.Join(" OR cm.status = :status", Enumerable.Range(0, laStatus.Length)) + ")";
                 }
 
                 OracleDataAdapter loResultadapter = new OracleDataAdapter(lcSQLStatement, loLdcommon.gcConn);
                 loResultadapter.SelectCommand.BindByName = true;
                 loResultadapter.SelectCommand.Parameters.Add("dpid", OracleDbType.Varchar2).Value = tcDpid;
                 loResultadapter.SelectCommand.Parameters.Add("exchangecode", OracleDbType.Varchar2).Value = tcExchangecode;
+                for (int lnS = 0; lnS < laStatus.Length; lnS++)
+                {
+                    loResultadapter.SelectCommand.Parameters.Add("status" + lnS.ToString(), OracleDbType.Varchar2).Value = laStatus[lnS].Trim().Trim('\'');
+                }
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = loResultadapter;
                 loLdcommon.moDataadapter.Fill(foResult);
                 if (tnAngleselection == 50)
@@ -1007,7 +1014,7 @@ namespace beneficiarytoclient
                     lcSQLStatement += " AND acctable.acc_type = '" + loLdcommon.gcFirmnumber + "' AND ";
                     lcSQLStatement += " 1 = 1";
                     lcSQLStatement += " ";
-                    lcSQLStatement = lcSQLStatement + " " + tcGrossdetails + mBranchCode1 + mBranchCode3;
+                    lcSQLStatement = lcSQLStatement + " " + mBranchCode1 + mBranchCode3 + tcGrossdetails.Replace("ledger.acccode", "acctable.acccode").Replace("ledger.scripcode", "ob.scripcode");
                 }
                 OracleDataAdapter loObligadapter = new OracleDataAdapter(lcSQLStatement, loLdcommon.gcConn);
                 if (tnMarformula == 0)
@@ -1016,6 +1023,7 @@ namespace beneficiarytoclient
                     loObligadapter.SelectCommand.Parameters.Add("exchangecode", OracleDbType.Varchar2).Value = tcExchangecode;
                     loObligadapter.SelectCommand.Parameters.Add("booktypecode", OracleDbType.Varchar2).Value = tcBooktypecode;
                 }
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = loObligadapter;
                 int lnObligrecords = loLdcommon.moDataadapter.Fill(foResult1);
                 if (tnProcessrequest == 1)
