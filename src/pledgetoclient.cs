@@ -572,6 +572,8 @@ namespace beneficiarytoclient
             }
             finally
             {
+                loCommand?.Dispose();
+                loOtransaction?.Dispose();
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();

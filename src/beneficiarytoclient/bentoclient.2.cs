@@ -1737,6 +1737,7 @@ namespace beneficiarytoclient
             }
             finally
             {
+                loCmd?.Dispose();
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();

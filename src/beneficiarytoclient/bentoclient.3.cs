@@ -509,6 +509,7 @@ lcSqlstatement2 = lcSqlstatement2 + " and c.branchid = h.branchcode ";
 lcSqlstatement = lcSqlstatement + lcGrpstring;
 lcSqlstatement2 = lcSqlstatement1 + " union " + lcSqlstatement2;
 
+loLdcommon.moDataadapter?.Dispose();
 loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement, loLdcommon.gcConn, loLdcommon.gcFirmnumber);
 
 // Dtable stand for data table
@@ -520,6 +521,7 @@ dtLddata2.TableName = "pledgetoclient1";
 dslddata.Tables.Add(dtLddata2);
 
 //calling the next query
+loLdcommon.moDataadapter?.Dispose();
 loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement2, loLdcommon.gcConn, loLdcommon.gcFirmnumber);
 
 // Dtable stand for data table
@@ -601,6 +603,7 @@ return null;
 }
 finally
 {
+cmd?.Dispose();
 loLdcommon.moDataadapter?.Dispose();
 loLdcommon.moDataadapter = null;
 loLdcommon.gcConn.Dispose();

@@ -556,7 +556,7 @@ namespace beneficiarytoclient
                 String lcLine = String.Empty;
                 if (Regex.IsMatch(ex.StackTrace, "\\d+"))
                 {
-                    if (Regex.Match(ex.StackTrace, "\\d+").Index > 0)
+                    if (Regex.Match(ex.StackTrace, "\\d+").Index > 0 && ex.StackTrace.IndexOf("at :", 0) >= 0)
                     {
                         lcLine = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("at :", 0) + 6));
                     }
@@ -576,6 +576,7 @@ namespace beneficiarytoclient
             }
             finally
             {
+                loCmd?.Dispose();
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();

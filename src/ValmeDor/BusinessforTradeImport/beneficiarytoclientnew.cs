@@ -469,8 +469,8 @@ namespace beneficiarytoclient
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "TRSGN, TRDELCUST, TRFT1, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "TRREFDT, TRORIGKEY, TRSTATUSCD, TRORIGCD, TRSUBBROCD, TRDEALER) VALUES (";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrfirm, :lcTrdtTrdt, :lcTrdtTrexh, :lcTrdtTrbkty, :lnTrdtTrset, :lnTrdtTrsubref, :lcTrdtTrrefno, :lnTrdtTrglob, :lnTrdtTrtrty, :lcTrdtTrinpt, ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy") + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn, :lcTrdtTrdelcust, :lcTrdtTrft1, '" + tdExecutiondate.ToString("dd MMM yyyy") + "', 'CON', 'AUT', ";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn, :lcTrdtTrdelcust, :lcTrdtTrft1, '" + tdExecutiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'CON', 'AUT', ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tnFlagorig + "', 'BEN-INTO-CLIENT', :lcTrdtTrreason";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "); END;";
 
@@ -509,8 +509,8 @@ namespace beneficiarytoclient
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "TRSGN, TRDELCUST, TRFT1, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "TRREFDT, TRORIGKEY, TRSTATUSCD, TRORIGCD, TRSUBBROCD, TRDEALER) VALUES (";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrfirm, :lcTrdtTrdt, :lcTrdtTrexh, :lcTrdtTrbkty, :lnTrdtTrset, :lnTrdtTrsubref, :lcTrdtTrrefno, :lcTrdtTrdt1, ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy") + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn1, :lcTrdtTrdelcust1, :lcTrdtTrft2, '" + tdExecutiondate.ToString("dd MMM yyyy") + "', 'CON', 'AUT', ";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn1, :lcTrdtTrdelcust1, :lcTrdtTrft2, '" + tdExecutiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'CON', 'AUT', ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tnFlagorig + "', 'INTOBEN', :lcTrdtTrreason";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "); END;";
 
@@ -551,8 +551,8 @@ namespace beneficiarytoclient
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "TRSGN, TRDELCUST, TRFT1, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "TRREFDT, TRORIGKEY, TRSTATUSCD, TRORIGCD, TRSUBBROCD, TRDEALER) VALUES (";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrfirm, :lcTrdtTrdt, :lcTrdtTrexh, :lcTrdtTrbkty, :lnTrdtTrset, :lnTrdtTrsubref, :lcTrdtTrrefno, :lcTrdtTrfqty, :lnTrdtTrtrty, :lcTrdtTrinpt, ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy") + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn, :lcTrdtTrdelcust, :lcTrdtTrft1, '" + tdExecutiondate.ToString("dd MMM yyyy") + "', 'CON', 'AUT', ";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn, :lcTrdtTrdelcust, :lcTrdtTrft1, '" + tdExecutiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'CON', 'AUT', ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tnFlagorig + "', 'BEN-INTO-CLIENT', :lcTrdtTrreason";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "); END;";
 
@@ -616,6 +616,11 @@ namespace beneficiarytoclient
                 }
 
                 return false;
+            }
+            finally
+            {
+                loOraclecommand?.Dispose();
+                loTransaction?.Dispose();
             }
         }
     }
