@@ -89,6 +89,12 @@ namespace beneficiarytoclient.Tests
             loLdcommon = Login("E1", "#SH1", "BR1", "BR2");
             loResult = Run(loLdcommon, "2", 0, "none.xml", 0);
             Assert.Equal(("OK 4", 2), (loLdcommon.gcErrormessage, loResult.Tables["Table2"].Rows.Count));
+            loLdcommon = Login("E1", "#SH1", "BR1", "BR2");
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "BR2" };
+            loResult = Run(loLdcommon, "2", 0, "none.xml", 0);
+            Assert.Equal("OK 3", loLdcommon.gcErrormessage);
+            Assert.Equal(502m, ((DataRow)Assert.Single(loResult.Tables["Table2"].Rows))["finid"]);
         }
 
         [Fact]

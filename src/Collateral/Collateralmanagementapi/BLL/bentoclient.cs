@@ -440,7 +440,7 @@ namespace beneficiarytoclient
 						if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1)
 						{
 							index = 0;
-							familyFilter += "(-1";
+							familyFilter += " and a.branchcode in ('-1'";
 							index = 0;
 							while (index <= loLdcommon.gaSubbranchcode.Length - 1)
 							{
@@ -482,11 +482,11 @@ namespace beneficiarytoclient
 								}
 								else
 								{
-									familyFilter += ") ";
 									break;
 								}
 								index++;
 							}
+							familyFilter += ") ";
 						}
 					}
 					else
