@@ -47,6 +47,16 @@ namespace beneficiarytoclient.Tests
         }
 
         [Fact]
+        public void AnAccountWhoseRowsDifferInTaxStatusClassOrTfnBalanceIsOneAccount()
+        {
+            Db.Exec("INSERT INTO tfplist_benclient VALUES ('A8', 'BEN1', '2', 'O', 'C', 'D', 1000, 255, DATE '2024-03-01', 10, DATE '2024-03-01', 'N'), ('A8', 'BEN1', '3', 'O', 'E', 'D', 900, 255, DATE '2024-03-02', 10, DATE '2024-03-02', 'N')");
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("A8");
+            DataTable loResult = new bentoclient().Bentobensebimtfmovementformula(Bentoben(), loLdcommon, new DateTime(2024, 3, 5), 0, 0);
+            Assert.Equal("Bentoben data calculation complete. Bentoben records=1", loLdcommon.gcErrormessage);
+            Assert.Equal(new[] { (20.0, 200.0), (6.0, 60.0), (0.0, 0.0) }, loResult.Rows.Cast<DataRow>().Select(r => ((double)r["invested"], (double)r["newsharefv"])));
+        }
+
+        [Fact]
         public void AMissingFileIsReported()
         {
             Ldcommon.ldclasslibrary loLdcommon = Db.Login("A4");

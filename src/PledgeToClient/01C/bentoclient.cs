@@ -65,7 +65,7 @@ namespace beneficiarytoclient
                 {
                     //non-reverse transfer
 
-                    lcClientsql = "Select cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
+                    lcClientsql = "Select cambeneficiaryaccountno,max(cTaxstatus) cTaxstatus,max(cBenownership) cBenownership,max(cClass) cClass,max(cBalTotllDist) cBalTotllDist,max(nTfnBal) nTfnBal,max(nLsttfnbal) nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
                     if (tnAdditionalpercentage == 0)
                     {
                         lcClientsql = lcClientsql + ", max(nNewpct2) nNewpct2";
@@ -79,11 +79,11 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "DacctfnDate <= " + "TO_DATE('" + tdTransactiondate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')" + " and ";
                     lcClientsql = lcClientsql + "cTaxstatus in('2','3') and ";
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
-                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
+                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno ";
                 }
                 else
                 {
-                    lcClientsql = "Select cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
+                    lcClientsql = "Select cambeneficiaryaccountno,max(cTaxstatus) cTaxstatus,max(cBenownership) cBenownership,max(cClass) cClass,max(cBalTotllDist) cBalTotllDist,max(nTfnBal) nTfnBal,max(nLsttfnbal) nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
                     if (tnAdditionalpercentage == 0)
                     {
                         lcClientsql = lcClientsql + ", max(nNewpct2) nNewpct2";
@@ -97,7 +97,7 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "DacctfnDate <= " + "TO_DATE('" + tdTransactiondate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')" + " and ";
                     lcClientsql = lcClientsql + "cTaxstatus in('5','6') and ";
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
-                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
+                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno ";
                 }
                 OracleCommand loClientcmd = new OracleCommand(lcClientsql, loLdcommon.gcConn);
                 loClientcmd.BindByName = true;
