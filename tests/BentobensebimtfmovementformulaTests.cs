@@ -42,8 +42,8 @@ namespace beneficiarytoclient.Tests
                 lcRows + "('A3', 'BEN1', '5', 'O', 'C', 'D', 1000, 150, DATE '2024-03-01', 10, DATE '2024-03-01', 'N'), ('A3', 'BEN2', '6', 'O', 'C', 'D', 1000, 80, DATE '2024-03-01', 10, DATE '2024-03-01', 'N')",
                 lcRows + "('A3', 'BEN1', '6', 'O', 'C', 'D', 1000, 999, DATE '2024-03-01', 10, DATE '2024-03-01', 'D')");
             string lcFile = Bentoben();
-            Assert.Equal(new[] { (20.0, 200.0), (11.0, 110.0), (8.0, 100.0) }, Run(lcFile, 0, 0));
-            Assert.Equal(new[] { (16.0, 160.0), (0.0, 0.0), (7.0, 87.5) }, Run(lcFile, 5, 1));
+            Assert.Equal(new[] { (20.0, 200.0), (10.0, 100.0), (8.0, 100.0) }, Run(lcFile, 0, 0));
+            Assert.Equal(new[] { (15.0, 150.0), (0.0, 0.0), (7.0, 87.5) }, Run(lcFile, 5, 1));
         }
 
         [Fact]

@@ -139,7 +139,7 @@ namespace beneficiarytoclient
                                         if (Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) > 0)
                                         {
                                             double lnShareAmount = Convert.ToDouble(loBenexcel.Rows[LnI]["ncost"]) - Convert.ToDouble(loBenexcel.Rows[LnI]["nnotcharged"]);
-                                            loBenexcel.Rows[LnI]["invested"] = Math.Floor((lnBalance / (Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) / lnShareAmount))) + 1;
+                                            loBenexcel.Rows[LnI]["invested"] = Math.Ceiling((lnBalance / (Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) / lnShareAmount)));
                                             loBenexcel.Rows[LnI]["newsharefv"] = Math.Round(Convert.ToDouble(loBenexcel.Rows[LnI]["invested"]) * Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) / lnShareAmount, 2);
                                         }
                                         lnClientamount = Convert.ToDouble(loClientrow["nlsttfnbal"]);
