@@ -99,7 +99,7 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
                     lcClientsql = lcClientsql + " group by cambeneficiaryaccountno ";
                 }
-                OracleCommand loClientcmd = new OracleCommand(lcClientsql, loLdcommon.gcConn);
+                using OracleCommand loClientcmd = new OracleCommand(lcClientsql, loLdcommon.gcConn);
                 loClientcmd.BindByName = true;
                 if (tnAdditionalpercentage != 0)
                     loClientcmd.Parameters.Add(new OracleParameter("nAddpct", tnAdditionalpercentage));
@@ -171,6 +171,11 @@ namespace beneficiarytoclient
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 return null;
+            }
+            finally
+            {
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
             }
         }
 
