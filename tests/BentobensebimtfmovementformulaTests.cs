@@ -42,8 +42,18 @@ namespace beneficiarytoclient.Tests
                 lcRows + "('A3', 'BEN1', '5', 'O', 'C', 'D', 1000, 150, DATE '2024-03-01', 10, DATE '2024-03-01', 'N'), ('A3', 'BEN2', '6', 'O', 'C', 'D', 1000, 80, DATE '2024-03-01', 10, DATE '2024-03-01', 'N')",
                 lcRows + "('A3', 'BEN1', '6', 'O', 'C', 'D', 1000, 999, DATE '2024-03-01', 10, DATE '2024-03-01', 'D')");
             string lcFile = Bentoben();
-            Assert.Equal(new[] { (20.0, 200.0), (11.0, 110.0), (8.0, 100.0) }, Run(lcFile, 0, 0));
-            Assert.Equal(new[] { (16.0, 160.0), (0.0, 0.0), (9.0, 112.5) }, Run(lcFile, 5, 1));
+            Assert.Equal(new[] { (20.0, 200.0), (10.0, 100.0), (8.0, 100.0) }, Run(lcFile, 0, 0));
+            Assert.Equal(new[] { (15.0, 150.0), (0.0, 0.0), (7.0, 87.5) }, Run(lcFile, 5, 1));
+        }
+
+        [Fact]
+        public void AnAccountWhoseRowsDifferInTaxStatusClassOrTfnBalanceIsOneAccount()
+        {
+            Db.Exec("INSERT INTO tfplist_benclient VALUES ('A8', 'BEN1', '2', 'O', 'C', 'D', 1000, 255, DATE '2024-03-01', 10, DATE '2024-03-01', 'N'), ('A8', 'BEN1', '3', 'O', 'E', 'D', 900, 255, DATE '2024-03-02', 10, DATE '2024-03-02', 'N')");
+            Ldcommon.ldclasslibrary loLdcommon = Db.Login("A8");
+            DataTable loResult = new bentoclient().Bentobensebimtfmovementformula(Bentoben(), loLdcommon, new DateTime(2024, 3, 5), 0, 0);
+            Assert.Equal("Bentoben data calculation complete. Bentoben records=1", loLdcommon.gcErrormessage);
+            Assert.Equal(new[] { (20.0, 200.0), (6.0, 60.0), (0.0, 0.0) }, loResult.Rows.Cast<DataRow>().Select(r => ((double)r["invested"], (double)r["newsharefv"])));
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace beneficiarytoclient
                 {
                     //non-reverse transfer
 
-                    lcClientsql = "Select cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
+                    lcClientsql = "Select cambeneficiaryaccountno,max(cTaxstatus) cTaxstatus,max(cBenownership) cBenownership,max(cClass) cClass,max(cBalTotllDist) cBalTotllDist,max(nTfnBal) nTfnBal,max(nLsttfnbal) nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
                     if (tnAdditionalpercentage == 0)
                     {
                         lcClientsql = lcClientsql + ", max(nNewpct2) nNewpct2";
@@ -79,11 +79,11 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "DacctfnDate <= " + "TO_DATE('" + tdTransactiondate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')" + " and ";
                     lcClientsql = lcClientsql + "cTaxstatus in('2','3') and ";
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
-                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
+                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno ";
                 }
                 else
                 {
-                    lcClientsql = "Select cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
+                    lcClientsql = "Select cambeneficiaryaccountno,max(cTaxstatus) cTaxstatus,max(cBenownership) cBenownership,max(cClass) cClass,max(cBalTotllDist) cBalTotllDist,max(nTfnBal) nTfnBal,max(nLsttfnbal) nLsttfnbal,max(DentryTfndate) dMaxentrytfn";
                     if (tnAdditionalpercentage == 0)
                     {
                         lcClientsql = lcClientsql + ", max(nNewpct2) nNewpct2";
@@ -97,9 +97,9 @@ namespace beneficiarytoclient
                     lcClientsql = lcClientsql + "DacctfnDate <= " + "TO_DATE('" + tdTransactiondate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')" + " and ";
                     lcClientsql = lcClientsql + "cTaxstatus in('5','6') and ";
                     lcClientsql = lcClientsql + "cModificationType <> 'D' ";
-                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno,cTaxstatus,cBenownership,cClass,cBalTotllDist,nTfnBal,nLsttfnbal ";
+                    lcClientsql = lcClientsql + " group by cambeneficiaryaccountno ";
                 }
-                OracleCommand loClientcmd = new OracleCommand(lcClientsql, loLdcommon.gcConn);
+                using OracleCommand loClientcmd = new OracleCommand(lcClientsql, loLdcommon.gcConn);
                 loClientcmd.BindByName = true;
                 if (tnAdditionalpercentage != 0)
                     loClientcmd.Parameters.Add(new OracleParameter("nAddpct", tnAdditionalpercentage));
@@ -139,7 +139,7 @@ namespace beneficiarytoclient
                                         if (Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) > 0)
                                         {
                                             double lnShareAmount = Convert.ToDouble(loBenexcel.Rows[LnI]["ncost"]) - Convert.ToDouble(loBenexcel.Rows[LnI]["nnotcharged"]);
-                                            loBenexcel.Rows[LnI]["invested"] = Math.Floor((lnBalance / (Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) / Convert.ToDouble(loBenexcel.Rows[LnI]["ncost"])))) + 1;
+                                            loBenexcel.Rows[LnI]["invested"] = Math.Ceiling((lnBalance / (Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) / lnShareAmount)));
                                             loBenexcel.Rows[LnI]["newsharefv"] = Math.Round(Convert.ToDouble(loBenexcel.Rows[LnI]["invested"]) * Convert.ToDouble(loBenexcel.Rows[LnI]["totalamount"]) / lnShareAmount, 2);
                                         }
                                         lnClientamount = Convert.ToDouble(loClientrow["nlsttfnbal"]);
@@ -171,6 +171,11 @@ namespace beneficiarytoclient
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 return null;
+            }
+            finally
+            {
+                loLdcommon.moDataadapter?.Dispose();
+                loLdcommon.moDataadapter = null;
             }
         }
 
