@@ -10,6 +10,7 @@ using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 using Ldcommon;
 using System.Reflection;
+using System.Globalization;
 
 namespace beneficiarytoclient
 {
@@ -193,10 +194,11 @@ namespace beneficiarytoclient
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
                 sSql = sSql + " firmnumber=:firmnumber ";
-                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
+                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
-                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
+                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and fcintroducer=:pledgeecode";
+                sSql = sSql + " and (" + introtxtnew + ")";
 
 
                 sSql = sSql + " union";
@@ -208,9 +210,9 @@ namespace beneficiarytoclient
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
                 sSql = sSql + " firmnumber=:firmnumber ";
-                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
+                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
-                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
+                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and ((fcdpid=:fromdpid and fcclientcode=:fromdpcode)";
                 sSql = sSql + "  or";
                 sSql = sSql + "  (fcintroducer=:pledgeecode))";
@@ -223,12 +225,13 @@ namespace beneficiarytoclient
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
                 sSql = sSql + " firmnumber=:firmnumber ";
-                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
+                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
-                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
+                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and ((fcdpid=:fromdpid and fcclientcode=:fromdpcode)";
                 sSql = sSql + "  or";
                 sSql = sSql + "  (fcintroducer=:pledgeecode))";
+                sSql = sSql + " and (" + introtxt + ")";
                 sSql = sSql + " union ";
                 sSql = sSql + " select ";
                 sSql = sSql + "*";
@@ -236,9 +239,9 @@ namespace beneficiarytoclient
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
                 sSql = sSql + " firmnumber=:firmnumber ";
-                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
+                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
-                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
+                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and ((fcdpid=:fromdpid and fcclientcode=:fromdpcode)";
                 sSql = sSql + "  or";
                 sSql = sSql + "  (fcintroducer=:pledgeecode))";
@@ -253,12 +256,13 @@ namespace beneficiarytoclient
                 sSql = sSql + " kyctmp.tmp_short_open_debit_1 ";
                 sSql = sSql + " where ";
                 sSql = sSql + " firmnumber=:firmnumber ";
-                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy') ";
+                sSql = sSql + " and fdtransactiondate=to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy') ";
                 sSql = sSql + " and ldt_sebitrandatetime <= ";
-                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy") + "','dd/mon/yyyy hh24mi') ";
+                sSql = sSql + " to_date('" + tdTranplus2date.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/mon/yyyy hh24mi') ";
                 sSql = sSql + " and ((fcdpid=:fromdpid and fcclientcode=:fromdpcode)";
                 sSql = sSql + "  or";
                 sSql = sSql + "  (fcintroducer=:pledgeecode))";
+                sSql = sSql + " and (" + introtxtnew + ")";
 
                 OracleCommand loCommand = new OracleCommand(sSql, loLdcommon.gcConn);
                 loCommand.BindByName = true;
