@@ -38,6 +38,36 @@ namespace beneficiarytoclient.Tests
         }
 
         [Fact]
+        public void SubHoAndBranchLoginsGetOnlyTheirBranchesAndFamiliesClient()
+        {
+            Db.Exec("INSERT INTO scrips (id, isin, rowtype, venbencode, unpledgableunits) VALUES ('12000009', '11111', 'F', 'PLG1', 25)",
+                "INSERT INTO cdsl_benfile_family (vbenfirmnumber, vdpid, vcltidcode, vbrancode, vbranchcode, vbencode, vtrantype, nidrow, vcdslexempted, vemail, twhopened) VALUES ('BU9', '12000009', '1000000009', 'BR2', 'F1', 'I', 'C', 1, 'N', 'A@MAIL.IN', DATE '2024-01-01')",
+                "INSERT INTO cds_clientpledge VALUES ('BU9', '12000009', '1000000009', 'N', 'Y', DATE '2024-02-01')");
+            DataTable loLines = new DataTable();
+            foreach (string lcColumn in new[] { "vclientcode", "vbenbenorpl", "vunpledgescripcd", "vbenpossess", "vcolistcode", "vunpledgebencode" })
+            {
+                loLines.Columns.Add(lcColumn);
+            }
+            loLines.Columns.Add("nidrow", typeof(int));
+            loLines.Columns.Add("nunpledopt", typeof(double));
+            loLines.Rows.Add("1000000009", "PLG1", "Y", "Y", "L1", "U1", 1, 9);
+            string lcXmlFile = Db.Xml(loLines);
+            DateTime ldDay = new DateTime(2024, 3, 5);
+            Func<Ldcommon.ldclasslibrary, int> lfClientrows = loLdcommon => new bentoclient().bentobenexchangeunpledgeformula(ldDay, ldDay.AddDays(2), ldDay, "PLG", "12000009", "1000000009", 0, loLdcommon, lcXmlFile, 0, "Y", ldDay).Tables["client"].Rows.Count;
+            Ldcommon.ldclasslibrary loSubho = Db.Login("BU9");
+            (loSubho.gcBranchid, loSubho.gnSubho, loSubho.gaSubbranchho) = ("C05", 1, new[] { "BR1", "BR3" });
+            Assert.Equal(0, lfClientrows(loSubho));
+            Ldcommon.ldclasslibrary loFamily = Db.Login("BU9");
+            (loFamily.gcBranchid, loFamily.gnSubho, loFamily.gaSubbranchho, loFamily.gnFamilyfilter, loFamily.gaSubbranchcode) = ("C05", 1, new[] { "BR2", "" }, 1, new[] { "F2", "" });
+            Assert.Equal(0, lfClientrows(loFamily));
+            (loFamily.gaSubbranchho, loFamily.gaSubbranchcode) = (new[] { "BR1", "BR2" }, new[] { "F1" });
+            Assert.Equal(1, lfClientrows(loFamily));
+            Ldcommon.ldclasslibrary loBranch = Db.Login("BU9");
+            (loBranch.gcBranchid, loBranch.gcBranchcode) = ("C02", "BR2");
+            Assert.Equal(1, lfClientrows(loBranch));
+        }
+
+        [Fact]
         public void AMissingLinesFileIsRefused()
         {
             Ldcommon.ldclasslibrary loLdcommon = Db.Login("B4");

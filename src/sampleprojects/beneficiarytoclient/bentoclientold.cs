@@ -113,6 +113,10 @@ namespace beneficiarytoclient
                                 }
                             }
                         }
+                        if (i > (loLdcommon.gaSubbranchho.Length - 1))
+                        {
+                            lcBenlist = lcBenlist + "'')";
+                        }
                         // this condition is added branchcode filter 
                         if ((loLdcommon.gnFamilyfilter == 1) | (loLdcommon.gnSubFamilyfilter == 1) | (loLdcommon.gnDealerfilter == 1) | (loLdcommon.gnTeamleaderfilter == 1) | (loLdcommon.gnIntroducerfilter == 1) | (loLdcommon.gnRelationshipfilter == 1) | (loLdcommon.gnCurDealerfilter == 1))
                         {
@@ -161,6 +165,11 @@ namespace beneficiarytoclient
                                     }
                                 }
                             }
+                            if (i > (loLdcommon.gaSubbranchcode.Length - 1))
+                            {
+                                lcBenfulllist = lcBenfulllist + "''";
+                            }
+                            lcBenfulllist = lcBenfulllist + ")";
                         }
                     }
                     else if (loLdcommon.gcBranchid != "CCMP")
@@ -196,6 +205,7 @@ namespace beneficiarytoclient
 
                 lcSqlstatement = lcSqlstatement + "  and nvl(nmargincltamt,0) = " + tnIncludebenmargin + " ";
                 lcSqlstatement = lcSqlstatement + " and cdp_family.vbenfirmnumber = :firmnumber";
+                lcSqlstatement = lcSqlstatement + " " + lcBenlist + lcBenfulllist;
 
                 lcSqlstatement = lcSqlstatement + " and trunc(cdp_family.twhopened) <= ('" + tdTransactiondate.ToString(loLdcommon.gcDateFormat) + "') ";
 
