@@ -88,6 +88,22 @@ namespace beneficiarytoclient.Tests
             Assert.Equal(new[] { "SD selection|F4|S1|11||", "HYPTHC|HYHTH|NA|0|31/05/2024 00:00:00|12345678" }, loRows.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
 
+        // Releases of an ISIN the client pledged to the pledgee come in over the whole settlement window,
+        // the one on the transaction date and the one two days later alike.
+        [Fact]
+        public void ReleasesComeInOverTheWholeSettlementWindow()
+        {
+            string lcRow = "INSERT INTO xyjdgg (cdsl_seq, companycode, entryno, tradedate, pledgerdpid, pledgerdpacno, pledgeename, pledgeecode, pledgeepan, transmode, growthmargin, isin, securityname, pledgedate, execomp, transeri, settno, entrytype, pledgetype, executiondate) VALUES ";
+            Db.Exec(lcRow + "(9201, 'F5', 'PLG', DATE '2024-05-20', '12345678', '1234567800000001', 'PLEDGEE A', 'PLG01', 'PANA', 'COMPLETE', 50, 'INE031A01011', 'GAMMA LTD', DATE '2024-06-04', 'E1', 'T0', 'X', 'PLEDGE', '01', DATE '2024-05-20')",
+                lcRow + "(9202, 'F5', 'REL1', DATE '2024-06-03', '12345678', '1234567800000001', 'PLEDGEE A', 'PLG01', 'PANA', 'COMPLETE', 10, 'INE031A01011', 'GAMMA LTD', DATE '2024-06-04', 'E1', 'T1', 'N', 'RELEASE', '01', DATE '2024-06-03')",
+                lcRow + "(9203, 'F5', 'REL2', DATE '2024-06-05', '12345678', '1234567800000001', 'PLEDGEE A', 'PLG01', 'PANA', 'COMPLETE', 15, 'INE031A01011', 'GAMMA LTD', DATE '2024-06-04', 'E1', 'T2', 'N', 'RELEASE', '01', DATE '2024-06-05')");
+
+            Run(Db.Login("F5"), Grid());
+
+            DataTable loRows = Db.Query("SELECT transeri, tradedate, growthmargin FROM xyjdgg WHERE attribute47 = 'F5' AND entrytype = 'RELEASE' ORDER BY tradedate");
+            Assert.Equal(new[] { "T1|03/06/2024 00:00:00|10", "T2|05/06/2024 00:00:00|15" }, loRows.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
+        }
+
         [Fact]
         public void AMissingGridFileIsRefusedAndTheConnectionClosed()
         {

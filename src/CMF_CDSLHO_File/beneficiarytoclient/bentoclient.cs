@@ -166,7 +166,7 @@ namespace beneficiarytoclient
 
                 lcSql = string.Empty;
                 lcSql = lcSql + "DECLARE \n";
-                lcSql = lcSql + "tnPledgeamount      NUMBER(14,2) := " + tnPledgeamount.ToString() + " ; \n";
+                lcSql = lcSql + "tnPledgeamount      NUMBER(14,2) := " + tnPledgeamount.ToString(System.Globalization.CultureInfo.InvariantCulture) + " ; \n";
                 lcSql = lcSql + "tcIncludebenmargin  NUMBER(1) := " + tnIncludebenmargin.ToString() + "; \n";
                 lcSql = lcSql + "tcFirmnumber        VARCHAR2(10) := '" + lfSqltext(loLdcommon.gcFirmnumber) + "'; \n";
                 lcSql = lcSql + "tdTransactiondate   DATE := '" + tdTransactiondate.ToString("dd/MMM/yyyy") + "'; \n";
@@ -248,7 +248,7 @@ namespace beneficiarytoclient
                 lcSql = lcSql + "ptoc_rp.* \n";
                 lcSql = lcSql + "FROM XYJDGG@VALLELIX ptoc_rp \n";
                 lcSql = lcSql + "WHERE ptoc_rp.companycode= tcFirmnumber \n";
-                lcSql = lcSql + "AND ptoc_rp.tradedate BETWEEN tdTransactiondate AND tdTransactiondate \n";
+                lcSql = lcSql + "AND ptoc_rp.tradedate BETWEEN tdTransactiondate AND tdTranplus2date \n";
                 lcSql = lcSql + "AND ptoc_rp.settno = 'N' \n";
                 lcSql = lcSql + "AND ptoc_rp.transmode IN ('COMPLETE','FULFILLED','DELIVERY','INITIATED','ACK_BY_PE','-COMPLETE','-FULFILLED','-DELIVERY','-INITIATED','COMPLETED','COMPLETED INITIATED')  \n";
                 lcSql = lcSql + "                                AND  ptoc_rp.pledgeename NOT LIKE 'PELRALIX%' \n";
@@ -659,7 +659,7 @@ namespace beneficiarytoclient
                 lcSql = lcSql + "BEGIN \n";
                 lcSql = lcSql + "INSERT INTO XYJDGG (cdsl_seq, companycode, branchcode, userid, username, ptoc_seq, entryno, sourcedpid,shsorempdpid,purposecode, purposename,instrumenttype, prefno, tradedate, pledgerdpid,pledgerdpacno, pledgeename, pledgeecode, pledgeepan,transmode, pledgeeclientid,growthmargin, isin, securityname,pledgedate, execomp,exebranch, exeuserid, exeusername,margincode, Contracttype,transeri, munseri, packnumber,settno,settlementType, entrytype, LinkID, LinkSecondaryID, ATTRIBUTE47) \n";
                 lcSql = lcSql + "VALUES(PTOC_SEQ.nextval, tcFirmnumber, '', '','','0', 'PLDBLE','" + lfSqltext(loLdcommon.gcFirmnumber) + "',\n";
-                lcSql = lcSql + "'" + lfSqltext(loLdcommon.gcFirmnumber) + "','','PLEDGE','',0, '" + tdPledgedate.ToString("dd/MMM/yyyy") + "', tcFromdpId,tcFromdpcode,'','" + lfSqltext(tcPledgeecode) + "','','" + lfSqltext(tcPledgeecode) + "', tcPledgeecode, " + tnPledgeamount.ToString() + ", '','',tdPledgedate, tcPledgeecode, '','O-'||tcPledgeecode, 'O-'||tcPledgeecode,'O-'||tcPledgeecode,'','98',\n";
+                lcSql = lcSql + "'" + lfSqltext(loLdcommon.gcFirmnumber) + "','','PLEDGE','',0, '" + tdPledgedate.ToString("dd/MMM/yyyy") + "', tcFromdpId,tcFromdpcode,'','" + lfSqltext(tcPledgeecode) + "','','" + lfSqltext(tcPledgeecode) + "', tcPledgeecode, " + tnPledgeamount.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", '','',tdPledgedate, tcPledgeecode, '','O-'||tcPledgeecode, 'O-'||tcPledgeecode,'O-'||tcPledgeecode,'','98',\n";
                 lcSql = lcSql + "'98', '98','D', 'DEMAT', 'PLEDGE', '1', '1', '" + lfSqltext(loLdcommon.gcFirmnumber) + "' ); \n";
                 lcSql = lcSql + "COMMIT; \n";
                 lcSql = lcSql + "EXCEPTION WHEN OTHERS THEN \n";
