@@ -47,9 +47,9 @@ namespace beneficiarytoclient
                 DataTable loRePledgeDataTable = new DataTable();
                 XmlReadMode lxRepledgeReadMode = loRePledgeDataTable.ReadXml(tcRePledgeXmlFilename);
 
-                List<string> lcSettlementNo = new List<string>();
-                List<string> lcApcoboid = new List<string>();
-                List<string> lconlboid = new List<string>();
+                List<string> lcApcoboidList = new List<string>();
+                List<string> lcOnlboidList = new List<string>();
+                List<string> lcIsincodeList = new List<string>();
 
                 List<DateTime> lcsettdate = new List<DateTime>();
                 List<double> lcsettqty = new List<double>();
@@ -64,16 +64,16 @@ namespace beneficiarytoclient
                 List<long> llnLineRefNo = new List<long>();
 
                 List<string> lcSettNoList = new List<string>();
-                List<string> lcCltAcNo = new List<string>();
-                List<string> lcAcType = new List<string>();
-                List<string> lcAcpAccSecBOID = new List<string>();
+                List<string> lcCmcpcdList = new List<string>();
+                List<string> lcClicdList = new List<string>();
+                List<string> lcApcocdList = new List<string>();
 
-                List<long> llnCltdpid = new List<long>();
+                List<long> llnRunnoList = new List<long>();
                 List<long> llnOnlcredno = new List<long>();
-                List<short> loInttext = new List<short>();
-                List<int> lnDeCltDpid = new List<int>();
-                List<long> LongAcccDpSubScripCMBoid = new List<long>();
-                List<string> lcOnlAccSecBOID = new List<string>();
+                List<short> lnRecordseqnoList = new List<short>();
+                List<int> lnBrokerdpidList = new List<int>();
+                List<long> llnCmboidList = new List<long>();
+                List<string> lcOnlcdList = new List<string>();
 
                 OracleParameter loClientDpIdParam = new OracleParameter("LC_PI_CLIENTDPID", OracleDbType.Char);
                 OracleParameter loApcoBoidParam = new OracleParameter("LC_PI_ACPAPCOUNTBOID", OracleDbType.Char);
@@ -105,27 +105,27 @@ namespace beneficiarytoclient
                     {
                         lnSettledRecCount++;
                         string lcSettlementno = Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]);
-                        lcSettlementNo.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
-                        lcApcoboid.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
-                        lconlboid.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
+                        lcApcoboidList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
+                        lcOnlboidList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
+                        lcIsincodeList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
                         lcsettdate.Add(Convert.ToDateTime(tdExecutiondate.ToString("yyyy-MM-dd")));
                         lcsettqty.Add(Convert.ToDouble(loPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]));
 
                         lcSettNoList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]));
-                        lcCltAcNo.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
-                        lcAcType.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["CLICD"]));
-                        lcAcpAccSecBOID.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
+                        lcCmcpcdList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
+                        lcClicdList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["CLICD"]));
+                        lcApcocdList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
                         lcGlobalScripRefno.Add(Convert.ToInt64((loPledgeDataTable.Rows[lnRowNumber]["SCRIPCODEREFNO"])));
                         llnMKtrepleglocboid.Add(Convert.ToInt64(loPledgeDataTable.Rows[lnRowNumber]["CLOBOID"]));
-                        loInttext.Add(Convert.ToInt16((loPledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
-                        lnDeCltDpid.Add((Convert.ToInt32((loPledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
-                        LongAcccDpSubScripCMBoid.Add(Convert.ToInt64(loPledgeDataTable.Rows[lnRowNumber]["CMBOID"]));
-                        lcOnlAccSecBOID.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ONLCD"]));
+                        lnRecordseqnoList.Add(Convert.ToInt16((loPledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
+                        lnBrokerdpidList.Add((Convert.ToInt32((loPledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
+                        llnCmboidList.Add(Convert.ToInt64(loPledgeDataTable.Rows[lnRowNumber]["CMBOID"]));
+                        lcOnlcdList.Add(Convert.ToString(loPledgeDataTable.Rows[lnRowNumber]["ONLCD"]));
                     }
                 }
                 loOtransaction = loLdcommon.gcConn.BeginTransaction();
                 loasondate = DateTime.ParseExact(tdExecutiondate.ToString("yyyy-MM-dd"), "yyyy-MM-dd", new CultureInfo("en-US"));
-                if (lcSettlementNo.Count() > 0)
+                if (lcApcoboidList.Count() > 0)
                 {
                     lcSql = " DECLARE ";
                     lcSql += "loobject_coll Execution_Date_T;";
@@ -142,25 +142,25 @@ namespace beneficiarytoclient
                     loCommand.CommandType = CommandType.Text;
                     loCommand.CommandText = lcSql;
                     loCommand.BindByName = true;
-                    loCommand.ArrayBindCount = lcSettlementNo.Count();
+                    loCommand.ArrayBindCount = lcApcoboidList.Count();
                     loCommand.Parameters.Clear();
 
                     loScripCodeRefNoParam.Value = lcGlobalScripRefno.ToArray();
                     loExecutionDateParam.Value = lcsettdate.ToArray();
-                    loApcoBoidParam.Value = lcSettlementNo.ToArray();
-                    loClientDpIdParam.Value = lcApcoboid.ToArray();
-                    loScripCodeParam.Value = lconlboid.ToArray();
-                    loCliCdParam.Value = lcAcType.ToArray();
-                    loApcoCdParam.Value = lcAcpAccSecBOID.ToArray();
+                    loApcoBoidParam.Value = lcApcoboidList.ToArray();
+                    loClientDpIdParam.Value = lcOnlboidList.ToArray();
+                    loScripCodeParam.Value = lcIsincodeList.ToArray();
+                    loCliCdParam.Value = lcClicdList.ToArray();
+                    loApcoCdParam.Value = lcApcocdList.ToArray();
                     loSettlementNoParam.Value = lcSettNoList.ToArray();
-                    loCmaCodeParam.Value = lcCltAcNo.ToArray();
+                    loCmaCodeParam.Value = lcCmcpcdList.ToArray();
                     loSettDateParam.Value = lcsettdate.ToArray();
                     loSettQtyParam.Value = lcsettqty.ToArray();
                     loLocBoidParam.Value = llnMKtrepleglocboid.ToArray();
-                    loRecordSeqNoParam.Value = loInttext.ToArray();
-                    loBrokerDpIdParam.Value = lnDeCltDpid.ToArray();
-                    loCmBoidParam.Value = LongAcccDpSubScripCMBoid.ToArray();
-                    loOnlCdParam.Value = lcOnlAccSecBOID.ToArray();
+                    loRecordSeqNoParam.Value = lnRecordseqnoList.ToArray();
+                    loBrokerDpIdParam.Value = lnBrokerdpidList.ToArray();
+                    loCmBoidParam.Value = llnCmboidList.ToArray();
+                    loOnlCdParam.Value = lcOnlcdList.ToArray();
 
                     loCommand.Parameters.Add(loScripCodeRefNoParam);
                     loCommand.Parameters.Add(loExecutionDateParam);
@@ -181,9 +181,9 @@ namespace beneficiarytoclient
                     int lnPrecommitAde = loCommand.ExecuteNonQuery();
                 }
 
-                lcSettlementNo = new List<string>();
-                lcApcoboid = new List<string>();
-                lconlboid = new List<string>();
+                lcApcoboidList = new List<string>();
+                lcOnlboidList = new List<string>();
+                lcIsincodeList = new List<string>();
                 lcsettdate = new List<DateTime>();
                 lcsettqty = new List<double>();
                 lcsettflag = new List<int>();
@@ -197,37 +197,37 @@ namespace beneficiarytoclient
                 llnLineRefNo = new List<long>();
 
                 lcSettNoList = new List<string>();
-                lcCltAcNo = new List<string>();
-                lcAcType = new List<string>();
-                lcAcpAccSecBOID = new List<string>();
+                lcCmcpcdList = new List<string>();
+                lcClicdList = new List<string>();
+                lcApcocdList = new List<string>();
 
-                llnCltdpid = new List<long>();
+                llnRunnoList = new List<long>();
                 llnOnlcredno = new List<long>();
-                loInttext = new List<short>();
-                lnDeCltDpid = new List<int>();
+                lnRecordseqnoList = new List<short>();
+                lnBrokerdpidList = new List<int>();
 
                 for (int lnRowNumber = 0; lnRowNumber <= loMTFPledgeDataTable.Rows.Count - 1; lnRowNumber++)
                 {
                     if (Convert.ToDouble(loMTFPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]) != 0)
                     {
                         string lcSettlementno = Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]);
-                        lcSettlementNo.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
-                        lcApcoboid.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
-                        lconlboid.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
+                        lcApcoboidList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
+                        lcOnlboidList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
+                        lcIsincodeList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
                         lcsettdate.Add(Convert.ToDateTime(tdExecutiondate.ToString("yyyy-MM-dd")));
                         lcsettqty.Add(Convert.ToDouble(loMTFPledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]));
 
                         lcSettNoList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]));
-                        lcCltAcNo.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
-                        lcAcType.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["CLICD"]));
-                        lcAcpAccSecBOID.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
+                        lcCmcpcdList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
+                        lcClicdList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["CLICD"]));
+                        lcApcocdList.Add(Convert.ToString(loMTFPledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
                         lcGlobalScripRefno.Add(Convert.ToInt64((loMTFPledgeDataTable.Rows[lnRowNumber]["SCRIPCODEREFNO"])));
                         llnMKtrepleglocboid.Add(Convert.ToInt64(loMTFPledgeDataTable.Rows[lnRowNumber]["CLOBOID"]));
-                        loInttext.Add(Convert.ToInt16((loMTFPledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
-                        lnDeCltDpid.Add((Convert.ToInt32((loMTFPledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
+                        lnRecordseqnoList.Add(Convert.ToInt16((loMTFPledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
+                        lnBrokerdpidList.Add((Convert.ToInt32((loMTFPledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
                     }
                 }
-                if (lcSettlementNo.Count() > 0)
+                if (lcApcoboidList.Count() > 0)
                 {
                     lcSql = " DECLARE ";
                     lcSql += "loobject_coll Execution_Date_T;";
@@ -244,23 +244,23 @@ namespace beneficiarytoclient
                     loCommand.CommandType = CommandType.Text;
                     loCommand.CommandText = lcSql;
                     loCommand.BindByName = true;
-                    loCommand.ArrayBindCount = lcSettlementNo.Count();
+                    loCommand.ArrayBindCount = lcApcoboidList.Count();
                     loCommand.Parameters.Clear();
 
                     loScripCodeRefNoParam.Value = lcGlobalScripRefno.ToArray();
                     loExecutionDateParam.Value = lcsettdate.ToArray();
-                    loApcoBoidParam.Value = lcSettlementNo.ToArray();
-                    loClientDpIdParam.Value = lcApcoboid.ToArray();
-                    loScripCodeParam.Value = lconlboid.ToArray();
-                    loCliCdParam.Value = lcAcType.ToArray();
-                    loApcoCdParam.Value = lcAcpAccSecBOID.ToArray();
+                    loApcoBoidParam.Value = lcApcoboidList.ToArray();
+                    loClientDpIdParam.Value = lcOnlboidList.ToArray();
+                    loScripCodeParam.Value = lcIsincodeList.ToArray();
+                    loCliCdParam.Value = lcClicdList.ToArray();
+                    loApcoCdParam.Value = lcApcocdList.ToArray();
                     loSettlementNoParam.Value = lcSettNoList.ToArray();
-                    loCmaCodeParam.Value = lcCltAcNo.ToArray();
+                    loCmaCodeParam.Value = lcCmcpcdList.ToArray();
                     loSettDateParam.Value = lcsettdate.ToArray();
                     loSettQtyParam.Value = lcsettqty.ToArray();
                     loLocBoidParam.Value = llnMKtrepleglocboid.ToArray();
-                    loRecordSeqNoParam.Value = loInttext.ToArray();
-                    loBrokerDpIdParam.Value = lnDeCltDpid.ToArray();
+                    loRecordSeqNoParam.Value = lnRecordseqnoList.ToArray();
+                    loBrokerDpIdParam.Value = lnBrokerdpidList.ToArray();
 
                     loCommand.Parameters.Add(loScripCodeRefNoParam);
                     loCommand.Parameters.Add(loExecutionDateParam);
@@ -279,9 +279,9 @@ namespace beneficiarytoclient
                     int lnPrecommitAde = loCommand.ExecuteNonQuery();
                 }
 
-                lcSettlementNo = new List<string>();
-                lcApcoboid = new List<string>();
-                lconlboid = new List<string>();
+                lcApcoboidList = new List<string>();
+                lcOnlboidList = new List<string>();
+                lcIsincodeList = new List<string>();
                 lcsettdate = new List<DateTime>();
                 lcsettqty = new List<double>();
                 lcsettflag = new List<int>();
@@ -295,14 +295,14 @@ namespace beneficiarytoclient
                 llnLineRefNo = new List<long>();
 
                 lcSettNoList = new List<string>();
-                lcCltAcNo = new List<string>();
-                lcAcType = new List<string>();
-                lcAcpAccSecBOID = new List<string>();
+                lcCmcpcdList = new List<string>();
+                lcClicdList = new List<string>();
+                lcApcocdList = new List<string>();
 
-                llnCltdpid = new List<long>();
+                llnRunnoList = new List<long>();
                 llnOnlcredno = new List<long>();
-                loInttext = new List<short>();
-                lnDeCltDpid = new List<int>();
+                lnRecordseqnoList = new List<short>();
+                lnBrokerdpidList = new List<int>();
 
                 lnSettledRecCount = 0;
                 for (int lnRowNumber = 0; lnRowNumber <= loRePledgeDataTable.Rows.Count - 1; lnRowNumber++)
@@ -311,26 +311,26 @@ namespace beneficiarytoclient
                     {
                         lnSettledRecCount++;
                         string lcSettlementno = Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]);
-                        lcSettlementNo.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
-                        lcApcoboid.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
-                        lconlboid.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
+                        lcApcoboidList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["APCOBOID"]));
+                        lcOnlboidList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["ONLBOID"]));
+                        lcIsincodeList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["ISIN_CODE"]));
                         lcsettdate.Add(Convert.ToDateTime(tdExecutiondate.ToString("yyyy-MM-dd")));
                         lcsettqty.Add(Convert.ToDouble(loRePledgeDataTable.Rows[lnRowNumber]["SETT_QTY"]));
 
                         lcSettNoList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["SETTLEMENT_NO"]));
-                        lcCltAcNo.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
-                        lcAcType.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["CLICD"]));
-                        lcAcpAccSecBOID.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
+                        lcCmcpcdList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["CMCPCD"]));
+                        lcClicdList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["CLICD"]));
+                        lcApcocdList.Add(Convert.ToString(loRePledgeDataTable.Rows[lnRowNumber]["APCOCD"]));
                         lcGlobalScripRefno.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["SCRIPCODEREFNO"])));
-                        llnCltdpid.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["RUNNO"])));
+                        llnRunnoList.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["RUNNO"])));
                         llnOnlcredno.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["CREDITNO"])));
                         llnCltdpValue.Add(Convert.ToInt64((loRePledgeDataTable.Rows[lnRowNumber]["CLRDPVALUE"])));
                         llnMKtrepleglocboid.Add(Convert.ToInt64(loRePledgeDataTable.Rows[lnRowNumber]["CLOBOID"]));
-                        loInttext.Add(Convert.ToInt16((loRePledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
-                        lnDeCltDpid.Add((Convert.ToInt32((loRePledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
+                        lnRecordseqnoList.Add(Convert.ToInt16((loRePledgeDataTable.Rows[lnRowNumber]["RECORDSEQNO"])));
+                        lnBrokerdpidList.Add((Convert.ToInt32((loRePledgeDataTable.Rows[lnRowNumber]["BrokerDpId"])) + 1));
                     }
                 }
-                if (lcSettlementNo.Count() > 0)
+                if (lcApcoboidList.Count() > 0)
                 {
                     lcSql = " DECLARE ";
                     lcSql += "loobject_coll Execution_Date_T;";
@@ -349,26 +349,26 @@ namespace beneficiarytoclient
                     loCommand.CommandType = CommandType.Text;
                     loCommand.CommandText = lcSql;
                     loCommand.BindByName = true;
-                    loCommand.ArrayBindCount = lcSettlementNo.Count();
+                    loCommand.ArrayBindCount = lcApcoboidList.Count();
                     loCommand.Parameters.Clear();
 
                     loScripCodeRefNoParam.Value = lcGlobalScripRefno.ToArray();
                     loExecutionDateParam.Value = lcsettdate.ToArray();
-                    loApcoBoidParam.Value = lcSettlementNo.ToArray();
-                    loClientDpIdParam.Value = lcApcoboid.ToArray();
-                    loScripCodeParam.Value = lconlboid.ToArray();
-                    loCliCdParam.Value = lcAcType.ToArray();
-                    loApcoCdParam.Value = lcAcpAccSecBOID.ToArray();
+                    loApcoBoidParam.Value = lcApcoboidList.ToArray();
+                    loClientDpIdParam.Value = lcOnlboidList.ToArray();
+                    loScripCodeParam.Value = lcIsincodeList.ToArray();
+                    loCliCdParam.Value = lcClicdList.ToArray();
+                    loApcoCdParam.Value = lcApcocdList.ToArray();
                     loSettlementNoParam.Value = lcSettNoList.ToArray();
-                    loCmaCodeParam.Value = lcCltAcNo.ToArray();
+                    loCmaCodeParam.Value = lcCmcpcdList.ToArray();
                     loSettDateParam.Value = lcsettdate.ToArray();
                     loSettQtyParam.Value = lcsettqty.ToArray();
-                    loRecordSeqNoParam.Value = loInttext.ToArray();
-                    loRunNoParam.Value = llnCltdpid.ToArray();
+                    loRecordSeqNoParam.Value = lnRecordseqnoList.ToArray();
+                    loRunNoParam.Value = llnRunnoList.ToArray();
                     loCreditNoParam.Value = llnOnlcredno.ToArray();
                     loLocBoidParam.Value = llnMKtrepleglocboid.ToArray();
                     loClientDpValueParam.Value = llnCltdpValue.ToArray();
-                    loBrokerDpIdParam.Value = lnDeCltDpid.ToArray();
+                    loBrokerDpIdParam.Value = lnBrokerdpidList.ToArray();
 
                     loCommand.Parameters.Add(loScripCodeRefNoParam);
                     loCommand.Parameters.Add(loExecutionDateParam);
@@ -412,26 +412,26 @@ namespace beneficiarytoclient
                         loCommand.Parameters.Add("CPCLQTY", loReqDataTable.Rows[lnRowNumber]["CPCLQTY"]);
                         if (Convert.ToDouble(loReqDataTable.Rows[lnRowNumber]["CPCLQTY"]) == 0)
                         {
-                            loCommand.Parameters.Add("CPOPBALTYPE", (object)"CR");
-                            loCommand.Parameters.Add("CPCLBALTYPE", (object)"CR");
+                            loCommand.Parameters.Add("CPOPBALTYPE", "CR");
+                            loCommand.Parameters.Add("CPCLBALTYPE", "CR");
                         }
                         else if (Convert.ToDouble(loReqDataTable.Rows[lnRowNumber]["CPCLQTY"]) < Convert.ToDouble(loReqDataTable.Rows[lnRowNumber]["CPOPQTY"]))
                         {
-                            loCommand.Parameters.Add("CPOPBALTYPE", (object)"CR");
-                            loCommand.Parameters.Add("CPCLBALTYPE", (object)"CRRP");
+                            loCommand.Parameters.Add("CPOPBALTYPE", "CR");
+                            loCommand.Parameters.Add("CPCLBALTYPE", "CRRP");
                         }
                         else
                         {
-                            loCommand.Parameters.Add("CPOPBALTYPE", (object)"CRRP");
-                            loCommand.Parameters.Add("CPCLBALTYPE", (object)"CR");
+                            loCommand.Parameters.Add("CPOPBALTYPE", "CRRP");
+                            loCommand.Parameters.Add("CPCLBALTYPE", "CR");
                         }
                         loCommand.Parameters.Add("CPOLACNO", loReqDataTable.Rows[lnRowNumber]["CPOLACNO"]);
                         loCommand.Parameters.Add("CPACNO", loReqDataTable.Rows[lnRowNumber]["CPACNO"]);
                         loCommand.Parameters.Add("CPINSCODE", loReqDataTable.Rows[lnRowNumber]["CPINSCODE"]);
-                        loCommand.Parameters.Add("CPBENOBAL", (object)loLdcommon.gcFirmnumber);
+                        loCommand.Parameters.Add("CPBENOBAL", loLdcommon.gcFirmnumber);
                         loCommand.Parameters.Add("CPFIRMNO", loReqDataTable.Rows[lnRowNumber]["CPFIRMNO"]);
-                        loCommand.Parameters.Add("DHANCLTYPE", (object)Convert.ToString(loReqDataTable.Rows[lnRowNumber]["APCOBOID"]).PadRight(10, ' '));
-                        loCommand.Parameters.Add("DRELEASETYPE", (object)Convert.ToString(loReqDataTable.Rows[lnRowNumber]["ONLBOID"]).PadRight(10, ' '));
+                        loCommand.Parameters.Add("DHANCLTYPE", Convert.ToString(loReqDataTable.Rows[lnRowNumber]["APCOBOID"]).PadRight(10, ' '));
+                        loCommand.Parameters.Add("DRELEASETYPE", Convert.ToString(loReqDataTable.Rows[lnRowNumber]["ONLBOID"]).PadRight(10, ' '));
                         int lnPrecommit = loCommand.ExecuteNonQuery();
                     }
                     loReqDataTable?.Dispose();
@@ -452,9 +452,9 @@ namespace beneficiarytoclient
                 loRePledgeDataTable?.Dispose();
                 loRePledgeDataTable = null;
 
-                lcSettlementNo?.Clear();
-                lcApcoboid?.Clear();
-                lconlboid?.Clear();
+                lcApcoboidList?.Clear();
+                lcOnlboidList?.Clear();
+                lcIsincodeList?.Clear();
                 lcsettdate?.Clear();
                 lcsettqty?.Clear();
                 lcsettflag?.Clear();
@@ -467,18 +467,18 @@ namespace beneficiarytoclient
                 lcGlobalScripRefno?.Clear();
                 llnLineRefNo?.Clear();
                 lcSettNoList?.Clear();
-                lcCltAcNo?.Clear();
-                lcAcType?.Clear();
-                lcAcpAccSecBOID?.Clear();
-                llnCltdpid?.Clear();
+                lcCmcpcdList?.Clear();
+                lcClicdList?.Clear();
+                lcApcocdList?.Clear();
+                llnRunnoList?.Clear();
                 llnOnlcredno?.Clear();
-                loInttext?.Clear();
-                lnDeCltDpid?.Clear();
-                lcOnlAccSecBOID?.Clear();
+                lnRecordseqnoList?.Clear();
+                lnBrokerdpidList?.Clear();
+                lcOnlcdList?.Clear();
 
-                lcSettlementNo = null;
-                lcApcoboid = null;
-                lconlboid = null;
+                lcApcoboidList = null;
+                lcOnlboidList = null;
+                lcIsincodeList = null;
                 lcsettdate = null;
                 lcsettqty = null;
                 lcsettflag = null;
@@ -491,14 +491,14 @@ namespace beneficiarytoclient
                 lcGlobalScripRefno = null;
                 llnLineRefNo = null;
                 lcSettNoList = null;
-                lcCltAcNo = null;
-                lcAcType = null;
-                lcAcpAccSecBOID = null;
-                llnCltdpid = null;
+                lcCmcpcdList = null;
+                lcClicdList = null;
+                lcApcocdList = null;
+                llnRunnoList = null;
                 llnOnlcredno = null;
-                loInttext = null;
-                lnDeCltDpid = null;
-                lcOnlAccSecBOID = null;
+                lnRecordseqnoList = null;
+                lnBrokerdpidList = null;
+                lcOnlcdList = null;
 
                 loClientDpIdParam?.Dispose();
                 loApcoBoidParam?.Dispose();
@@ -549,15 +549,15 @@ namespace beneficiarytoclient
             }
             catch (Exception ex)
             {
-                int xx = 0;
+                int lnErrorline = 0;
                 if (Regex.IsMatch(ex.StackTrace, @"(?<=\.cs:line )\d+"))
                 {
                     if (Regex.Match(ex.StackTrace, @"(?<=\.cs:line )\d+").Index > 0)
                     {
-                        xx = Convert.ToInt32(Regex.Match(ex.StackTrace, @"(?<=\.cs:line )\d+").Value);
+                        lnErrorline = Convert.ToInt32(Regex.Match(ex.StackTrace, @"(?<=\.cs:line )\d+").Value);
                     }
                 }
-                loLdcommon.gcErrormessage = ". Master(cs) Error From: " + ex.Message + Environment.NewLine + "Exception Line No: " + MethodInfo.GetCurrentMethod().Name + ":: " + xx.ToString();
+                loLdcommon.gcErrormessage = ". Master(cs) Error From: " + ex.Message + Environment.NewLine + "Exception Line No: " + MethodInfo.GetCurrentMethod().Name + ":: " + lnErrorline.ToString();
                 loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
 
                 if (loOtransaction != null)
