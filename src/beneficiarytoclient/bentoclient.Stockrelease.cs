@@ -19,7 +19,7 @@ namespace beneficiarytoclient
 
             try
             { //-------------<<< Verify Connection Open >>->-------------
-                if(((System.Data.Common.DbConnection)loLdcommon.gcConn).State!=System.Data.ConnectionState.Open)
+                if(loLdcommon.gcConn.State!=System.Data.ConnectionState.Open)
                 {
                     //--Display Error Message
                     loLdcommon.gcErrormessage = "Topmost Connection Close, Terminating Operation.";
@@ -32,24 +32,24 @@ namespace beneficiarytoclient
                     loLdcommon.gcErrormessage = "Calling the 32 Bit DLL from 64 Bit Application. Not Allowed";
 
 
-                    if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == ConnectionState.Open)
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
-                        ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                        loLdcommon.gcConn.Close();
                     }
 
                     return null;
                 }
 
                 //-------------<<< Define Variables >>->-------------
-                string Query="";
-                string Query1="";
+                string lcSubbranchfilter="";
+                string lcBranchfilter="";
                 short cp_nFeedtype;
 
                 DataSet loDSPledgeToClient;
                 loDSPledgeToClient = new DataSet();
 
-                DataTable tmpStockrelease;
-                DataTable ltblFeedtypemaster=null; 
+                DataTable ltblFeedtypemaster;
+                DataTable ltblBlockedclient=null; 
                 DataTable ltblClienttransactionNew;
                 
                 //Branch
@@ -68,16 +68,16 @@ namespace beneficiarytoclient
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {     // if the no. of sub branch more than 75 entries to query it is not allowed by operations
 
-                                Query1 = "  and  ((";
+                                lcBranchfilter = "  and  ((";
                                 i = 0;
                                 for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    Query1 = Query1 + " btz.tcbranchcode ='" + Sqlvalue(loLdcommon.gaSubbranchho[i]) + "'";
+                                    lcBranchfilter = lcBranchfilter + " btz.tcbranchcode ='" + Sqlvalue(loLdcommon.gaSubbranchho[i]) + "'";
                                     if ((i + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            Query1 = Query1 + " or ";
+                                            lcBranchfilter = lcBranchfilter + " or ";
                                         }
                                         else
                                         {
@@ -85,48 +85,48 @@ namespace beneficiarytoclient
                                         }
                                     }
                                 }
-                                Query1 = Query1 + " ))";
+                                lcBranchfilter = lcBranchfilter + " ))";
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     i = 0;
-                                    Query = Query + "  and  ((";
+                                    lcSubbranchfilter = lcSubbranchfilter + "  and  ((";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            Query = Query + " ctz.tcFamilycode ='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
+                                            lcSubbranchfilter = lcSubbranchfilter + " ctz.tcFamilycode ='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            Query = Query + "ctz.tcSubfamilycode='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
+                                            lcSubbranchfilter = lcSubbranchfilter + "ctz.tcSubfamilycode='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
                                         }
 
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            Query = Query + "  btz.tcDealercode  = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                            lcSubbranchfilter = lcSubbranchfilter + "  btz.tcDealercode  = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            Query = Query + "  btz.tcCurdealercode  = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                            lcSubbranchfilter = lcSubbranchfilter + "  btz.tcCurdealercode  = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1) 
                                         {
-                                            Query = Query + "  btz.tcDealercode  = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' or btz.tcCurdealercode = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
+                                            lcSubbranchfilter = lcSubbranchfilter + "  btz.tcDealercode  = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' or btz.tcCurdealercode = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "'";
                                         }
 
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            Query = Query + "  ctz.tcTeamleadercode= '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                            lcSubbranchfilter = lcSubbranchfilter + "  ctz.tcTeamleadercode= '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            Query = Query + " ctz.tcIntroducercode = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                            lcSubbranchfilter = lcSubbranchfilter + " ctz.tcIntroducercode = '" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
                                         }
 
                                         else
                                         {  // sub branch code filter
-                                            Query = Query + "  btz.tcSubbranchcode='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
+                                            lcSubbranchfilter = lcSubbranchfilter + "  btz.tcSubbranchcode='" + Sqlvalue(loLdcommon.gaSubbranchcode[i]) + "' ";
 
                                         }
 
@@ -135,7 +135,7 @@ namespace beneficiarytoclient
 
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                             {
-                                                Query = Query + " or ";
+                                                lcSubbranchfilter = lcSubbranchfilter + " or ";
 
                                             }
                                             else
@@ -144,7 +144,7 @@ namespace beneficiarytoclient
                                             }
                                         }
                                     }
-                                    Query = Query + " ))";
+                                    lcSubbranchfilter = lcSubbranchfilter + " ))";
 
                                 }
 
@@ -153,21 +153,21 @@ namespace beneficiarytoclient
                             else
                             {   // super HO's, HO's 
 
-                                Query1 = " and  ((btz.tcbranchcode='A9999')";
-                                Query1 = Query1 + " or (btz.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "' and btz.tcBackofficecode='" + Sqlvalue(loLdcommon.gcUserid) + "'";
-                                Query1 = Query1 + "))";
+                                lcBranchfilter = " and  ((btz.tcbranchcode='A9999')";
+                                lcBranchfilter = lcBranchfilter + " or (btz.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "' and btz.tcBackofficecode='" + Sqlvalue(loLdcommon.gcUserid) + "'";
+                                lcBranchfilter = lcBranchfilter + "))";
                             }
 
                         }
                         else
                         {   //--if individual Login is tcBranchcode
-                            Query1 = " and btz.tcbranchcode='" + Sqlvalue(loLdcommon.gcBranchcode) + "'";
+                            lcBranchfilter = " and btz.tcbranchcode='" + Sqlvalue(loLdcommon.gcBranchcode) + "'";
 
                         }
                     }
                 }             
                 //--------------------------------------
-                tmpStockrelease = new DataTable();
+                ltblFeedtypemaster = new DataTable();
                 lcSqlStatement = string.Empty;
                 lcSqlStatement += " Select ";
                 lcSqlStatement += " jft.tnFeedsrno, ";
@@ -176,48 +176,48 @@ namespace beneficiarytoclient
                 lcSqlStatement += " irdt_feedtypemaster jft ";
                 lcSqlStatement += " Where jft.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "' ";
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                int ret = loLdcommon.moDataadapter.Fill(tmpStockrelease);
-                if (tmpStockrelease.Rows.Count == 0)
+                loLdcommon.moDataadapter.Fill(ltblFeedtypemaster);
+                if (ltblFeedtypemaster.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "FeedType master table not available for Firm number:'" + loLdcommon.gcFirmnumber + "',terminating operation";
-                    if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == ConnectionState.Open)
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
-                        ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                        loLdcommon.gcConn.Close();
                     }
 
-                    if (tmpStockrelease != null)
+                    if (ltblFeedtypemaster != null)
                     {
-                        tmpStockrelease.Dispose();
-                        tmpStockrelease = null;
+                        ltblFeedtypemaster.Dispose();
+                        ltblFeedtypemaster = null;
                     }
                     return null;
                 }
-                cp_nFeedtype = Convert.ToInt16(tmpStockrelease.Rows[0].ItemArray[0]);
-                ltblFeedtypemaster = new DataTable();
+                cp_nFeedtype = Convert.ToInt16(ltblFeedtypemaster.Rows[0].ItemArray[0]);
+                ltblBlockedclient = new DataTable();
                 lcSqlStatement = "Select itz.tcClientcode From irm_clientmaster itz ";
                 lcSqlStatement += " Where itz.tnIsblocked = 1 ";
                 lcSqlStatement += " and itz.tcFirmnumber = '" + Sqlvalue(loLdcommon.gcFirmnumber) + "'";
                 lcSqlStatement += " and itz.tcClientcode = '" + Sqlvalue(tcClientcode) + "'";
                 lcSqlStatement += " and rownum = 1 ";
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(ltblFeedtypemaster);
+                loLdcommon.moDataadapter.Fill(ltblBlockedclient);
 
-                if (ltblFeedtypemaster.Rows.Count != 0)
+                if (ltblBlockedclient.Rows.Count != 0)
                 {
                     loLdcommon.gcErrormessage = "Client : '" + tcClientcode + "' not eligible for stock release, terminating operation";
-                    if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == ConnectionState.Open)
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
-                        ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                        loLdcommon.gcConn.Close();
+                    }
+                    if (ltblBlockedclient != null)
+                    {
+                        ltblBlockedclient.Dispose();
+                        ltblBlockedclient = null;
                     }
                     if (ltblFeedtypemaster != null)
                     {
                         ltblFeedtypemaster.Dispose();
                         ltblFeedtypemaster = null;
-                    }
-                    if (tmpStockrelease != null)
-                    {
-                        tmpStockrelease.Dispose();
-                        tmpStockrelease = null;
                     }
                     return null;
                 }
@@ -233,12 +233,12 @@ namespace beneficiarytoclient
                 lcSqlStatement += " From ( Select ctz.* From irt_clienttransactions ctz ";
                 lcSqlStatement += " left outer join irm_clientmaster btz on ctz.tcFirmnumber =btz.tcFirmnumber and ctz.tcclientcode = btz.tcclientcode ";
                 lcSqlStatement += " Where ctz.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "'";
-                lcSqlStatement += " " + Query1.Replace("btz." , "ctz.");
+                lcSqlStatement += " " + lcBranchfilter.Replace("btz." , "ctz.");
                 if ( tnEntirerefno == 0)
                 {
                     lcSqlStatement += " and ctz.tcreferenceno  = '" + tcReferencenumber.Replace("'", "''") + "' " ;
                 }
-                lcSqlStatement += Query;
+                lcSqlStatement += lcSubbranchfilter;
                 lcSqlStatement += " and btz.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "'";
                 lcSqlStatement += " and ctz.tdTransactiondate='" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
                 lcSqlStatement += " and ctz.tnModuleid=" + 13 + " ";
@@ -250,7 +250,7 @@ namespace beneficiarytoclient
                 lcSqlStatement += " and ctz.tnModuleid=" + 13 + " ";
                 lcSqlStatement += " and exists ( Select 1 From irm_clientmaster btz ";
                 lcSqlStatement += " Where btz.tcFirmnumber='" + Sqlvalue(loLdcommon.gcFirmnumber) + "'";
-                lcSqlStatement += " and btz.tcclientcode='" + Sqlvalue(tcClientcode) + "'" + Query1.Replace("btz." , "ctz.") + Query;
+                lcSqlStatement += " and btz.tcclientcode='" + Sqlvalue(tcClientcode) + "'" + lcBranchfilter.Replace("btz." , "ctz.") + lcSubbranchfilter;
                 lcSqlStatement += " ) and ctz.tdTransactiondate='" + tdTransactiondate.ToString("dd/MMM/yyyy") + "' ";
                 lcSqlStatement += " ) D on D.tcclientcode = ctz.tcclientcode and D.tcisinnumber = ctz.tcisinnumber ";
                 lcSqlStatement += " left outer join ( Select ctz.tcclientcode, max(ctz.tldateofcalc) tldateofcalc, max(ctz.tdentrydate) tdentrydate ";
@@ -271,47 +271,47 @@ namespace beneficiarytoclient
                 int ot = loLdcommon.moDataadapter.Fill(ltblClienttransactionNew);
                 ltblClienttransactionNew.TableName = "tmp_plgdata_tocv6_update";
                 loLdcommon.gcErrormessage = "No. of Rows in the Temp_Plg_Pledged_Shares Table are : " + ltblClienttransactionNew.Rows.Count.ToString();
-                if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == ConnectionState.Open)
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
-                    ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                    loLdcommon.gcConn.Close();
                 }
                 lcSqlStatement = null;
                 loDSPledgeToClient.Tables.Add(ltblClienttransactionNew);
 
+                if (ltblBlockedclient != null)
+                {
+                    ltblBlockedclient.Dispose();
+                    ltblBlockedclient = null;
+                }
                 if (ltblFeedtypemaster != null)
                 {
                     ltblFeedtypemaster.Dispose();
                     ltblFeedtypemaster = null;
-                }
-                if (tmpStockrelease != null)
-                {
-                    tmpStockrelease.Dispose();
-                    tmpStockrelease = null;
                 }
                 return loDSPledgeToClient;                
 
             }// end of try
             catch (Exception ex)
             {//--catch(Exception ex)
-                string lcMethodName = string.Empty;
+                string lcLineno = string.Empty;
 
                 //--Update the Error Log
                 if (Regex.IsMatch(ex.StackTrace, @"\d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, @"\d+$").Index > 0)
-                        lcMethodName = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Line", 0) + 6));
+                        lcLineno = ex.StackTrace.Substring(ex.StackTrace.IndexOf("Line", 0) + 6);
                 }
 
                //--Display Error Message
-                loLdcommon.gcErrormessage = "Unable to Excecute " + ex.Message + System.Environment.NewLine + "The error is occurred in the method :" + MethodBase.GetCurrentMethod().Name + "Line No. " + lcMethodName;
+                loLdcommon.gcErrormessage = "Unable to Excecute " + ex.Message + System.Environment.NewLine + "The error is occurred in the method :" + MethodBase.GetCurrentMethod().Name + "Line No. " + lcLineno;
                 
 
                 //--Updating Error Log
                 loLdcommon.WriteToErrorLog("pledgetoclient-Stockrelease", ex.StackTrace, loLdcommon.gcErrormessage, "", "pledgetoclient", lcSqlStatement);
 
-                if (((System.Data.Common.DbConnection)loLdcommon.gcConn).State == ConnectionState.Open)
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
-                    ((System.Data.Common.DbConnection)loLdcommon.gcConn).Close();
+                    loLdcommon.gcConn.Close();
                 }
 				return null;
             }//--catch(Exception ex)
