@@ -24,70 +24,70 @@ namespace beneficiarytoclient
 				ftpservertransfer.WebRequestput.Serverfileupload("", tcStkfilename, lcFtpfilename, loLdcommon);
 				if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
 					return false;
-				OracleCommand liCommand = new OracleCommand();
-				liCommand.CommandText = "vafile_funcs.impexp";
-				liCommand.CommandType = CommandType.StoredProcedure;
-				liCommand.Connection = loLdcommon.gcConn;
+				OracleCommand loCommand = new OracleCommand();
+				loCommand.CommandText = "vafile_funcs.impexp";
+				loCommand.CommandType = CommandType.StoredProcedure;
+				loCommand.Connection = loLdcommon.gcConn;
 				OracleParameter lcPipfirm = new OracleParameter("lcPipfirm", OracleDbType.Varchar2, 10);
 				lcPipfirm.Value = loLdcommon.gcFirmnumber;
-				liCommand.Parameters.Add(lcPipfirm);
+				loCommand.Parameters.Add(lcPipfirm);
 				OracleParameter lcPipfyear = new OracleParameter("lcPipfyear", OracleDbType.Varchar2, 9);
 				lcPipfyear.Value = loLdcommon.gcFinancialyear;
-				liCommand.Parameters.Add(lcPipfyear);
+				loCommand.Parameters.Add(lcPipfyear);
 				OracleParameter lcPipfilename = new OracleParameter("lcPipfilename", OracleDbType.Varchar2, 100);
 				lcPipfilename.Value = lcFtpfilename;
-				liCommand.Parameters.Add(lcPipfilename);
+				loCommand.Parameters.Add(lcPipfilename);
 				OracleParameter lcoraexpdp = new OracleParameter("lcoraexpdp", OracleDbType.Varchar2, 100);
 				lcoraexpdp.Value = loLdcommon.gcOracledmpdir;
-				liCommand.Parameters.Add(lcoraexpdp);
-				int liRowcount = liCommand.ExecuteNonQuery();
-				liCommand.Parameters.Clear();
-				liCommand.CommandType = CommandType.Text;
+				loCommand.Parameters.Add(lcoraexpdp);
+				loCommand.ExecuteNonQuery();
+				loCommand.Parameters.Clear();
+				loCommand.CommandType = CommandType.Text;
 				if (!string.IsNullOrEmpty(tcReqXmlfile))
 					{
 					DataTable loDatatable = new DataTable();
-					XmlReadMode lnXmlstatus = loDatatable.ReadXml(tcReqXmlfile);
+					loDatatable.ReadXml(tcReqXmlfile);
 					for (int i = 0; i <= loDatatable.Rows.Count - 1; i++)
 						{
-						liCommand.CommandText = "merge into perssched a ";
-						liCommand.CommandText += "using (select :1 as banefaccid, :2 as contpholdname, :3 as contfrism, :4 as perslmatno, ";
-						liCommand.CommandText += ":5 as perslname, :6 as persbday, :7 as contfirmcode,:8 as pipcode,:9 as schmclmstatus,";
-						liCommand.CommandText += ":10 as susrid, null as perslrela, null as persperc, null as idnttype from dual) b ";
-						liCommand.CommandText += "on (a.contfirmcode = b.contfirmcode and a.schmclmstatus = b.schmclmstatus ";
-						liCommand.CommandText += "and a.contpholdname = b.contpholdname and a.pipcode = b.pipcode) ";
-						liCommand.CommandText += "when matched then update set a.banefaccid = b.banefaccid, ";
-						liCommand.CommandText += "a.perslmatno = b.perslmatno, a.perslname = b.perslname, ";
-						liCommand.CommandText += "a.perslrela = b.perslrela, a.persbday = b.persbday, a.persperc = b.persperc, ";
-						liCommand.CommandText += "a.contfrism = b.contfrism, a.susrid = b.susrid, a.idnttype=b.idnttype ";
-						liCommand.CommandText += "when not matched then insert (banefaccid, perslmatno, perslname, perslrela, ";
-						liCommand.CommandText += "persbday, persperc, contfirmcode,schmclmstatus,pipcode,contpholdname,contfrism, susrid, idnttype) ";
-						liCommand.CommandText += "values (b.banefaccid, b.perslmatno, b.perslname, b.perslrela, b.persbday, b.persperc, ";
-						liCommand.CommandText += "b.contfirmcode, b.schmclmstatus, b.pipcode, b.contpholdname, b.contfrism, b.susrid, b.idnttype)";
-						liCommand.Parameters.Clear();
-						liCommand.Parameters.Add("banefaccid", loDatatable.Rows[i]["banefaccid"]); //banefaccid
+						loCommand.CommandText = "merge into perssched a ";
+						loCommand.CommandText += "using (select :1 as banefaccid, :2 as contpholdname, :3 as contfrism, :4 as perslmatno, ";
+						loCommand.CommandText += ":5 as perslname, :6 as persbday, :7 as contfirmcode,:8 as pipcode,:9 as schmclmstatus,";
+						loCommand.CommandText += ":10 as susrid, null as perslrela, null as persperc, null as idnttype from dual) b ";
+						loCommand.CommandText += "on (a.contfirmcode = b.contfirmcode and a.schmclmstatus = b.schmclmstatus ";
+						loCommand.CommandText += "and a.contpholdname = b.contpholdname and a.pipcode = b.pipcode) ";
+						loCommand.CommandText += "when matched then update set a.banefaccid = b.banefaccid, ";
+						loCommand.CommandText += "a.perslmatno = b.perslmatno, a.perslname = b.perslname, ";
+						loCommand.CommandText += "a.perslrela = b.perslrela, a.persbday = b.persbday, a.persperc = b.persperc, ";
+						loCommand.CommandText += "a.contfrism = b.contfrism, a.susrid = b.susrid, a.idnttype=b.idnttype ";
+						loCommand.CommandText += "when not matched then insert (banefaccid, perslmatno, perslname, perslrela, ";
+						loCommand.CommandText += "persbday, persperc, contfirmcode,schmclmstatus,pipcode,contpholdname,contfrism, susrid, idnttype) ";
+						loCommand.CommandText += "values (b.banefaccid, b.perslmatno, b.perslname, b.perslrela, b.persbday, b.persperc, ";
+						loCommand.CommandText += "b.contfirmcode, b.schmclmstatus, b.pipcode, b.contpholdname, b.contfrism, b.susrid, b.idnttype)";
+						loCommand.Parameters.Clear();
+						loCommand.Parameters.Add("banefaccid", loDatatable.Rows[i]["banefaccid"]); //banefaccid
 						if (Convert.ToDouble(loDatatable.Rows[i]["banefaccid"]) == 0)
 							{
-							liCommand.Parameters.Add("orgncode", "07691598000138");
-							liCommand.Parameters.Add("orgncode", "07683623000109");	
+							loCommand.Parameters.Add("orgncode", "07691598000138");
+							loCommand.Parameters.Add("orgncode", "07683623000109");	
 							}
 						else if (Convert.ToDouble(loDatatable.Rows[i]["banefaccid"]) < Convert.ToDouble(loDatatable.Rows[i]["brothru"]))
 							{
-							liCommand.Parameters.Add("orgncode", "01443353000186");
-							liCommand.Parameters.Add("orgncode", "06065913000109");	
+							loCommand.Parameters.Add("orgncode", "01443353000186");
+							loCommand.Parameters.Add("orgncode", "06065913000109");	
 							}
 						else
 							{
-							liCommand.Parameters.Add("orgncode", "48172417000132");
-							liCommand.Parameters.Add("orgncode", "");		
+							loCommand.Parameters.Add("orgncode", "48172417000132");
+							loCommand.Parameters.Add("orgncode", "");		
 							}						
-						OracleParameter persnmtno = liCommand.Parameters.Add("persnmtno", loDatatable.Rows[i]["perslmatno"]); //perslmatno
-						liCommand.Parameters.Add("persname", loDatatable.Rows[i]["perslname"]); //perslname
-						OracleParameter persbday = liCommand.Parameters.Add("persbday", loDatatable.Rows[i]["persbday"]); //persbday
-						OracleParameter coddfrm = liCommand.Parameters.Add("coddfrm", loLdcommon.gcFirmnumber);
-						OracleParameter pipcode = liCommand.Parameters.Add("pipdcode", loDatatable.Rows[i]["pipcode"]); //pipcode
-						liCommand.Parameters.Add("rowid", Convert.ToString(loDatatable.Rows[i]["rowid"]).PadRight(10, ' '));
-						liCommand.Parameters.Add("susestrt", Convert.ToString(loDatatable.Rows[i]["susestrt"]).PadRight(10, ' '));
-						int irowcount = liCommand.ExecuteNonQuery();
+						loCommand.Parameters.Add("persnmtno", loDatatable.Rows[i]["perslmatno"]); //perslmatno
+						loCommand.Parameters.Add("persname", loDatatable.Rows[i]["perslname"]); //perslname
+						loCommand.Parameters.Add("persbday", loDatatable.Rows[i]["persbday"]); //persbday
+						loCommand.Parameters.Add("coddfrm", loLdcommon.gcFirmnumber);
+						loCommand.Parameters.Add("pipdcode", loDatatable.Rows[i]["pipcode"]); //pipcode
+						loCommand.Parameters.Add("rowid", Convert.ToString(loDatatable.Rows[i]["rowid"]).PadRight(10, ' '));
+						loCommand.Parameters.Add("susestrt", Convert.ToString(loDatatable.Rows[i]["susestrt"]).PadRight(10, ' '));
+						loCommand.ExecuteNonQuery();
 						}
 
 					loDatatable?.Dispose();
@@ -96,9 +96,9 @@ namespace beneficiarytoclient
 				loLdcommon.gcErrormessage = "OK";
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 					loLdcommon.gcConn.Close();
-				liCommand?.Parameters.Clear();
-				liCommand?.Dispose();
-				liCommand = null;
+				loCommand?.Parameters.Clear();
+				loCommand?.Dispose();
+				loCommand = null;
 				lcPipfirm?.Dispose();
 				lcPipfirm = null;
 				lcPipfyear?.Dispose();
@@ -111,22 +111,22 @@ namespace beneficiarytoclient
 				}
 			catch (OracleException e)
 				{
-				string tcmessage = "Error Code: " +e.ErrorCode.ToString() + "Message Is: " + e.Message;
+				string lcMessage = "Error Code: " +e.ErrorCode.ToString() + "Message Is: " + e.Message;
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 					loLdcommon.gcConn.Close();
 				oraerror.Oraclegenericerror(e.Message, loLdcommon);
-				loLdcommon.WriteToErrorLog("beneficiarytoclient.bentoclient.CopyFiletoServer", e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, tcmessage);
+				loLdcommon.WriteToErrorLog("beneficiarytoclient.bentoclient.CopyFiletoServer", e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, lcMessage);
 				return false;
 				}
 			catch (Exception e)
 				{
-				int tnErrorline = 0;
+				int lnErrorline = 0;
 				if (Regex.IsMatch(e.StackTrace, @":line (?:[a-zA-Z]:)?.*\d+"))
 					{
 					if (Conversion.Val(Regex.Match(e.StackTrace, @":line (?:[a-zA-Z]:)?.*\d+").Index) > 0)
-						tnErrorline = Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value);
+						lnErrorline = Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value);
 					}
-				loLdcommon.gcErrormessage = "Forms/functions/Procedure: " + e.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + " " + "Error Line: " + tnErrorline.ToString();
+				loLdcommon.gcErrormessage = "Forms/functions/Procedure: " + e.Message + Environment.NewLine + "Method Name: " + MethodBase.GetCurrentMethod().Name + " " + "Error Line: " + lnErrorline.ToString();
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 					loLdcommon.gcConn.Close();
 				loLdcommon.WriteToErrorLog("beneficiarytoclient.bentoclient.CopyFiletoServer", e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid + loLdcommon.gcLoginipaddress, "");
