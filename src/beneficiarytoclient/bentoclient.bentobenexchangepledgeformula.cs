@@ -16,8 +16,8 @@ namespace beneficiarytoclient
 
         public DataSet bentobenexchangepledgeformula(DateTime tdTransactiondate, DateTime tdTranplus2date, DateTime tdMarketdate, string tcPledgeecode, string tcFromdpid, string tcFromdpcode, double tnPledgeamount, Ldcommon.ldclasslibrary loLdcommon, string tcXmlFile, int tnIncludebenmargin, string tcIncludesebimtf, DateTime tdPledgedate)
         {
-            DataTable loDatatable1 = new DataTable();
-            DataTable loDatatable2;
+            DataTable loValidatetable = new DataTable();
+            DataTable loPledgetable;
             DataSet loDataset = new DataSet();
             string lcSql = string.Empty;
 
@@ -39,16 +39,16 @@ namespace beneficiarytoclient
                     return null;
                 }
 
-                loDatatable2 = new DataTable();
-                System.Data.XmlReadMode xmlrm = loDatatable2.ReadXml(tcXmlFile);
+                loPledgetable = new DataTable();
+                loPledgetable.ReadXml(tcXmlFile);
 
-                for (int i = 0; i <= (loDatatable2.Rows.Count - 1); i++)
+                for (int i = 0; i <= (loPledgetable.Rows.Count - 1); i++)
                 {
-                    loDatatable2.Rows[i]["alowexport"] = 0;
+                    loPledgetable.Rows[i]["alowexport"] = 0;
                 }
 
-                loDatatable2.DefaultView.Sort = "companycode,branchcode,username,ptoc_seq";
-                loDatatable2 = loDatatable2.DefaultView.ToTable();
+                loPledgetable.DefaultView.Sort = "companycode,branchcode,username,ptoc_seq";
+                loPledgetable = loPledgetable.DefaultView.ToTable();
 
                 string lcHOfilter = string.Empty, lcBranchfilter = string.Empty, lcFamilyfilter = string.Empty;
                 string lcDealerfilter = string.Empty, lcIntroducerfilter = string.Empty, lcTeamleaderfilter = string.Empty, lcRelationshipfilter = string.Empty, lcCurdealerfilter = string.Empty;
@@ -694,33 +694,33 @@ namespace beneficiarytoclient
                 lcSql = lcSql + "\n";
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int lnRecords = loLdcommon.moDataadapter.Fill(loDatatable1);
+                loLdcommon.moDataadapter.Fill(loValidatetable);
 
-                loDatatable1.PrimaryKey = new DataColumn[] { loDatatable1.Columns["ptoc_sr"], loDatatable1.Columns["tradedate"] };
+                loValidatetable.PrimaryKey = new DataColumn[] { loValidatetable.Columns["ptoc_sr"], loValidatetable.Columns["tradedate"] };
                 DataRow loDatarow = null;
-                for (int i = 0; i <= (loDatatable2.Rows.Count - 1); i++)
+                for (int i = 0; i <= (loPledgetable.Rows.Count - 1); i++)
                 {
-                    if (!string.IsNullOrEmpty(Convert.ToString(loDatatable2.Rows[i]["growthmargin"])))
+                    if (!string.IsNullOrEmpty(Convert.ToString(loPledgetable.Rows[i]["growthmargin"])))
                     {
-                        if (!string.IsNullOrEmpty(Convert.ToString(loDatatable2.Rows[i]["tradedate"])))
+                        if (!string.IsNullOrEmpty(Convert.ToString(loPledgetable.Rows[i]["tradedate"])))
                         {
-                            loDatarow = loDatatable1.Rows.Find(new object[] { loDatatable2.Rows[i]["ptoc_sr"], loDatatable2.Rows[i]["tradedate"] });
+                            loDatarow = loValidatetable.Rows.Find(new object[] { loPledgetable.Rows[i]["ptoc_sr"], loPledgetable.Rows[i]["tradedate"] });
 
                             if (loDatarow != null)
                             {
-                                loDatatable2.Rows[i]["alowexport"] = loDatarow["validate_transaction"];
+                                loPledgetable.Rows[i]["alowexport"] = loDatarow["validate_transaction"];
                             }
                         }
                     }
                 }
 
-                loDatatable2.DefaultView.Sort = "sourcedpid,tradedate";
-                loDatatable2 = loDatatable2.DefaultView.ToTable();
-                loDatatable2.TableName = "pledetocl";
-                loDataset.Tables.Add(loDatatable2.Copy());
+                loPledgetable.DefaultView.Sort = "sourcedpid,tradedate";
+                loPledgetable = loPledgetable.DefaultView.ToTable();
+                loPledgetable.TableName = "pledetocl";
+                loDataset.Tables.Add(loPledgetable.Copy());
 
-                loDatatable1.TableName = "sqlinert";
-                loDataset.Tables.Add(loDatatable1);
+                loValidatetable.TableName = "sqlinert";
+                loDataset.Tables.Add(loValidatetable);
 
                 return loDataset;
             }

@@ -311,17 +311,17 @@ namespace beneficiarytoclient
             }
             catch (Exception ex)
             {
-                int newDatasetValues;
-                newDatasetValues = 0;
+                int lnErrorline;
+                lnErrorline = 0;
                 if (Regex.IsMatch(ex.StackTrace, @":line \d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                     {
-                        newDatasetValues = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line ") + 6));
+                        lnErrorline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.LastIndexOf(":line ") + 6));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error in beneficiary Balance Function.###" + ex.Message + Environment.NewLine + "Class Name is " + MethodBase.GetCurrentMethod().Name + " and Line No is " + newDatasetValues.ToString();
+                loLdcommon.gcErrormessage = "Error in beneficiary Balance Function.###" + ex.Message + Environment.NewLine + "Class Name is " + MethodBase.GetCurrentMethod().Name + " and Line No is " + lnErrorline.ToString();
 
                 loLdcommon.WriteToErrorLog(MethodInfo.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, sSql);
 
