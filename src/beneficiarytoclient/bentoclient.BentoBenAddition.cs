@@ -13,7 +13,7 @@ namespace beneficiarytoclient
         public bool BentoBenAddition(Ldcommon.ldclasslibrary loLdcommon, string tcXmlFilename, DateTime tdTransactiondate , DateTime tdExecutiondate,string tcReasonfortransfer,string tcExchangecode, string tcBooktypecode, int tnSettlement, bool tlProductwiseentry) 
         {
             DataTable loDatatable = new DataTable();
-            DataTable loDatatable1 = new DataTable();
+            DataTable loSequence = new DataTable();
             string lcSqlStatement = string.Empty;
 
             OracleCommand loOraclecommand = loLdcommon.gcConn.CreateCommand();
@@ -76,25 +76,25 @@ namespace beneficiarytoclient
 
                 #region [declare]
 
-                List<string> lcSqlfullstring = new List<string>();
-                List<string> lcSqlfullstring1 = new List<string>();
-                List<int> lnSqlfullstring = new List<int>();
-                List<int> lnSqlfullstring1 = new List<int>();
-                List<int> lnSqlfullstring2 = new List<int>();
-                List<string> lcSqlfullstring2 = new List<string>();
-                List<string> lcSqlfullstring3 = new List<string>();
-                List<string> lcSqlfullstring4 = new List<string>();
-                List<string> lcSqlfullstring5 = new List<string>();
-                List<string> lcSqlfullstring6 = new List<string>();
-                List<string> lcSqlfullstring7 = new List<string>();
-                List<string> lcSqlfullstring8 = new List<string>();
-                List<string> lcSqlfullstring9 = new List<string>();
-                List<double> lnSqlfullstring3 = new List<double>();
-                List<long> lnSqlfullstring4 = new List<long>();
-                List<long> lnSqlfullstring5 = new List<long>();
-                List<string> lcSqlfullstring11 = new List<string>();
-                List<string> lcSqlfullstring12 = new List<string>();
-                List<int> lnSqlfullstring6 = new List<int>();
+                List<string> lcNonproductwiseTrexh = new List<string>();
+                List<string> lcNonproductwiseTrbkty = new List<string>();
+                List<int> lnNonproductwiseTrset = new List<int>();
+                List<int> lnNonproductwiseTrtrty = new List<int>();
+                List<int> lnNonproductwiseTrinpt = new List<int>();
+                List<string> lcNonproductwiseTrprd = new List<string>();
+                List<string> lcNonproductwiseTrrefno = new List<string>();
+                List<string> lcNonproductwiseTrextref = new List<string>();
+                List<string> lcNonproductwiseTrdelcust = new List<string>();
+                List<string> lcNonproductwiseTrsgn = new List<string>();
+                List<string> lcNonproductwiseTrdelcust1 = new List<string>();
+                List<string> lcNonproductwiseTrsgn1 = new List<string>();
+                List<string> lcNonproductwiseTrdt = new List<string>();
+                List<double> lnNonproductwiseTrqty = new List<double>();
+                List<long> lnNonproductwiseTrsubref = new List<long>();
+                List<long> lnNonproductwiseTrglob = new List<long>();
+                List<string> lcNonproductwiseTrft2 = new List<string>();
+                List<string> lcNonproductwiseTrft = new List<string>();
+                List<int> lnNonproductwiseTrproglvl = new List<int>();
                 //trdt
                 List<string> lcTrdt = new List<string>();
                 List<string> lcTrexh = new List<string>();
@@ -105,14 +105,14 @@ namespace beneficiarytoclient
                 List<string> lcTrprd = new List<string>();
                 List<string> lcTrrefno = new List<string>();
                 List<string> lcTrextref = new List<string>();
-                List<string> lcTrtrdt = new List<string>();
+                List<string> lcTrdelcust = new List<string>();
                 List<string> lcTrsgn = new List<string>();
                 List<double> lcTrqty = new List<double>();
                 List<double> lcTrfqty = new List<double>();
-                List<string> lcTrglob = new List<string>();
+                List<string> lcTrft1 = new List<string>();
                 List<long> lcTrsubref = new List<long>();
                 List<string> lcTrft = new List<string>();
-                List<int> lnTrglob = new List<int>();
+                List<int> lnTrproglvl = new List<int>();
 
                 #endregion
 
@@ -135,13 +135,13 @@ namespace beneficiarytoclient
                                         if (Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]) != Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]))
                                         {
                                             #region -----------------------Reverse------------------
-                                            loDatatable1 = new DataTable();
+                                            loSequence = new DataTable();
 
                                             
                                             lcSqlStatement = "SELECT FOOBP_SEQ.NEXTVAL AS subref FROM DUAL";
 
                                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                                            loLdcommon.moDataadapter.Fill(loDatatable1);
+                                            loLdcommon.moDataadapter.Fill(loSequence);
 
                                             //TRDT
                                             lcTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
@@ -166,14 +166,14 @@ namespace beneficiarytoclient
                                             lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                             lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                            lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                            lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                             lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                             lcTrqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                             lcTrfqty.Add(0);
                                             lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0,2) == "CR" ? "CR" : "DR");
-                                            lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                            lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
-                                            lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                            lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                            lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
+                                            lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
                                             //TRDT
                                             lcTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
@@ -188,14 +188,14 @@ namespace beneficiarytoclient
                                             lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                             lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                            lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                            lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                             lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
                                             lcTrfqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                             lcTrqty.Add(0);
                                             lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0,2) == "CR" ? "CR" : "DR");
-                                            lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                            lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
-                                            lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                            lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                            lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
+                                            lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
 
 
@@ -212,15 +212,15 @@ namespace beneficiarytoclient
                                             lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                             lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                            lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                            lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                             lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
 
                                             lcTrqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                             lcTrfqty.Add(0);
                                             lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0,2) == "CR" ? "CR" : "DR");
-                                            lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                            lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
-                                            lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                            lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                            lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
+                                            lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
 
 
@@ -238,25 +238,25 @@ namespace beneficiarytoclient
                                             lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                             lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                            lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
+                                            lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
                                             lcTrfqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                             lcTrqty.Add(0);
                                             lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0,2) == "CR" ? "CR" : "DR");
-                                            lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                            lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
-                                            lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                            lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                            lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
+                                            lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
                                             #endregion
                                         }
                                         else
                                         {
-                                            loDatatable1 = new DataTable();               
+                                            loSequence = new DataTable();               
 
                                             lcSqlStatement = "SELECT FOOBP_SEQ.NEXTVAL AS subref FROM DUAL";
 
                                             loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                                            loLdcommon.moDataadapter.Fill(loDatatable1);
+                                            loLdcommon.moDataadapter.Fill(loSequence);
 
                                             //TRDT
                                             lcTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
@@ -279,14 +279,14 @@ namespace beneficiarytoclient
                                             lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                             lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                            lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                            lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                             lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                             lcTrqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                             lcTrfqty.Add(0);
                                             lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                            lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                            lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
-                                            lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                            lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                            lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["CtrTrtyGroup"]));
+                                            lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
                                             //TRDT
                                             lcTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
@@ -301,24 +301,24 @@ namespace beneficiarytoclient
                                             lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                             lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                            lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
+                                            lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                             lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
                                             lcTrfqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                             lcTrqty.Add(0);
                                             lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0,2) == "CR" ? "CR" : "DR");
-                                            lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                            lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
-                                            lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                            lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                            lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
+                                            lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
                                         }
                                     }
                                     else
                                     {
-                                        loDatatable1 = new DataTable();
+                                        loSequence = new DataTable();
   
                                         lcSqlStatement = "SELECT FOOBP_SEQ.NEXTVAL AS subref FROM DUAL";
 
                                         loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                                        loLdcommon.moDataadapter.Fill(loDatatable1);
+                                        loLdcommon.moDataadapter.Fill(loSequence);
 
                                         //TRDT
                                         lcTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
@@ -342,14 +342,14 @@ namespace beneficiarytoclient
                                         lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                         lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                         lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                        lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                        lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                         lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
                                         lcTrqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                         lcTrfqty.Add(0);
                                         lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                        lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                        lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
-                                        lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                        lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                        lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
+                                        lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
                                         //TRDT
                                         lcTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
@@ -364,58 +364,58 @@ namespace beneficiarytoclient
                                         lcTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
                                         lcTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                         lcTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                        lcTrtrdt.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
+                                        lcTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
                                         lcTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
                                         lcTrfqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
                                         lcTrqty.Add(0);
                                         lcTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                        lcTrglob.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
-                                        lnTrglob.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
-                                        lcTrsubref.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
+                                        lcTrft1.Add(Convert.ToString(loDatatable.Rows[i]["ctpccdtflg"]));
+                                        lnTrproglvl.Add(Convert.ToInt16(loDatatable.Rows[i]["TrtyGroup"]));
+                                        lcTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
 
                                     }
 
                                 }
                                 else                           
                                 {
-                                    lcSqlfullstring9.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
+                                    lcNonproductwiseTrdt.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
 
-                                    lcSqlfullstring.Add(tcExchangecode);
-                                    lcSqlfullstring1.Add(tcBooktypecode);
-                                    lnSqlfullstring.Add(tnSettlement);
+                                    lcNonproductwiseTrexh.Add(tcExchangecode);
+                                    lcNonproductwiseTrbkty.Add(tcBooktypecode);
+                                    lnNonproductwiseTrset.Add(tnSettlement);
 
                                     if (Convert.ToString(loDatatable.Rows[i]["trty"]) == "19999")
                                     {
-                                        lnSqlfullstring1.Add(17);
-                                        lnSqlfullstring2.Add(0);
+                                        lnNonproductwiseTrtrty.Add(17);
+                                        lnNonproductwiseTrinpt.Add(0);
                                     }
                                     else
                                     {
-                                        lnSqlfullstring1.Add(7);
-                                        lnSqlfullstring2.Add(1);
+                                        lnNonproductwiseTrtrty.Add(7);
+                                        lnNonproductwiseTrinpt.Add(1);
                                     }
 
-                                    lcSqlfullstring2.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
-                                    lcSqlfullstring3.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
-                                    lcSqlfullstring4.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
-                                    lcSqlfullstring5.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
-                                    lcSqlfullstring6.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
-                                    lcSqlfullstring7.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
-                                    lcSqlfullstring8.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
-                                    lnSqlfullstring3.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
-                                    lcSqlfullstring12.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                    lcSqlfullstring11.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
-                                    lnSqlfullstring6.Add(Convert.ToInt32(string.IsNullOrEmpty(Convert.ToString(loDatatable.Rows[i]["CtrTrtyGroup"])) ? loDatatable.Rows[i]["TrtyGroup"] : loDatatable.Rows[i]["CtrTrtyGroup"]));
+                                    lcNonproductwiseTrprd.Add(Convert.ToString(loDatatable.Rows[i]["prd"]));
+                                    lcNonproductwiseTrrefno.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
+                                    lcNonproductwiseTrextref.Add(Convert.ToString(loDatatable.Rows[i]["delno"]));
+                                    lcNonproductwiseTrdelcust.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                    lcNonproductwiseTrsgn.Add(Convert.ToString(loDatatable.Rows[i]["sbkdate"]));
+                                    lcNonproductwiseTrdelcust1.Add(Convert.ToString(loDatatable.Rows[i]["srprfrefno"]));
+                                    lcNonproductwiseTrsgn1.Add(Convert.ToString(loDatatable.Rows[i]["refno"]));
+                                    lnNonproductwiseTrqty.Add(Convert.ToDouble(loDatatable.Rows[i]["qty"]));
+                                    lcNonproductwiseTrft.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
+                                    lcNonproductwiseTrft2.Add(Convert.ToString(loDatatable.Rows[i]["drcr"]).Substring(0, 2) == "CR" ? "CR" : "DR");
+                                    lnNonproductwiseTrproglvl.Add(Convert.ToInt32(string.IsNullOrEmpty(Convert.ToString(loDatatable.Rows[i]["CtrTrtyGroup"])) ? loDatatable.Rows[i]["TrtyGroup"] : loDatatable.Rows[i]["CtrTrtyGroup"]));
 
-                                    loDatatable1 = new DataTable();
+                                    loSequence = new DataTable();
                                     lcSqlStatement = "select FOOBP_SEQ.NEXTVAL as  subref, ";
                                     lcSqlStatement += "FOODT_REFNO_SEQ.NEXTVAL AS refno  from dual";
 
                                     loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                                    loLdcommon.moDataadapter.Fill(loDatatable1);           
+                                    loLdcommon.moDataadapter.Fill(loSequence);           
                                    
-                                    lnSqlfullstring4.Add(Convert.ToInt64(loDatatable1.Rows[0]["subref"]));
-                                    lnSqlfullstring5.Add(Convert.ToInt64(loDatatable1.Rows[0]["refno"]));
+                                    lnNonproductwiseTrsubref.Add(Convert.ToInt64(loSequence.Rows[0]["subref"]));
+                                    lnNonproductwiseTrglob.Add(Convert.ToInt64(loSequence.Rows[0]["refno"]));
                                 }
                             }
                         }   
@@ -424,9 +424,7 @@ namespace beneficiarytoclient
 
                 #endregion
              
-                string tnFlagorig;
-
-                tnFlagorig = "SDTL";              
+                string lcTrorigcd = "SDTL";
                 loOraclecommand.CommandType = CommandType.Text;
 
                 loTransaction = loLdcommon.gcConn.BeginTransaction();
@@ -459,7 +457,7 @@ namespace beneficiarytoclient
                 OracleParameter lcTrdtTrfirm = new OracleParameter("lcTrdtTrfirm", OracleDbType.Varchar2);
                 OracleParameter lcTrdtTrreason = new OracleParameter("lcTrdtTrreason", OracleDbType.Varchar2);
 
-                if (lcSqlfullstring.Count() > 0)
+                if (lcNonproductwiseTrexh.Count() > 0)
                 {
                     loOraclecommand.CommandText = "BEGIN ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "INSERT INTO SDTLT ";
@@ -471,34 +469,34 @@ namespace beneficiarytoclient
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrfirm, :lcTrdtTrdt, :lcTrdtTrexh, :lcTrdtTrbkty, :lnTrdtTrset, :lnTrdtTrsubref, :lcTrdtTrrefno, :lnTrdtTrglob, :lnTrdtTrtrty, :lcTrdtTrinpt, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn, :lcTrdtTrdelcust, :lcTrdtTrft1, '" + tdExecutiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'CON', 'AUT', ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tnFlagorig + "', 'BEN-INTO-CLIENT', :lcTrdtTrreason";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + lcTrorigcd + "', 'BEN-INTO-CLIENT', :lcTrdtTrreason";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "); END;";
 
-                    loOraclecommand.ArrayBindCount = lcSqlfullstring9.Count();              
+                    loOraclecommand.ArrayBindCount = lcNonproductwiseTrdt.Count();              
 
                     loOraclecommand.Parameters.Clear();
 
-                    loOraclecommand.Parameters.Add(lcTrdtTrexh).Value = lcSqlfullstring.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrbkty).Value = lcSqlfullstring1.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrset).Value = lnSqlfullstring.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrsubref).Value = lnSqlfullstring4.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrglob).Value = lnSqlfullstring5.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrrefno).Value = lcSqlfullstring3.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrdt).Value = lcSqlfullstring9.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrextref).Value = lcSqlfullstring4.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrqty).Value = lnSqlfullstring3.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrsgn).Value = lcSqlfullstring6.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrdelcust).Value = lcSqlfullstring5.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrft).Value = lcSqlfullstring12.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrft1).Value = lcSqlfullstring12.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrtrty).Value = lnSqlfullstring1.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrprd).Value = lcSqlfullstring2.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrproglvl).Value = lnSqlfullstring6.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrinpt).Value = lnSqlfullstring2.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrfirm).Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcFirmnumber), lcSqlfullstring9.Count()).ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrreason).Value = Enumerable.Repeat(tcReasonfortransfer.Trim(), lcSqlfullstring9.Count()).ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrexh).Value = lcNonproductwiseTrexh.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrbkty).Value = lcNonproductwiseTrbkty.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrset).Value = lnNonproductwiseTrset.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrsubref).Value = lnNonproductwiseTrsubref.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrglob).Value = lnNonproductwiseTrglob.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrrefno).Value = lcNonproductwiseTrrefno.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrdt).Value = lcNonproductwiseTrdt.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrextref).Value = lcNonproductwiseTrextref.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrqty).Value = lnNonproductwiseTrqty.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrsgn).Value = lcNonproductwiseTrsgn.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrdelcust).Value = lcNonproductwiseTrdelcust.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrft).Value = lcNonproductwiseTrft.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrft1).Value = lcNonproductwiseTrft.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrtrty).Value = lnNonproductwiseTrtrty.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrprd).Value = lcNonproductwiseTrprd.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrproglvl).Value = lnNonproductwiseTrproglvl.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrinpt).Value = lnNonproductwiseTrinpt.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrfirm).Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, lcNonproductwiseTrdt.Count()).ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrreason).Value = Enumerable.Repeat(tcReasonfortransfer.Trim(), lcNonproductwiseTrdt.Count()).ToArray();
 
-                    var val_foolpsbalp1 = loOraclecommand.ExecuteNonQuery();
+                    loOraclecommand.ExecuteNonQuery();
 
 
                     loOraclecommand.CommandText = "BEGIN ";
@@ -511,34 +509,34 @@ namespace beneficiarytoclient
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrfirm, :lcTrdtTrdt, :lcTrdtTrexh, :lcTrdtTrbkty, :lnTrdtTrset, :lnTrdtTrsubref, :lcTrdtTrrefno, :lcTrdtTrdt1, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn1, :lcTrdtTrdelcust1, :lcTrdtTrft2, '" + tdExecutiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'CON', 'AUT', ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tnFlagorig + "', 'INTOBEN', :lcTrdtTrreason";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + lcTrorigcd + "', 'INTOBEN', :lcTrdtTrreason";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "); END;";
 
                     loOraclecommand.CommandType = CommandType.Text;
                     loOraclecommand.BindByName = true;
-                    loOraclecommand.ArrayBindCount = lcSqlfullstring9.Count();
+                    loOraclecommand.ArrayBindCount = lcNonproductwiseTrdt.Count();
 
                     loOraclecommand.Parameters.Clear();
 
-                    loOraclecommand.Parameters.Add(lcTrdtTrexh).Value = lcSqlfullstring.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrbkty).Value = lcSqlfullstring1.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrset).Value = lnSqlfullstring.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrsubref).Value = lnSqlfullstring4.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrrefno).Value = lcSqlfullstring3.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrdt).Value = lcSqlfullstring9.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrextref).Value = lcSqlfullstring4.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrqty).Value = lnSqlfullstring3.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrsgn1).Value = lcSqlfullstring8.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrdelcust1).Value = lcSqlfullstring7.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrft).Value = lcSqlfullstring12.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrft2).Value = lcSqlfullstring11.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrdt1).Value = lcSqlfullstring9.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrprd).Value = lcSqlfullstring2.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrproglvl).Value = lnSqlfullstring6.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrfirm).Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcFirmnumber), lcSqlfullstring9.Count()).ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrreason).Value = Enumerable.Repeat(tcReasonfortransfer.Trim(), lcSqlfullstring9.Count()).ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrexh).Value = lcNonproductwiseTrexh.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrbkty).Value = lcNonproductwiseTrbkty.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrset).Value = lnNonproductwiseTrset.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrsubref).Value = lnNonproductwiseTrsubref.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrrefno).Value = lcNonproductwiseTrrefno.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrdt).Value = lcNonproductwiseTrdt.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrextref).Value = lcNonproductwiseTrextref.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrqty).Value = lnNonproductwiseTrqty.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrsgn1).Value = lcNonproductwiseTrsgn1.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrdelcust1).Value = lcNonproductwiseTrdelcust1.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrft).Value = lcNonproductwiseTrft.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrft2).Value = lcNonproductwiseTrft2.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrdt1).Value = lcNonproductwiseTrdt.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrprd).Value = lcNonproductwiseTrprd.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrproglvl).Value = lnNonproductwiseTrproglvl.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrfirm).Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, lcNonproductwiseTrdt.Count()).ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrreason).Value = Enumerable.Repeat(tcReasonfortransfer.Trim(), lcNonproductwiseTrdt.Count()).ToArray();
 
-                    var val_foolpsbalp2 = loOraclecommand.ExecuteNonQuery();
+                    loOraclecommand.ExecuteNonQuery();
                 }
 
                 if (lcTrdt.Count > 0)
@@ -553,7 +551,7 @@ namespace beneficiarytoclient
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrfirm, :lcTrdtTrdt, :lcTrdtTrexh, :lcTrdtTrbkty, :lnTrdtTrset, :lnTrdtTrsubref, :lcTrdtTrrefno, :lcTrdtTrfqty, :lnTrdtTrtrty, :lcTrdtTrinpt, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tdTransactiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', :lcTrdtTrextref, :lcTrdtTrqty, :lcTrdtTrft, :lcTrdtTrprd, :lnTrdtTrproglvl, ";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + ":lcTrdtTrsgn, :lcTrdtTrdelcust, :lcTrdtTrft1, '" + tdExecutiondate.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "', 'CON', 'AUT', ";
-                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + tnFlagorig + "', 'BEN-INTO-CLIENT', :lcTrdtTrreason";
+                    loOraclecommand.CommandText = loOraclecommand.CommandText + "'" + lcTrorigcd + "', 'BEN-INTO-CLIENT', :lcTrdtTrreason";
                     loOraclecommand.CommandText = loOraclecommand.CommandText + "); END;";
 
                     loOraclecommand.ArrayBindCount = lcTrdt.Count();
@@ -570,17 +568,17 @@ namespace beneficiarytoclient
                     loOraclecommand.Parameters.Add(lcTrdtTrqty).Value = lcTrqty.ToArray();
                     loOraclecommand.Parameters.Add(lcTrdtTrfqty).Value = lcTrfqty.ToArray();
                     loOraclecommand.Parameters.Add(lcTrdtTrsgn).Value = lcTrsgn.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrdelcust).Value = lcTrtrdt.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrdelcust).Value = lcTrdelcust.ToArray();
                     loOraclecommand.Parameters.Add(lcTrdtTrft).Value = lcTrft.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrft1).Value = lcTrglob.ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrft1).Value = lcTrft1.ToArray();
                     loOraclecommand.Parameters.Add(lnTrdtTrtrty).Value = lcTrtrty.ToArray();
                     loOraclecommand.Parameters.Add(lcTrdtTrprd).Value = lcTrprd.ToArray();
-                    loOraclecommand.Parameters.Add(lnTrdtTrproglvl).Value = lnTrglob.ToArray();
+                    loOraclecommand.Parameters.Add(lnTrdtTrproglvl).Value = lnTrproglvl.ToArray();
                     loOraclecommand.Parameters.Add(lcTrdtTrinpt).Value = lcTrinpt.ToArray();
-                    loOraclecommand.Parameters.Add(lcTrdtTrfirm).Value = Enumerable.Repeat(Convert.ToString(loLdcommon.gcFirmnumber), lcTrdt.Count()).ToArray();
+                    loOraclecommand.Parameters.Add(lcTrdtTrfirm).Value = Enumerable.Repeat(loLdcommon.gcFirmnumber, lcTrdt.Count()).ToArray();
                     loOraclecommand.Parameters.Add(lcTrdtTrreason).Value = Enumerable.Repeat(tcReasonfortransfer, lcTrdt.Count()).ToArray();
 
-                    var val_foolpsbalp = loOraclecommand.ExecuteNonQuery();
+                    loOraclecommand.ExecuteNonQuery();
                 }
 
                 loTransaction.Commit();
@@ -597,7 +595,7 @@ namespace beneficiarytoclient
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loErr.StackTrace, ":line").Index > 0)
                     {
-                        lcregexmatch = Convert.ToString(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(":line", 0) + 6));
+                        lcregexmatch = loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(":line", 0) + 6);
                     }
                 }
 
