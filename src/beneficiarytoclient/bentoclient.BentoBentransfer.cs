@@ -25,7 +25,7 @@ namespace beneficiarytoclient
             string lcInvestoroffice;
             string lcFilterbranchwise;
             DataTable loBranchofficedata;
-            string lcDptransferfrom;
+            string lcSubbranchfilter;
 
             try
             {
@@ -51,7 +51,7 @@ namespace beneficiarytoclient
                 lcHoajoin = string.Empty;
                 lcSubHoajoin = string.Empty;
                 lcInvestoroffice = string.Empty;
-                lcDptransferfrom = string.Empty;
+                lcSubbranchfilter = string.Empty;
                 lcFilterbranchwise = string.Empty;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "A")
                 {
@@ -99,47 +99,47 @@ namespace beneficiarytoclient
                                 (loLdcommon.gnCurDealerfilter == 1))
                             {
                                 lnLp = 0;
-                                lcDptransferfrom = "select ";
+                                lcSubbranchfilter = "select ";
                                 for (lnLp = 0; lnLp <= loLdcommon.gaSubbranchcode.Length - 1; lnLp++)
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " cFamily='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " cFamily='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " cSubfamily='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " cSubfamily='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " cDealer='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " cDealer='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " ccurdealer='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " ccurdealer='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " cteam_leader='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " cteam_leader='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " cintroducer='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " cintroducer='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
                                     else
                                     {
-                                        lcDptransferfrom = lcDptransferfrom + " crelationshipmanager='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
+                                        lcSubbranchfilter = lcSubbranchfilter + " crelationshipmanager='" + loLdcommon.gaSubbranchcode[lnLp] + "' or";
                                     }
 
                                     if (lnLp + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                     {
                                         if (!string.IsNullOrEmpty(loLdcommon.gaSubbranchcode[lnLp + 1].Trim()))
                                         {
-                                            lcDptransferfrom += " ";
+                                            lcSubbranchfilter += " ";
                                         }
                                         else
                                         {
-                                            lcDptransferfrom += " 1=0 ";
+                                            lcSubbranchfilter += " 1=0 ";
                                             break;
                                         }
                                     }
@@ -159,7 +159,7 @@ namespace beneficiarytoclient
                 loBranchofficedata = new DataTable();
                 using (XmlReader loBranchreader = XmlReader.Create(tcBranchxmlfile, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null }))
                 {
-                    System.Data.XmlReadMode xmlloBranchofficedata = loBranchofficedata.ReadXml(loBranchreader);
+                    loBranchofficedata.ReadXml(loBranchreader);
                 }
                 loBranchofficedata.PrimaryKey = new DataColumn[] { loBranchofficedata.Columns["cBranchCode"] };
 
@@ -1374,7 +1374,7 @@ namespace beneficiarytoclient
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcApplylincense, loLdcommon.gcConn);
-                int lnFilled = loLdcommon.moDataadapter.Fill(loGetgendata);
+                loLdcommon.moDataadapter.Fill(loGetgendata);
                 if (loGetgendata.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = StringTable.Get(279304);
@@ -1408,16 +1408,16 @@ namespace beneficiarytoclient
             }
             catch (Exception ex)
             {
-                string lcStackTrace = string.Empty;
-                const string PattErn = @":line\s+\d+$";
-                if (Regex.IsMatch(ex.StackTrace, PattErn))
+                string lcLineno = string.Empty;
+                const string lcLinepattern = @":line\s+\d+$";
+                if (Regex.IsMatch(ex.StackTrace, lcLinepattern))
                 {
-                    if (Regex.Match(ex.StackTrace, PattErn).Index > 0)
+                    if (Regex.Match(ex.StackTrace, lcLinepattern).Index > 0)
                     {
-                        lcStackTrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        lcLineno = ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6);
                     }
                 }
-                loLdcommon.gcErrormessage = "Error during bulk drift bene out and bene to text files:" + ex.Message + Environment.NewLine + "Module Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + lcStackTrace;
+                loLdcommon.gcErrormessage = "Error during bulk drift bene out and bene to text files:" + ex.Message + Environment.NewLine + "Module Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line Number: " + lcLineno;
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, " ", " ", lcApplylincense);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
