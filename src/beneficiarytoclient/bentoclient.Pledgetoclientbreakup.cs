@@ -35,10 +35,9 @@ return null;
 }
 var dtXmlqrydata = new System.Data.DataTable();
 
-XmlReadMode ds11;
 using (System.Xml.XmlReader loXmlreader = System.Xml.XmlReader.Create(tcXmlFile, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Ignore, XmlResolver = null }))
 {
-ds11 = dtXmlqrydata.ReadXml(loXmlreader);
+dtXmlqrydata.ReadXml(loXmlreader);
 }
 
 
@@ -49,13 +48,12 @@ List<string> lcInstrumentidvalues = new List<string>();
 List<string> lcScripcdvalues = new List<string>();
 List<string> lcDpidvalues = new List<string>();
 List<string> lcClientidvalues = new List<string>();
-List<double> lcQtyarray = new List<Double>();
+List<double> lnQtyarray = new List<Double>();
 List<string> lcRelationshipidvalues = new List<string>();
 List<Int64> lnVirtualentryarray = new List<Int64>();
 
 
-OracleTransaction myTrans = null;
-myTrans = loLdcommon.gcConn.BeginTransaction();
+OracleTransaction myTrans = loLdcommon.gcConn.BeginTransaction();
 cmd.Transaction = myTrans;
 
 OracleParameter pInstrid = new OracleParameter("rpInstrid", OracleDbType.Char, 10, ParameterDirection.Input);
@@ -66,7 +64,7 @@ OracleParameter pClientid = new OracleParameter("rpClientid", OracleDbType.Char,
 OracleParameter pQty = new OracleParameter("rpQty", OracleDbType.Double);
 OracleParameter pVirtualentry = new OracleParameter("rpVirtual_entry", OracleDbType.Int64);
 OracleParameter pRelationshipid = new OracleParameter("rpRelationshipid", OracleDbType.Char, 2, ParameterDirection.Input);
-bool lbinsertthevlaues = true;
+bool lbNothinginserted = true;
 for (int i = 0; i <= dtXmlqrydata.Rows.Count - 1; i++)
 
 {
@@ -76,7 +74,7 @@ lcInstrumentidvalues.Add(Convert.ToString(dtXmlqrydata.Rows[i]["Instrumentid"]))
 lcScripcdvalues.Add(Convert.ToString(dtXmlqrydata.Rows[i]["Scripcd"]));
 lcDpidvalues.Add(Convert.ToString(dtXmlqrydata.Rows[i]["Dpid"]));
 lcClientidvalues.Add(Convert.ToString(dtXmlqrydata.Rows[i]["Clientid"]));
-lcQtyarray.Add(Convert.ToDouble(dtXmlqrydata.Rows[i]["Qty"]));
+lnQtyarray.Add(Convert.ToDouble(dtXmlqrydata.Rows[i]["Qty"]));
 if (Convert.ToInt64(dtXmlqrydata.Rows[i]["Virtual_entry"]) == 1)
 {
 lnVirtualentryarray.Add(Convert.ToInt64(dtXmlqrydata.Rows[i]["Virtual_entry_value"]));
@@ -118,8 +116,7 @@ cmd.CommandText = lcSqlstatement;
 cmd.CommandType = CommandType.Text;
 cmd.BindByName = true;
 
-// Convert the count to an integer value 
-cmd.ArrayBindCount = Convert.ToInt32(lcInstrumentidvalues.Count());
+cmd.ArrayBindCount = lcInstrumentidvalues.Count();
 // Populate the parameters
 
 
@@ -127,7 +124,7 @@ pInstrid.Value = lcInstrumentidvalues.ToArray();
 pScripcd.Value = lcScripcdvalues.ToArray();
 pRelationshipid.Value = lcRelationshipidvalues.ToArray();
 pDpid.Value = lcDpidvalues.ToArray();
-pQty.Value = lcQtyarray.ToArray();
+pQty.Value = lnQtyarray.ToArray();
 pVirtualentry.Value = lnVirtualentryarray.ToArray();
 pClientid.Value = lcClientidvalues.ToArray();
 
@@ -145,20 +142,20 @@ cmd.Parameters.Add(pClientid);
 
 
 // Execute the command
-int lninsert3 = cmd.ExecuteNonQuery();
+cmd.ExecuteNonQuery();
 
 lcInstrumentidvalues.Clear();
 lcScripcdvalues.Clear();
 lcRelationshipidvalues.Clear();
 lcDpidvalues.Clear();
-lcQtyarray.Clear();
+lnQtyarray.Clear();
 lnVirtualentryarray.Clear();
 lcClientidvalues.Clear();
-lbinsertthevlaues = false;
+lbNothinginserted = false;
 }
 }
 }
-if (lcInstrumentidvalues.Count() == 0 & lbinsertthevlaues == true)
+if (lcInstrumentidvalues.Count() == 0 & lbNothinginserted == true)
 {
 loLdcommon.gcErrormessage = "No Tranworking table";
 if ((loLdcommon.gcConn.State == System.Data.ConnectionState.Open))
@@ -174,7 +171,7 @@ lcInstrumentidvalues?.Clear();
 lcScripcdvalues?.Clear();
 lcDpidvalues?.Clear();
 lcClientidvalues?.Clear();
-lcQtyarray?.Clear();
+lnQtyarray?.Clear();
 lnVirtualentryarray?.Clear();
 lcInstrumentidvalues = null;
 
@@ -184,7 +181,7 @@ lcDpidvalues = null;
 
 lcClientidvalues = null;
 
-lcQtyarray = null;
+lnQtyarray = null;
 
 lnVirtualentryarray = null;
 
@@ -216,8 +213,7 @@ cmd.CommandText = lcSqlstatement;
 cmd.CommandType = CommandType.Text;
 cmd.BindByName = true;
 
-// Convert the count to an integer value 
-cmd.ArrayBindCount = Convert.ToInt32(lcInstrumentidvalues.Count());
+cmd.ArrayBindCount = lcInstrumentidvalues.Count();
 // Populate the parameters
 
 
@@ -225,7 +221,7 @@ pInstrid.Value = lcInstrumentidvalues.ToArray();
 pScripcd.Value = lcScripcdvalues.ToArray();
 pRelationshipid.Value = lcRelationshipidvalues.ToArray();
 pDpid.Value = lcDpidvalues.ToArray();
-pQty.Value = lcQtyarray.ToArray();
+pQty.Value = lnQtyarray.ToArray();
 pVirtualentry.Value = lnVirtualentryarray.ToArray();
 pClientid.Value = lcClientidvalues.ToArray();
 cmd.Parameters.Clear();
@@ -252,7 +248,7 @@ cmd.ArrayBindCount = 0;
 cmd.CommandType = CommandType.Text;
 
 //exec sp
-int rc = cmd.ExecuteNonQuery();
+cmd.ExecuteNonQuery();
 
 string mcBrokercondition = string.Empty;
 string mcSubbranchcondition = string.Empty;
@@ -385,7 +381,7 @@ loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement, loLdcommon.gc
 // Dtable stand for data table
 var dtLddata = new System.Data.DataTable();
 
-int i0 = loLdcommon.moDataadapter.Fill(dtLddata);
+loLdcommon.moDataadapter.Fill(dtLddata);
 
 dtLddata.TableName = "pledgetoclient";
 
@@ -515,7 +511,7 @@ loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement, loLdcommon.gc
 // Dtable stand for data table
 var dtLddata2 = new System.Data.DataTable();
 
-int i1 = loLdcommon.moDataadapter.Fill(dtLddata2);
+loLdcommon.moDataadapter.Fill(dtLddata2);
 dtLddata2.TableName = "pledgetoclient1";
 
 dslddata.Tables.Add(dtLddata2);
@@ -527,7 +523,7 @@ loLdcommon.moDataadapter = CreateFirmnumberAdapter(lcSqlstatement2, loLdcommon.g
 // Dtable stand for data table
 var dtLddata3 = new System.Data.DataTable();
 
-int i2 = loLdcommon.moDataadapter.Fill(dtLddata3);
+loLdcommon.moDataadapter.Fill(dtLddata3);
 
 dtLddata3.TableName = "pledgetoclient2";
 dslddata.Tables.Add(dtLddata3);
@@ -569,7 +565,7 @@ lcInstrumentidvalues?.Clear();
 lcScripcdvalues?.Clear();
 lcDpidvalues?.Clear();
 lcClientidvalues?.Clear();
-lcQtyarray?.Clear();
+lnQtyarray?.Clear();
 lcInstrumentidvalues = null;
 
 lcScripcdvalues = null;
@@ -578,7 +574,7 @@ lcDpidvalues = null;
 
 lcClientidvalues = null;
 
-lcQtyarray = null;
+lnQtyarray = null;
 
 return dslddata;
 }
