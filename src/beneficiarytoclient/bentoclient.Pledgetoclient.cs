@@ -66,8 +66,7 @@ namespace beneficiarytoclient
 					}
 					return null;
 				}
-				DataTable setupTable = new DataTable();
-				setupTable = loLdcommon.getsetupparameters(tnDatasessionid, 1);
+				DataTable setupTable = loLdcommon.getsetupparameters(tnDatasessionid, 1);
 				if (Operators.CompareString(loLdcommon.gcErrormessage.Substring(0, 2), Conversions.ToString(449), false) != 0)
 				{
 					if (Operators.ConditionalCompareObjectEqual(loLdcommon.gcConn.State, ConnectionState.Open, false))
@@ -140,8 +139,7 @@ namespace beneficiarytoclient
 					setupTable = null;
 					return null;
 				}
-				DataTable dpMasterTable = new DataTable();
-				dpMasterTable = loLdmasters.getdpmaster(1, tnDatasessionid, "", " and depositoryid = '" + tcDpid?.Replace("'", "''") + "'", "", tcBackend, loLdcommon);
+				DataTable dpMasterTable = loLdmasters.getdpmaster(1, tnDatasessionid, "", " and depositoryid = '" + tcDpid?.Replace("'", "''") + "'", "", tcBackend, loLdcommon);
 				if (Operators.CompareString(loLdcommon.gcErrormessage.Substring(0, 2), Conversions.ToString(449), false) != 0)
 				{
 					if (Operators.ConditionalCompareObjectEqual(loLdcommon.gcConn.State, ConnectionState.Open, false))
@@ -183,13 +181,12 @@ namespace beneficiarytoclient
 				if (File.Exists(tcBenidxmlfile))
 				{
 					OracleCommand command = loLdcommon.gcConn.CreateCommand();
-					OracleTransaction transaction = null;
-					transaction = loLdcommon.gcConn.BeginTransaction();
+					OracleTransaction transaction = loLdcommon.gcConn.BeginTransaction();
 					command.Transaction = transaction;
 					DataTable benidTable = new DataTable();
 					if (!string.IsNullOrWhiteSpace(tcBenidxmlfile))
 					{
-						XmlReadMode readMode = benidTable.ReadXml(tcBenidxmlfile);
+						benidTable.ReadXml(tcBenidxmlfile);
 					}
 					List<string> keyList = new List<string>();
 					List<string> cllidList = new List<string>();
@@ -520,8 +517,7 @@ namespace beneficiarytoclient
 						firmFilter += " and a.clrefid<=0 and coalesce(a.approved,-1)<>2 AND coalesce(a.clstatusflag,'')<>'PP' ";
 					}
 				}
-				string holdingFilter = string.Empty;
-				holdingFilter = ((tnIncludefobal != 0) ? "" : " and a.holdingstatus<>'F' ");
+				string holdingFilter = ((tnIncludefobal != 0) ? "" : " and a.holdingstatus<>'F' ");
 				if (tnOnlyCuspaaccount == 0)
 				{
 					sqlstmt += Conversions.ToString(361962);
