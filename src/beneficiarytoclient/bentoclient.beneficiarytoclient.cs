@@ -48,8 +48,7 @@ namespace beneficiarytoclient
             try
             {
                 int mLnExchAcc = 5;
-                DataTable aRSettlementmaster = new DataTable();
-                aRSettlementmaster = loLdAddon.getSettlementmaster(tnDatasessionid, mLnExchAcc, tcExchangecode, tcBooktypecode, tnSettlement, DateTime.Now, loLdcommon);
+                DataTable aRSettlementmaster = loLdAddon.getSettlementmaster(tnDatasessionid, mLnExchAcc, tcExchangecode, tcBooktypecode, tnSettlement, DateTime.Now, loLdcommon);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
@@ -79,8 +78,7 @@ namespace beneficiarytoclient
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                     return null;
                 }
-                DataTable aRsetupparameters = new DataTable();
-                aRsetupparameters = loLdcommon.getsetupparameters(tnDatasessionid, 1);
+                DataTable aRsetupparameters = loLdcommon.getsetupparameters(tnDatasessionid, 1);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
@@ -133,8 +131,7 @@ namespace beneficiarytoclient
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                     return null;
                 }
-                DataTable aRdpmaster = new DataTable();
-                aRdpmaster = loLdmasters.getdpmaster(1, tnDatasessionid, "ALL", "AND dp_id='" + (tcDpid ?? string.Empty).Replace("'", "''") + "'", "", tcBackend, loLdcommon);
+                DataTable aRdpmaster = loLdmasters.getdpmaster(1, tnDatasessionid, "ALL", "AND dp_id='" + (tcDpid ?? string.Empty).Replace("'", "''") + "'", "", tcBackend, loLdcommon);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
@@ -146,8 +143,7 @@ namespace beneficiarytoclient
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                     return null;
                 }
-                DataTable aRBenmaster = new DataTable();
-                aRBenmaster = loLdAddon.getBenmaster(1, tnDatasessionid, "ALL", tcBendetails, "", tcBackend, loLdcommon);
+                DataTable aRBenmaster = loLdAddon.getBenmaster(1, tnDatasessionid, "ALL", tcBendetails, "", tcBackend, loLdcommon);
                 if (loLdcommon.gcErrormessage.Substring(0, 2) != "OK")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
@@ -166,14 +162,13 @@ namespace beneficiarytoclient
                 {
                     mxmlfileexists = true;
                     OracleCommand loComm = loLdcommon.gcConn.CreateCommand();
-                    OracleTransaction loTran = default(OracleTransaction);
-                    loTran = loLdcommon.gcConn.BeginTransaction();
+                    OracleTransaction loTran = loLdcommon.gcConn.BeginTransaction();
                     loComm.Transaction = loTran;
 
-                    DataTable dt = new DataTable();
+                    DataTable aRBenidxml = new DataTable();
                     if (!string.IsNullOrWhiteSpace(tcBenidxmlfile))
                     {
-                        XmlReadMode xmlRead = dt.ReadXml(tcBenidxmlfile);
+                        aRBenidxml.ReadXml(tcBenidxmlfile);
                     }
                     List<string> ldeleteprimarykey = new System.Collections.Generic.List<string>();
 
@@ -187,38 +182,38 @@ namespace beneficiarytoclient
                     List<int> mtransfermode = new System.Collections.Generic.List<int>();
 
                     int lnXmlrow = 0;
-                    while (lnXmlrow <= dt.Rows.Count - 1)
+                    while (lnXmlrow <= aRBenidxml.Rows.Count - 1)
                     {
                         if (tnAngleselection == 50)
                         {
-                            if (ldeleteprimarykey.IndexOf(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]) + "|" + Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]).ToString() + "|" + Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"])) < 0)
+                            if (ldeleteprimarykey.IndexOf(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["scripcode"]) + "|" + Convert.ToInt32(aRBenidxml.Rows[lnXmlrow]["payoutscripwise"]).ToString() + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["nsecashsymbol"])) < 0)
                             {
-                                ldeleteprimarykey.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]) + "|" + Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]).ToString() + "|" + Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"]));
+                                ldeleteprimarykey.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["scripcode"]) + "|" + Convert.ToInt32(aRBenidxml.Rows[lnXmlrow]["payoutscripwise"]).ToString() + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["nsecashsymbol"]));
 
-                                mcode.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]));
-                                mbencode.Add(Convert.ToString(dt.Rows[lnXmlrow]["bencode"]));
-                                mprocflag.Add(Convert.ToString(dt.Rows[lnXmlrow]["procflag"]));
-                                mscripcode.Add(Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]));
-                                mqty.Add(Convert.ToDouble(dt.Rows[lnXmlrow]["qty"]));
-                                mpayoutscripwise.Add(Convert.ToInt32(dt.Rows[lnXmlrow]["payoutscripwise"]));
-                                mnsecashsymbol.Add(Convert.ToString(dt.Rows[lnXmlrow]["nsecashsymbol"]));
-                                mtransfermode.Add(Convert.ToInt32(dt.Rows[lnXmlrow]["transfermode"]));
+                                mcode.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["code"]));
+                                mbencode.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["bencode"]));
+                                mprocflag.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["procflag"]));
+                                mscripcode.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["scripcode"]));
+                                mqty.Add(Convert.ToDouble(aRBenidxml.Rows[lnXmlrow]["qty"]));
+                                mpayoutscripwise.Add(Convert.ToInt32(aRBenidxml.Rows[lnXmlrow]["payoutscripwise"]));
+                                mnsecashsymbol.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["nsecashsymbol"]));
+                                mtransfermode.Add(Convert.ToInt32(aRBenidxml.Rows[lnXmlrow]["transfermode"]));
                             }
                         }
                         else
                         {
-                            if (ldeleteprimarykey.IndexOf(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"])) < 0)
+                            if (ldeleteprimarykey.IndexOf(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["scripcode"])) < 0)
                             {
-                                ldeleteprimarykey.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]));
+                                ldeleteprimarykey.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["code"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["bencode"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["procflag"]) + "|" + Convert.ToString(aRBenidxml.Rows[lnXmlrow]["scripcode"]));
 
-                                mcode.Add(Convert.ToString(dt.Rows[lnXmlrow]["code"]));
-                                mbencode.Add(Convert.ToString(dt.Rows[lnXmlrow]["bencode"]));
-                                mprocflag.Add(Convert.ToString(dt.Rows[lnXmlrow]["procflag"]));
-                                mscripcode.Add(Convert.ToString(dt.Rows[lnXmlrow]["scripcode"]));
-                                mqty.Add(Convert.ToDouble(dt.Rows[lnXmlrow]["qty"]));
+                                mcode.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["code"]));
+                                mbencode.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["bencode"]));
+                                mprocflag.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["procflag"]));
+                                mscripcode.Add(Convert.ToString(aRBenidxml.Rows[lnXmlrow]["scripcode"]));
+                                mqty.Add(Convert.ToDouble(aRBenidxml.Rows[lnXmlrow]["qty"]));
                                 mpayoutscripwise.Add(0);
                                 mnsecashsymbol.Add("");
-                                mtransfermode.Add(Convert.ToInt32(dt.Rows[lnXmlrow]["transfermode"]));
+                                mtransfermode.Add(Convert.ToInt32(aRBenidxml.Rows[lnXmlrow]["transfermode"]));
                             }
                         }
                         lnXmlrow = lnXmlrow + 1;
@@ -240,7 +235,7 @@ namespace beneficiarytoclient
                         loComm.CommandText = lcSQLStatement;
                         loComm.CommandType = CommandType.Text;
                         loComm.BindByName = true;
-                        loComm.ArrayBindCount = Convert.ToInt32(mcode.Count());
+                        loComm.ArrayBindCount = mcode.Count();
                         code.Value = mcode.ToArray();
                         bencode.Value = mbencode.ToArray();
                         procflag.Value = mprocflag.ToArray();
@@ -265,19 +260,19 @@ namespace beneficiarytoclient
 
 
 
-                bool tnoclearence = false;
+                bool mNoclearence = false;
                 DataTable aRTransfermode = new DataTable();
                 lcSQLStatement = "SELECT no_clearence";
                 lcSQLStatement += " FROM transfermode";
                 lcSQLStatement += " WHERE clearing = 'T'";
                 lcSQLStatement += " AND acc_type = '" + loLdcommon.gcFirmnumber + "'";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQLStatement, loLdcommon.gcConn);
-                int lnRecords = loLdcommon.moDataadapter.Fill(aRTransfermode);
+                loLdcommon.moDataadapter.Fill(aRTransfermode);
                 if (aRTransfermode.Rows.Count != 0)
                 {
                     if (Convert.ToString(aRTransfermode.Rows[0]["no_clearence"]).Trim() == "T")
                     {
-                        tnoclearence = true;
+                        mNoclearence = true;
                     }
                 }
 
@@ -519,7 +514,7 @@ namespace beneficiarytoclient
                 lcSQLStatement += " WHERE acc_type = '" + loLdcommon.gcFirmnumber + "' AND status = 'L'";
                 lcSQLStatement += " GROUP BY ac_code";
                 lcSQLStatement += "), ";
-                if (!tnoclearence)
+                if (!mNoclearence)
                 {
                     lcSQLStatement += " dematbal AS (SELECT dh.bencode";
                     lcSQLStatement += ", dh.scripcode";
@@ -812,7 +807,7 @@ namespace beneficiarytoclient
                 lcSQLStatement += ", NVL(sc.payoutscripwise, 0) payoutscripwise";
                 lcSQLStatement += ", (CASE WHEN np.freeqty > bp.freeqty THEN bp.freeqty ELSE np.freeqty END) qty";
                 lcSQLStatement += ", 0 tpqty";
-                if (!tnoclearence)
+                if (!mNoclearence)
                 {
                     lcSQLStatement += ", (CASE WHEN NVL(db.dematqty, 0) >= np.freeqty THEN 'Y' ELSE 'N' END) clearflag";
                     lcSQLStatement += ", 'N' noclearance";
@@ -853,7 +848,7 @@ namespace beneficiarytoclient
                     lcSQLStatement += " AND rq.validupto >= TO_DATE('" + tdTodaydate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
                     lcSQLStatement += " AND rq.execdate <= TO_DATE('" + tdTodaydate.ToString("dd/MM/yyyy") + "', 'DD/MM/YYYY')";
                 }
-                if (!tnoclearence)
+                if (!mNoclearence)
                 {
                     lcSQLStatement += " WHERE np.freeqty > 0";
                     lcSQLStatement += " AND bp.freeqty > 0";
@@ -964,7 +959,7 @@ namespace beneficiarytoclient
                     return null;
                 }
 
-                DataTable foResult1 = new DataTable();
+                DataTable foObligresult = new DataTable();
                 lcSQLStatement = string.Empty;
                 if (tnMarformula == 0)
                 {
@@ -1025,12 +1020,12 @@ namespace beneficiarytoclient
                 }
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = loObligadapter;
-                int lnObligrecords = loLdcommon.moDataadapter.Fill(foResult1);
+                loLdcommon.moDataadapter.Fill(foObligresult);
                 if (tnProcessrequest == 1)
                 {
                     for (int lnI = foResult.Rows.Count - 1; lnI >= 0; lnI += -1)
                     {
-                        DataRow[] dr = foResult1.Select("Acccode='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND code='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND scripcode='" + foResult.Rows[lnI]["scripcode"]?.ToString() + "' AND procflag='" + foResult.Rows[lnI]["procflag"]?.ToString() + "'");
+                        DataRow[] dr = foObligresult.Select("Acccode='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND code='" + foResult.Rows[lnI]["code"]?.ToString() + "' AND scripcode='" + foResult.Rows[lnI]["scripcode"]?.ToString() + "' AND procflag='" + foResult.Rows[lnI]["procflag"]?.ToString() + "'");
                         if (dr.Length == 0)
                         {
                             foResult.Rows[lnI].Delete();
@@ -1049,7 +1044,7 @@ namespace beneficiarytoclient
                 loLdcommon.gcErrormessage = "OK " + foResult.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 Retdataset.Tables.Add(foResult);
-                Retdataset.Tables.Add(foResult1);
+                Retdataset.Tables.Add(foObligresult);
                 lcSQLStatement = null;
                 aRsetupparameters?.Dispose();
                 aRsetupparameters = null;
