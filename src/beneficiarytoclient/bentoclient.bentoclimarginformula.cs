@@ -89,12 +89,12 @@ namespace beneficiarytoclient
                 }
 
                 loPageinfo = new DataTable();
-                XmlReadMode loResult = loPageinfo.ReadXml(tcXmlFile);
+                loPageinfo.ReadXml(tcXmlFile);
 
                 System.Collections.Generic.List<string> bencode = new System.Collections.Generic.List<string>();
 
                 DataTable loReqPageInfo = new DataTable();
-                XmlReadMode loResult2 = loReqPageInfo.ReadXml(tcReqXmlfile);
+                loReqPageInfo.ReadXml(tcReqXmlfile);
 
                 try
                 {
@@ -145,19 +145,19 @@ namespace beneficiarytoclient
 
                 if (bencode.Count != 0)
                 {
-                    OracleParameter param1 = new OracleParameter("polist_clicode", OracleDbType.Char, 10, ParameterDirection.Input);
+                    OracleParameter loClicodeparam = new OracleParameter("polist_clicode", OracleDbType.Char, 10, ParameterDirection.Input);
                     lcSplit = @"Insert Into mgrtrans.pon_pedgeto_bentomrgn_code_tmp (bentomrgn_code) values (:polist_clicode)";
                     loCmd.CommandText = lcSplit;
                     loCmd.CommandType = CommandType.Text;
                     loCmd.BindByName = true;
-                    loCmd.ArrayBindCount = Convert.ToInt32((from loitem in bencode select loitem).Count());
-                    param1.Value = bencode.ToArray();
+                    loCmd.ArrayBindCount = (from loitem in bencode select loitem).Count();
+                    loClicodeparam.Value = bencode.ToArray();
                     loCmd.Parameters.Clear();
-                    OracleParameter lopar1 = loCmd.Parameters.Add(param1);
+                    loCmd.Parameters.Add(loClicodeparam);
 
-                    int lnResult = loCmd.ExecuteNonQuery();
-                    param1.Dispose();
-                    param1 = null;
+                    loCmd.ExecuteNonQuery();
+                    loClicodeparam.Dispose();
+                    loClicodeparam = null;
                 }
 
                 if (tnIgnoremaxlogic == 1)
@@ -185,7 +185,7 @@ namespace beneficiarytoclient
                 loCmd.Parameters.Clear();
                 loCmd.ArrayBindCount = 0;
                 loCmd.CommandType = CommandType.Text;
-                int pqqr = loCmd.ExecuteNonQuery();
+                loCmd.ExecuteNonQuery();
 
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
