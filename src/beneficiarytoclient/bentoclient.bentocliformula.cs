@@ -71,7 +71,7 @@ namespace beneficiarytoclient
                 }
                 #endregion
                 DataTable loTblReqisins = new DataTable();
-                XmlReadMode loReadxml = loTblsecurities.ReadXml(tcXmlFile);
+                loTblsecurities.ReadXml(tcXmlFile);
                 loTblReqisins.ReadXml(tcReqXmlfile);
                 loTblReqisins.PrimaryKey = new DataColumn[] { loTblReqisins.Columns[CommonLogic.Main.GetResource(2323)], loTblReqisins.Columns["skey"] };
                 larrIsins = new List<string>();
@@ -138,7 +138,7 @@ namespace beneficiarytoclient
                 loCmd.CommandText = lcQuery;
                 loCmd.CommandType = CommandType.Text;
                 loCmd.BindByName = true;
-                loCmd.ArrayBindCount = Convert.ToInt32(larrIsins.Count());
+                loCmd.ArrayBindCount = larrIsins.Count();
                 loParam.Value = larrIsins.ToArray();
                 loCmd.Parameters.Clear();
                 loCmd.Parameters.Add(loParam);
@@ -684,8 +684,7 @@ namespace beneficiarytoclient
                     lcQuery = lcQuery + CommonLogic.Main.GetResource(126509) + loLdcommon.gcFirmnumber + CommonLogic.Main.GetResource(2100);
                 else
                 {
-                    string tFirmFilter = CommonLogic.Main.GetResource(8550) + tcFirmFilter.Replace("'", CommonLogic.Main.GetResource(8601)) + CommonLogic.Main.GetResource(3944);
-                    lcQuery = lcQuery + tFirmFilter;
+                    lcQuery = lcQuery + CommonLogic.Main.GetResource(8550) + tcFirmFilter.Replace("'", CommonLogic.Main.GetResource(8601)) + CommonLogic.Main.GetResource(3944);
                 }
 
                 if (tnProductselection == 1)
@@ -1295,7 +1294,7 @@ namespace beneficiarytoclient
                 lcQuery = lcQuery + CommonLogic.Main.GetResource(173785);
                 #endregion
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
-                int c = loLdcommon.moDataadapter.Fill(loSecurities);
+                loLdcommon.moDataadapter.Fill(loSecurities);
                 loSecurities.PrimaryKey = new DataColumn[] { loSecurities.Columns[CommonLogic.Main.GetResource(2323)] };
                 for (int i = 0; i <= loSecurities.Rows.Count - 1; i++)
                 {
