@@ -26,8 +26,8 @@ namespace beneficiarytoclient
                                                     DateTime tdPledgedate)
 
         {
-            DataTable dtempty = new DataTable();
-            DataTable dtid = null;
+            DataTable dtClient = new DataTable();
+            DataTable dtPay = null;
             DataSet dsResult = new DataSet();
             string lcSqlstatement = string.Empty;
 
@@ -52,20 +52,20 @@ namespace beneficiarytoclient
                     return null;
                 }
 
-                dtid = new DataTable();
+                dtPay = new DataTable();
                 XmlReaderSettings loXmlSettings = new XmlReaderSettings();
                 loXmlSettings.DtdProcessing = DtdProcessing.Prohibit;
                 loXmlSettings.XmlResolver = null;
                 using (XmlReader loXmlReader = XmlReader.Create(tcXmlFile, loXmlSettings))
                 {
-                    dtid.ReadXml(loXmlReader);
+                    dtPay.ReadXml(loXmlReader);
                 }
-                for (int lnRow = 0; lnRow <= dtid.Rows.Count - 1; lnRow++)
+                for (int lnRow = 0; lnRow <= dtPay.Rows.Count - 1; lnRow++)
                 {
-                    dtid.Rows[lnRow]["nunpledopt"] = 0;
+                    dtPay.Rows[lnRow]["nunpledopt"] = 0;
                 }
-                dtid.DefaultView.Sort = "vclientcode";
-                dtid = dtid.DefaultView.ToTable();
+                dtPay.DefaultView.Sort = "vclientcode";
+                dtPay = dtPay.DefaultView.ToTable();
 
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "C")
                 {
@@ -233,29 +233,29 @@ namespace beneficiarytoclient
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("fromdpcode", (object)tcFromdpcode ?? DBNull.Value));
                 loAdapter.SelectCommand.Parameters.Add(new OracleParameter("includesebimtf", (object)tcIncludesebimtf ?? DBNull.Value));
                 loLdcommon.moDataadapter = loAdapter;
-                var recordCount = loLdcommon.moDataadapter.Fill(dtempty);
-                dtempty.PrimaryKey = new DataColumn[] { dtempty.Columns["vcltidcode"], dtempty.Columns["venbencode"] };
+                loLdcommon.moDataadapter.Fill(dtClient);
+                dtClient.PrimaryKey = new DataColumn[] { dtClient.Columns["vcltidcode"], dtClient.Columns["venbencode"] };
                 DataRow dtrowfind = null;
-                for (int tnBoth = 0; tnBoth <= dtid.Rows.Count - 1; tnBoth++)
+                for (int lnRow = 0; lnRow <= dtPay.Rows.Count - 1; lnRow++)
                 {
-                    if (!string.IsNullOrEmpty(Convert.ToString(dtid.Rows[tnBoth]["vunpledgescripcd"])))
+                    if (!string.IsNullOrEmpty(Convert.ToString(dtPay.Rows[lnRow]["vunpledgescripcd"])))
                     {
-                        if (!string.IsNullOrEmpty(Convert.ToString(dtid.Rows[tnBoth]["vbenpossess"])))
+                        if (!string.IsNullOrEmpty(Convert.ToString(dtPay.Rows[lnRow]["vbenpossess"])))
                         {
-                            dtrowfind = dtempty.Rows.Find(new object[] { dtid.Rows[tnBoth]["vclientcode"], dtid.Rows[tnBoth]["vbenbenorpl"] });
+                            dtrowfind = dtClient.Rows.Find(new object[] { dtPay.Rows[lnRow]["vclientcode"], dtPay.Rows[lnRow]["vbenbenorpl"] });
                             if (dtrowfind != null)
                             {
-                                dtid.Rows[tnBoth]["nunpledopt"] = dtrowfind["unpledgableunits"];
+                                dtPay.Rows[lnRow]["nunpledopt"] = dtrowfind["unpledgableunits"];
                             }
                         }
                     }
                 }
-                dtid.DefaultView.Sort = "vcolistcode,nidrow,vunpledgebencode";
-                dtid = dtid.DefaultView.ToTable();
-                dtid.TableName = "pay";
-                dsResult.Tables.Add(dtid.Copy());
-                dtempty.TableName = "client";
-                dsResult.Tables.Add(dtempty);
+                dtPay.DefaultView.Sort = "vcolistcode,nidrow,vunpledgebencode";
+                dtPay = dtPay.DefaultView.ToTable();
+                dtPay.TableName = "pay";
+                dsResult.Tables.Add(dtPay.Copy());
+                dtClient.TableName = "client";
+                dsResult.Tables.Add(dtClient);
                 return dsResult;
             }
             catch (Exception ex)
