@@ -53,7 +53,7 @@ namespace beneficiarytoclient
                     return null;
                 }
 
-                var loXmlmode = loBenexcel.ReadXml(tcBentobenxmlfile);
+                loBenexcel.ReadXml(tcBentobenxmlfile);
                 loBenexcel.DefaultView.Sort = "cambeneficiaryaccountno";
                 loBenexcel = loBenexcel.DefaultView.ToTable();
                 for (int LnI = 0; LnI <= loBenexcel.Rows.Count - 1; LnI++)

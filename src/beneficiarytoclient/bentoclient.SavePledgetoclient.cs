@@ -40,12 +40,12 @@ namespace beneficiarytoclient
             try
             {
                 DataTable loPledgeDataTable = new DataTable();
-                XmlReadMode loXmlReadMode = loPledgeDataTable.ReadXml(tcPledgeXmlFileName);
+                loPledgeDataTable.ReadXml(tcPledgeXmlFileName);
                 DataTable loMTFPledgeDataTable = new DataTable();
                 loMTFPledgeDataTable.ReadXml(tcMtfPledgeXmlFilename);
 
                 DataTable loRePledgeDataTable = new DataTable();
-                XmlReadMode lxRepledgeReadMode = loRePledgeDataTable.ReadXml(tcRePledgeXmlFilename);
+                loRePledgeDataTable.ReadXml(tcRePledgeXmlFilename);
 
                 List<string> lcApcoboidList = new List<string>();
                 List<string> lcOnlboidList = new List<string>();
@@ -178,7 +178,7 @@ namespace beneficiarytoclient
                     loCommand.Parameters.Add(loBrokerDpIdParam);
                     loCommand.Parameters.Add(loCmBoidParam);
                     loCommand.Parameters.Add(loOnlCdParam);
-                    int lnPrecommitAde = loCommand.ExecuteNonQuery();
+                    loCommand.ExecuteNonQuery();
                 }
 
                 lcApcoboidList = new List<string>();
@@ -276,7 +276,7 @@ namespace beneficiarytoclient
                     loCommand.Parameters.Add(loRecordSeqNoParam);
                     loCommand.Parameters.Add(loLocBoidParam);
                     loCommand.Parameters.Add(loBrokerDpIdParam);
-                    int lnPrecommitAde = loCommand.ExecuteNonQuery();
+                    loCommand.ExecuteNonQuery();
                 }
 
                 lcApcoboidList = new List<string>();
@@ -387,7 +387,7 @@ namespace beneficiarytoclient
                     loCommand.Parameters.Add(loRecordSeqNoParam);
                     loCommand.Parameters.Add(loClientDpValueParam);
                     loCommand.Parameters.Add(loBrokerDpIdParam);
-                    int lnPrecommitAde1 = loCommand.ExecuteNonQuery();
+                    loCommand.ExecuteNonQuery();
                 }
                 if (!string.IsNullOrEmpty(tcReqXmlfile))
                 {
@@ -432,7 +432,7 @@ namespace beneficiarytoclient
                         loCommand.Parameters.Add("CPFIRMNO", loReqDataTable.Rows[lnRowNumber]["CPFIRMNO"]);
                         loCommand.Parameters.Add("DHANCLTYPE", Convert.ToString(loReqDataTable.Rows[lnRowNumber]["APCOBOID"]).PadRight(10, ' '));
                         loCommand.Parameters.Add("DRELEASETYPE", Convert.ToString(loReqDataTable.Rows[lnRowNumber]["ONLBOID"]).PadRight(10, ' '));
-                        int lnPrecommit = loCommand.ExecuteNonQuery();
+                        loCommand.ExecuteNonQuery();
                     }
                     loReqDataTable?.Dispose();
                     loReqDataTable = null;

@@ -268,7 +268,7 @@ namespace beneficiarytoclient
 
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
-                int ot = loLdcommon.moDataadapter.Fill(ltblClienttransactionNew);
+                loLdcommon.moDataadapter.Fill(ltblClienttransactionNew);
                 ltblClienttransactionNew.TableName = "tmp_plgdata_tocv6_update";
                 loLdcommon.gcErrormessage = "No. of Rows in the Temp_Plg_Pledged_Shares Table are : " + ltblClienttransactionNew.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
