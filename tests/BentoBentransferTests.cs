@@ -30,7 +30,7 @@ namespace beneficiarytoclient.Tests
                 "INSERT INTO mtfshortage VALUES (" + f + ", 'C2', 'S2', 'MTF', DATE '2024-06-05', 5)");
         }
 
-        // Firm G7 of issue 27: K1-K5 over branches BX (blocked), BY and BZ; scrips T1 and T2 in the pool; a buy (K1)
+        // Firm G7: K1-K5 over branches BX (blocked), BY and BZ; scrips T1 and T2 in the pool; a buy (K1)
         // and a sell (K5); K2 with two beneficiary accounts and a margin of 10 on a hold of 20 (T1); K3 with T1 and T2,
         // a pledge and a margin of 20 on a hold of 10 (T2), so a shortfall; K4's pay-out of 12 with 2 squared off;
         // MTF shortages K1 8 and K5 6; rates with haircuts and VaR/ELM as on the run's day.
